@@ -1,0 +1,11 @@
+using UnityEngine;
+using Renratix;
+using Renratix.Util;
+
+/// <summary>
+/// None is currently the only currency type.
+/// </summary>
+public enum CurrencyType
+{
+	None
+}

@@ -1,0 +1,68 @@
+using System;
+using UnityEngine;
+using Renratix.Config;
+using System.Collections.Generic;
+
+namespace Renratix.Analytics
+{
+    /// <summary>
+    /// Fans every event and transaction out to each contained backend in list order, under one
+    /// lock.
+    /// </summary>
+    public class CompoundAnalytics : IAnalytics
+    {
+        private List<IAnalytics> analytices;
+        private System.Object lockObject = new System.Object();
+
+        public CompoundAnalytics(AdjustToken[] adjustEventTokens)
+        {
+            lock (lockObject)
+            {
+                analytices = new List<IAnalytics>();
+                analytices.Add(new UnityAnalyticsAdapter());
+                analytices.Add(new GoogleAnalytics());
+                analytices.Add(new FacebookAnalytics());
+
+                // The list is filled just above, so this check can never throw as written.
+                if (analytices.Count == 0)
+                {
+                    throw new ArgumentException("When using CompoundAnalytics, at least one type of anlaytics MUST have information to initialize it (and you really should give two or consider using a different Analytics class)");
+                }
+            }
+        }
+
+        public void LogEvent(EventParameters parameters)
+        {
+            lock (lockObject)
+            {
+                foreach (IAnalytics analytics in analytices)
+                {
+                    analytics.LogEvent(parameters);
+                }
+            }
+        }
+
+        public void LogTransaction(IAPPurchase purchase, IAPProduct product)
+        {
+            lock (lockObject)
+            {
+                foreach (IAnalytics analytics in analytices)
+                {
+                    analytics.LogTransaction(purchase, product);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reports only the first backend's state, which is the Unity adapter, even if the others
+        /// are stopped.
+        /// </summary>
+        public AnalyticsState GetState()
+        {
+            lock (lockObject)
+            {
+                return analytices[0].GetState();
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Renratix.Ui {
+  /// <summary>
+  /// Carries no members; code can find it as a component type on a GameObject.
+  /// </summary>
+  public class RendererLayer : MonoBehaviour { }
+}

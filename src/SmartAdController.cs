@@ -1,0 +1,30 @@
+using UnityEngine;
+
+/// <summary>
+/// Promo overlay; the static flags keep it to one showing per process and tell the main menu to
+/// ignore Escape while it is up.
+/// </summary>
+public class SmartAdController : MonoBehaviour
+{
+	public static bool ShowedAd = false;
+	public static bool Displaying = false;
+
+	void Start () {
+		// A second copy destroys itself right away but still sets Displaying below, which then
+		// stays true.
+		if (ShowedAd)
+			Dismiss();
+		Displaying = true;
+		ShowedAd = true;
+	}
+
+	void Update() {
+		if (Input.GetKeyUp(KeyCode.Escape))
+			Dismiss();
+	}
+
+	public void Dismiss () {
+		Displaying = false;
+		Destroy(this.gameObject);
+	}
+}

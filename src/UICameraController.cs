@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members yet and serves only as a component to attach.
+/// </summary>
+public class UICameraController : MonoBehaviour {
+}
