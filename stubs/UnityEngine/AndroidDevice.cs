@@ -1,0 +1,96 @@
+// Stand-in for the Android side of the maker's Java bridge (com.valdarel.unityjavabridge.*): answers as a
+// plain device. A test device only if Host.IsTestDevice; one device id made once and kept in the data
+// folder; no push token; the ratings prompt is declined (the answer comes back a frame later, the way the
+// Java side answers: UnitySendMessage to the "Aragog" object's NativeCallback); an empty install referrer;
+// no launch link, no pending local notifications. Every other call answers the type's default.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+	internal static class AndroidDevice
+	{
+		const string Bridge = "com.valdarel.unityjavabridge.";
+		const string DeviceIDFile = "android_device_id";
+		static readonly object idLock = new object();
+		static string deviceID;
+
+		internal static object Answer(string className, string method, object[] args)
+		{
+			switch (className + "." + method)
+			{
+			case Bridge + "TestDeviceHelper.isTestDevice":
+				return Host.IsTestDevice;
+			case Bridge + "DeviceUIDHelper.getPersistentID":
+			case Bridge + "DeviceUID.getID":
+				return DeviceID();
+			case Bridge + "DeviceUIDHelper.getAllIDs":
+				return new string[] { "androidID:" + DeviceID() };
+			case Bridge + "DeviceUIDHelper.getCachedDeviceUID":
+			case Bridge + "DeviceUIDHelper.getCacheDeviceUIDNow":
+				return new AndroidJavaObject(Bridge + "DeviceUID");
+			case Bridge + "GcmBridge.getInstance":
+				return new AndroidJavaObject(Bridge + "GcmBridge");
+			case Bridge + "InstallSourceBroadcastReceiver.consumeAndReturnReferrer":
+				return string.Empty;
+			case Bridge + "LocalNotification.getPendingNotifications":
+				return "[]";
+			case Bridge + "LocalNotification.scheduleNotification":
+			case Bridge + "LocalNotification.presentNow":
+			case Bridge + "LocalNotification.cancel":
+				Debug.Log("LocalNotification." + method + ": " + args[0]);
+				return null;
+			case Bridge + "NativeDialog.show":
+				Debug.Log("NativeDialog: " + args[0] + " / " + args[1] + " [" + string.Join(", ", (string[])args[2]) + "]");
+				return null;
+			case Bridge + "RatingsPrompt.showRatingsPrompt":
+				Debug.Log("RatingsPrompt: shown, declined");
+				string reply = "{\"message\": \"" + args[1] + "\", \"userData\": {\"thoughts\": \"skipped\", \"rate\": \"No\"}}";
+				Host.NextFrame(delegate
+				{
+					GameObject aragog = GameObject.Find("Aragog");
+					if (aragog != null)
+					{
+						aragog.SendMessage("NativeCallback", reply);
+					}
+				});
+				return null;
+			}
+			return null;
+		}
+
+		static string DeviceID()
+		{
+			lock (idLock)
+			{
+				if (deviceID == null)
+				{
+					string folder = Application.persistentDataPath;
+					string path = string.IsNullOrEmpty(folder) ? null : Path.Combine(folder, DeviceIDFile);
+					if (path != null && File.Exists(path))
+					{
+						deviceID = File.ReadAllText(path).Trim();
+					}
+					if (string.IsNullOrEmpty(deviceID))
+					{
+						deviceID = Guid.NewGuid().ToString("N").Substring(0, 16);
+						if (path != null)
+						{
+							Directory.CreateDirectory(folder);
+							File.WriteAllText(path, deviceID);
+						}
+					}
+				}
+				return deviceID;
+			}
+		}
+
+		internal static void ResetDevice()
+		{
+			lock (idLock)
+			{
+				deviceID = null;
+			}
+		}
+	}
+}

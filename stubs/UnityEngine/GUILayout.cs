@@ -1,0 +1,90 @@
+// Stand-in for UnityEngine.GUILayout: lays out and draws nothing; windows call their function, texts are
+// recorded and buttons, toggles and text fields answer the host through GUI.
+namespace UnityEngine
+{
+	public static class GUILayout
+	{
+		public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options)
+		{
+			GUI.Record(text);
+			func(id);
+			return screenRect;
+		}
+
+		public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+			return Window(id, screenRect, func, text, options);
+		}
+
+		public static bool Button(string text, params GUILayoutOption[] options)
+		{
+			return GUI.Pressed(text);
+		}
+
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+			return GUI.Pressed(text);
+		}
+
+		// A pressed toggle flips.
+		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+			return GUI.Pressed(text) ? !value : value;
+		}
+
+		public static void Label(string text, params GUILayoutOption[] options)
+		{
+			GUI.Record(text);
+		}
+
+		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+			GUI.Record(text);
+		}
+
+		public static string TextField(string text, params GUILayoutOption[] options)
+		{
+			return GUI.Field(text, -1);
+		}
+
+		public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options)
+		{
+			return GUI.Field(text, maxLength);
+		}
+
+		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+			return GUI.Field(text, -1);
+		}
+
+		public static GUILayoutOption Width(float width)
+		{
+			return new GUILayoutOption();
+		}
+
+		public static void BeginHorizontal(params GUILayoutOption[] options)
+		{
+		}
+
+		public static void EndHorizontal()
+		{
+		}
+
+		public static void BeginVertical(params GUILayoutOption[] options)
+		{
+		}
+
+		public static void EndVertical()
+		{
+		}
+
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options)
+		{
+			return scrollPosition;
+		}
+
+		public static void EndScrollView()
+		{
+		}
+	}
+}

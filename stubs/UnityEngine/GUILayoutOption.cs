@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.GUILayoutOption: a layout option, which nothing lays out.
+namespace UnityEngine
+{
+	public class GUILayoutOption
+	{
+	}
+}

@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine.RaycastHit: what a ray struck, where and how far along the ray.
+namespace UnityEngine
+{
+	public struct RaycastHit
+	{
+		public Collider collider { get; internal set; }
+		public Vector3 point { get; internal set; }
+		public float distance { get; internal set; }
+
+		public Transform transform
+		{
+			get { return collider != null ? collider.transform : null; }
+		}
+	}
+}
