@@ -11,6 +11,7 @@ namespace ServerStandIn
 		public Dictionary<ulong, long> Scores = new Dictionary<ulong, long>();
 		public string ScoreData;
 
+		[System.Text.Json.Serialization.JsonIgnore]
 		public long Points
 		{
 			get
