@@ -73,6 +73,7 @@ namespace UnityEngine
 			Input.ResetInput();
 			GUI.ResetGui();
 			ResetDevice();
+			ServerStandIn.MakerServer.Reset(dataFolder);
 		}
 
 		public static void RegisterScene(string name, Action build)
