@@ -5,7 +5,8 @@ using UnityEngine;
 
 namespace Start
 {
-	// The host's part: sets the data folder, runs the frame loop and reads the typed commands of the README.
+	// The host's part: sets the data folder, starts the game, runs the frame loop and reads the typed
+	// commands of the README, standing in for the screen and the finger.
 	public static class Program
 	{
 		public const float FrameStep = 1f / 30f;
@@ -13,36 +14,76 @@ namespace Start
 		public static int Main(string[] args)
 		{
 			string dataFolder = Path.GetFullPath(args.Length > 0 ? args[0] : "data");
+			Directory.CreateDirectory(dataFolder);
 			Host.Reset(dataFolder);
-			Host.Step(FrameStep);
+			Boot.Run();
+			Host.Run(1f, FrameStep);
 			string line;
 			while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
 			{
-				string[] words = line.Trim().Split(new[] { ' ' }, 2);
-				string argument = words.Length > 1 ? words[1].Trim() : "";
-				switch (words[0])
-				{
-					case "wait":
-						Host.Run(float.Parse(argument, CultureInfo.InvariantCulture), FrameStep);
-						break;
-					case "key":
-						if (argument == "escape")
-						{
-							Host.PressKey(KeyCode.Escape);
-						}
-						Host.Step(FrameStep);
-						break;
-					case "quit":
-						Host.Quit();
-						break;
-					case "":
-						break;
-					default:
-						Console.WriteLine("Unknown command: " + line);
-						break;
-				}
+				Command(line.Trim());
+			}
+			if (!Host.QuitRequested)
+			{
+				Host.Quit();
 			}
 			return 0;
+		}
+
+		public static void Command(string line)
+		{
+			string[] words = line.Split(new[] { ' ' }, 2);
+			string argument = words.Length > 1 ? words[1].Trim() : "";
+			switch (words[0])
+			{
+				case "tap":
+					if (!Finger.Tap(argument, FrameStep))
+					{
+						Console.WriteLine("Nothing to tap named " + argument);
+					}
+					Host.Step(FrameStep);
+					break;
+				case "drag":
+					string[] ends = argument.Split(' ');
+					if (ends.Length != 2 || !Finger.Drag(ends[0], ends[1], FrameStep))
+					{
+						Console.WriteLine("Cannot drag " + argument);
+					}
+					Host.Step(FrameStep);
+					break;
+				case "press":
+					Host.PressGuiButton(argument);
+					Host.Step(FrameStep);
+					break;
+				case "type":
+					if (!Host.SubmitKeyboard(argument))
+					{
+						Host.TypeGuiText(argument);
+					}
+					Host.Step(FrameStep);
+					break;
+				case "key":
+					if (argument == "escape")
+					{
+						Host.PressKey(KeyCode.Escape);
+					}
+					Host.Step(FrameStep);
+					break;
+				case "wait":
+					Host.Run(float.Parse(argument, CultureInfo.InvariantCulture), FrameStep);
+					break;
+				case "show":
+					Show.Print(Console.Out);
+					break;
+				case "quit":
+					Host.Quit();
+					break;
+				case "":
+					break;
+				default:
+					Console.WriteLine("Unknown command: " + line);
+					break;
+			}
 		}
 	}
 }
