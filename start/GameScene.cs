@@ -191,7 +191,7 @@ namespace Start
 			animations.MenuButton = Start.Build.Button("Menu", hud.transform, "Menu", game, "LeaveGame", -8f, 18.5f);
 			animations.HumanHandInput = handInput;
 			GrabberController grabber = Start.Build.Add<GrabberController>(hud);
-			grabber.playerScores = new TextBox[] { Start.Build.Text("PegScoreA", hud.transform, "0", -8f, -18.5f, 3f, 1f), Start.Build.Text("PegScoreB", hud.transform, "0", -8f, -17.5f, 3f, 1f) };
+			grabber.playerScores = new TextBox[] { animations.HumanScore, animations.ComputerScore };
 			grabber.CutCardHolder = starter.transform;
 
 			GameObject boardObject = Start.Build.Root("BoardController");
@@ -291,7 +291,7 @@ namespace Start
 			tray.NameBox = Start.Build.Text(human ? "HumanName" : "ComputerName", go.transform, "", 0f, 1.5f, 5f, 1f);
 			tray.Avatar = Start.Build.Animator(Start.Build.Obj(name + "Avatar", go.transform), Start.Build.Clips("idle"));
 			tray.Avatars = MainScene.Avatars(go);
-			tray.TrayAnimator = Start.Build.Animator(Start.Build.Obj(name + "Slide", go.transform), Start.Build.Clip("idle"),
+			tray.TrayAnimator = Start.Build.Animator(go, Start.Build.Clip("idle"),
 				Start.Build.Clip("TrayOut", 0.5f, "SlideOutFinished"), Start.Build.Clip("TrayIn", 0.5f, "SlideInFinished"));
 			tray.PegRenderer = Start.Build.Sprite(name + "Peg", go.transform, "UI");
 			return tray;

@@ -1,0 +1,81 @@
+using System.IO;
+using Renratix.Ui;
+using UnityEngine;
+using Xunit;
+
+namespace Cribbage.Tests
+{
+	[Collection("Engine")]
+	public class StartTests
+	{
+		static int Count(string location)
+		{
+			GameObject go = GameObject.Find(location);
+			return go == null ? 0 : go.GetComponent<CardLocation>().Cards.Count;
+		}
+
+		// The start's scenes from launch to the next deal: back from the first-run settings, Play, no
+		// refresher, cut, discard two, cut, play the hand by dragging, count.
+		[Fact]
+		public void TheStartsScenesPlayOneHandByTouch()
+		{
+			string data = Path.Combine(Path.GetTempPath(), "start-test-" + Path.GetRandomFileName());
+			Host.Reset(data);
+			Start.Boot.Run();
+			Host.Run(1f);
+			Assert.NotNull(Object.FindObjectOfType<SettingsMenuController>());
+			Start.Program.Command("key escape");
+			Start.Program.Command("wait 1");
+			Start.Program.Command("tap Play");
+			Start.Program.Command("wait 3");
+			Assert.Contains("Need a refresher?", Object.FindObjectOfType<Dialog>().text.Text);
+			Start.Program.Command("tap No");
+			GameController game = Object.FindObjectOfType<GameController>();
+
+			bool counted = false;
+			int next = 1;
+			for (int step = 0; step < 300; step++)
+			{
+				Start.Program.Command("wait 1");
+				if (TutorialDialog.shown)
+				{
+					Start.Program.Command("tap TutorialMessage");
+				}
+				else if (Object.FindObjectOfType<Dialog>() != null)
+				{
+					Start.Program.Command("tap Yes");
+				}
+				else if (counted && game.CurrentPhase == GameController.PhaseDiscard && Count("HumanHand") == 6)
+				{
+					break;
+				}
+				else if (game.CurrentPhase == GameController.PhaseDiscard && Count("HumanHand") == 6)
+				{
+					Start.Program.Command("drag HumanHand#1 InPlay");
+					Start.Program.Command("wait 1");
+					Start.Program.Command("drag HumanHand#1 InPlay");
+					Start.Program.Command("wait 1");
+					Start.Program.Command("tap Discard");
+				}
+				else if (Count("DeckFan") > 0)
+				{
+					Start.Program.Command("tap DeckFan#" + (Count("DeckFan") / 2 + 1));
+				}
+				else if (game.CurrentPhase == GameController.PhasePlay && Count("HumanHand") > 0)
+				{
+					next = next % Count("HumanHand") + 1;
+					Start.Program.Command("drag HumanHand#" + next + " InPlay");
+				}
+				counted |= game.CurrentPhase == GameController.PhaseCount;
+			}
+
+			Assert.True(counted, "the hand was counted");
+			Assert.Equal(GameController.PhaseDiscard, game.CurrentPhase);
+			Assert.Equal(6, Count("HumanHand"));
+			Assert.Equal(game.Human.Score.ToString(), GameObject.Find("HumanScore").GetComponent<TextBox>().Text);
+			Assert.Equal(game.Computer.Score.ToString(), GameObject.Find("ComputerScore").GetComponent<TextBox>().Text);
+			Assert.True(game.Human.Score + game.Computer.Score > 0);
+			Host.Quit();
+		}
+	}
+}
