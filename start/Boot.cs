@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Renratix;
 using Renratix.Saving;
 using Renratix.Sauron;
@@ -32,7 +33,9 @@ namespace Start
 			Build.Add<ShaderController>(boot);
 			Build.Add<CheatCodes>(boot);
 			Build.Add<CribbageLocalNotifications>(boot);
-			Build.Add<SauronBehaviour>(boot);
+			SauronBehaviour sauron = Build.Add<SauronBehaviour>(boot);
+			sauron.defaultAndroidAppConfigFile = DefaultAppConfig();
+			sauron.encryptionKey = null;
 			TexturePreloader preloader = Build.Add<TexturePreloader>(boot);
 			preloader.NativePreloaderClass = "com.valdarel.unityjavabridge.TexturePreloader";
 			preloader.NativePreloadMethod = "getTextureHash";
@@ -47,6 +50,24 @@ namespace Start
 			player.MusicObject = Build.Add<AudioSource>(music);
 
 			Build.Activate(boot, music);
+		}
+
+		// The app config the build ships until the server sends one: a skipped byte, the length, then the
+		// config, here a binary property list of an empty dictionary, not encrypted (no key is set).
+		static TextAsset DefaultAppConfig()
+		{
+			byte[] plist = new byte[42];
+			Encoding.ASCII.GetBytes("bplist00").CopyTo(plist, 0);
+			plist[8] = 0xD0;
+			plist[9] = 8;
+			plist[16] = 1;
+			plist[17] = 1;
+			plist[25] = 1;
+			plist[41] = 9;
+			byte[] file = new byte[5 + plist.Length];
+			file[4] = (byte)plist.Length;
+			plist.CopyTo(file, 5);
+			return new TextAsset(file);
 		}
 
 		// The alert prefab with as many buttons as the index: they answer Yes (the first) and No.

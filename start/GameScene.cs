@@ -63,8 +63,8 @@ namespace Start
 			SingleCardLocation chosenComputer = t.Add<SingleCardLocation>("CardChosenComputer", 5f, 8f);
 			DealFromLocation dealFromHuman = t.Add<DealFromLocation>("DealerDeckHuman", -8f, -7f);
 			DealFromLocation dealFromComputer = t.Add<DealFromLocation>("DealerDeckComputer", -8f, 8f);
-			SingleCardLocation starter = t.Add<SingleCardLocation>("StarterCard", -8f, 1f);
-			SingleCardLocation cutMoveTo = t.Add<SingleCardLocation>("CutMoveTo", -8f, 1f);
+			SingleCardLocation cutCard = t.Add<SingleCardLocation>("CutCard", -8f, 1f);
+			SingleCardLocation starter = t.Add<SingleCardLocation>("Starter", -8f, 1f);
 			CutCardLocation cutMoving = t.Add<CutCardLocation>("CutCardMoving", 0f, 4f);
 			CribDiscardLocation humanCrib = t.Add<CribDiscardLocation>("HumanCrib", 8f, -7f);
 			humanCrib.TransformParent = humanCrib.transform;
@@ -82,8 +82,8 @@ namespace Start
 			cut.CardChosenComputerPosition = chosenComputer;
 			cut.DealerDeckHuman = dealFromHuman;
 			cut.DealerDeckComputer = dealFromComputer;
-			cut.CutCardPosition = starter;
-			cut.CutMoveToPosition = cutMoveTo;
+			cut.CutCardPosition = cutCard;
+			cut.CutMoveToPosition = starter;
 			cut.CutCardMovingLocation = cutMoving;
 			GameObject cutPanel = Start.Build.Obj("CutMessage", ui.transform, 0f, 6f);
 			cut.CutTutorial = Start.Build.Text("CutTutorial", cutPanel.transform, "", 0f, 0f, 18f, 1.5f);
@@ -192,7 +192,7 @@ namespace Start
 			animations.HumanHandInput = handInput;
 			GrabberController grabber = Start.Build.Add<GrabberController>(hud);
 			grabber.playerScores = new TextBox[] { animations.HumanScore, animations.ComputerScore };
-			grabber.CutCardHolder = starter.transform;
+			grabber.CutCardHolder = cutCard.transform;
 
 			GameObject boardObject = Start.Build.Root("BoardController");
 			boardObject.transform.position = new Vector3(0f, 0f, 200f);

@@ -26,6 +26,7 @@ namespace Start
 				GameObject container = Build.Obj("Messages", scroller.transform, 0f, 5f);
 				Build.Box(container, 9f, 0f);
 				inbox.MessageContainer = container;
+				inbox.MessageLayerBase = Build.Sprite("MessagesBackground", scroller.transform, "UI", 20);
 				inbox.DefaultMessageHeight = 3;
 				inbox.NoActionPrefab = Message("Message", false);
 				inbox.LoadingNoActionPrefab = inbox.NoActionPrefab;

@@ -95,7 +95,7 @@ namespace Start
 						continue;
 					}
 					line.Append(" " + Finger.CardName(view.Card));
-					if (view.Selected)
+					if (view.Selected && location.GetComponent<CardLocationInputHandler>() != null)
 					{
 						line.Append("*");
 					}
