@@ -74,10 +74,15 @@ namespace Start
 			{
 				foreach (TextBox text in UnityEngine.Object.FindObjectsOfType<TextBox>())
 				{
-					if (Matches(text.gameObject, name) || string.Equals(text.Text, name, StringComparison.OrdinalIgnoreCase))
+					Control button = text.transform.parent != null ? text.transform.parent.GetComponent<Control>() : null;
+					if (button != null && string.Equals(text.Text, name, StringComparison.OrdinalIgnoreCase))
 					{
-						target = text.transform.parent != null && text.transform.parent.GetComponent<Control>() != null ? text.transform.parent.gameObject : text.gameObject;
+						target = button.gameObject;
 						break;
+					}
+					if (Matches(text.gameObject, name))
+					{
+						target = text.gameObject;
 					}
 				}
 			}
@@ -159,7 +164,9 @@ namespace Start
 					}
 				}
 			}
-			return false;
+			// Covered or not touchable now: the finger goes to its middle all the same.
+			point = camera.WorldToScreenPoint(card.transform.TransformPoint(box.center));
+			return true;
 		}
 
 		static bool OnTop(CardView card, Ray ray)
