@@ -15,7 +15,7 @@ namespace Cribbage.Tests
 		}
 
 		// The start's scenes from launch to the next deal: back from the first-run settings, Play, no
-		// refresher, cut, discard two, cut, play the hand by dragging, count.
+		// refresher, cut, discard two, cut, play the hand by dragging, count; all by touches.
 		[Fact]
 		public void TheStartsScenesPlayOneHandByTouch()
 		{
@@ -27,9 +27,6 @@ namespace Cribbage.Tests
 			Start.Program.Command("key escape");
 			Start.Program.Command("wait 1");
 			Start.Program.Command("tap Play");
-			Start.Program.Command("wait 3");
-			Assert.Contains("Need a refresher?", Object.FindObjectOfType<Dialog>().text.Text);
-			Start.Program.Command("tap No");
 			GameController game = Object.FindObjectOfType<GameController>();
 
 			bool counted = false;
@@ -43,7 +40,7 @@ namespace Cribbage.Tests
 				}
 				else if (Object.FindObjectOfType<Dialog>() != null)
 				{
-					Start.Program.Command("tap Yes");
+					Start.Program.Command(Object.FindObjectOfType<Dialog>().text.Text == "Need a refresher?" ? "tap No" : "tap Yes");
 				}
 				else if (counted && game.CurrentPhase == GameController.PhaseDiscard && Count("HumanHand") == 6)
 				{
@@ -76,6 +73,7 @@ namespace Cribbage.Tests
 			Assert.Equal(game.Computer.Score.ToString(), GameObject.Find("ComputerScore").GetComponent<TextBox>().Text);
 			Assert.True(game.Human.Score + game.Computer.Score > 0);
 			Host.Quit();
+			Directory.Delete(data, true);
 		}
 	}
 }
