@@ -56,10 +56,14 @@ namespace Start
 				output.WriteLine("score animation: +" + Sprite(score.Digit1) + Sprite(score.Digit2) + " " + Sprite(score.Type));
 			}
 			BoardView board = Object.FindObjectOfType<BoardView>();
-			if (board != null)
+			GameController game = Object.FindObjectOfType<GameController>();
+			if (board != null && game != null && game.Human != null)
 			{
-				output.WriteLine("pegs: A " + board.GetCurrentPegHoleIndex(0, 0) + "/" + board.GetCurrentPegHoleIndex(0, 1)
-					+ ", B " + board.GetCurrentPegHoleIndex(1, 0) + "/" + board.GetCurrentPegHoleIndex(1, 1));
+				string[] owners = { "A", "B" };
+				owners[game.Computer.PegType] = game.Computer.Name;
+				owners[game.Human.PegType] = game.Human.Name;
+				output.WriteLine("pegs (back/front hole): " + owners[0] + " " + board.GetCurrentPegHoleIndex(0, 0) + "/" + board.GetCurrentPegHoleIndex(0, 1)
+					+ ", " + owners[1] + " " + board.GetCurrentPegHoleIndex(1, 0) + "/" + board.GetCurrentPegHoleIndex(1, 1));
 			}
 			if (Host.GuiLabels.Count > 0)
 			{
