@@ -21,6 +21,8 @@ namespace Cribbage.Tests
 		{
 			string data = Path.Combine(Path.GetTempPath(), "start-test-" + Path.GetRandomFileName());
 			Host.Reset(data);
+			// The game keeps the first data folder of the process for its saves.
+			Directory.CreateDirectory(Renratix.Util.SaveUtil.PersistentDataPath());
 			Start.Boot.Run();
 			Host.Run(1f);
 			Assert.NotNull(Object.FindObjectOfType<SettingsMenuController>());
@@ -46,13 +48,13 @@ namespace Cribbage.Tests
 				{
 					break;
 				}
-				else if (game.CurrentPhase == GameController.PhaseDiscard && Count("HumanHand") == 6)
+				else if (game.CurrentPhase == GameController.PhaseDiscard && GameObject.Find("Discard") != null)
+				{
+					Start.Program.Command("tap Discard");
+				}
+				else if (game.CurrentPhase == GameController.PhaseDiscard && Count("HumanHand") > 4)
 				{
 					Start.Program.Command("drag HumanHand#1 InPlay");
-					Start.Program.Command("wait 1");
-					Start.Program.Command("drag HumanHand#1 InPlay");
-					Start.Program.Command("wait 1");
-					Start.Program.Command("tap Discard");
 				}
 				else if (Count("DeckFan") > 0)
 				{
@@ -73,7 +75,6 @@ namespace Cribbage.Tests
 			Assert.Equal(game.Computer.Score.ToString(), GameObject.Find("ComputerScore").GetComponent<TextBox>().Text);
 			Assert.True(game.Human.Score + game.Computer.Score > 0);
 			Host.Quit();
-			Directory.Delete(data, true);
 		}
 	}
 }
