@@ -1,0 +1,7 @@
+namespace Renratix.Config {
+	public enum DeferredPurchaseResultState {
+		Success,
+		Cancel,
+		Failure
+	}
+}
