@@ -77,6 +77,13 @@ namespace Renratix
 		
 		public static void consumePurchase( IAPPurchase purchase )
 		{
+			// Called after every bought item is saved; only a purchase kept as unconsumed is there to confirm.
+			if( purchase == null )
+				return;
+			UnconsumedPurchases.Remove( purchase.ProductID );
+			var product = PurchaseController.products.WithID( purchase.ProductID );
+			if( product != null )
+				PurchaseController.ConfirmPendingPurchase( product );
 		}
 		
 		public static void RecievedProductList()
@@ -174,6 +181,18 @@ namespace Renratix
 		
 		public static void restoreCompletedTransactions()
 		{
+			// Products the store holds a receipt for were bought before: keep them as unconsumed and report them
+			// like a completed purchase.
+			foreach( var product in PurchaseController.products.all )
+			{
+				if( product.hasReceipt )
+				{
+					var purchase = new IAPPurchase( product );
+					UnconsumedPurchases[purchase.ProductID] = purchase;
+					OnPurchaseCompleted( new IAPCompletionEventArgs( purchase ) );
+				}
+			}
+			OnUnconsumedPurchasesInitialized();
 		}
 
 		private static void OnPurchaseCompleted( IAPCompletionEventArgs args )
