@@ -646,8 +646,8 @@ namespace Ui
             new Regex(@"(\p{P})*" // Optional leading symbols
                       + @"(\p{P}"
                       + @"|\p{IsCJKUnifiedIdeographs}"
-                      + @"|\p{Hiragana}"
-                      + @"|([^\p{Pd}\p{Pi}\p{Ps} \n\p{IsCJKUnifiedIdeographs}\p{Hiragana}])+)" // Words
+                      + @"|\p{IsHiragana}"
+                      + @"|([^\p{Pd}\p{Pi}\p{Ps} \n\p{IsCJKUnifiedIdeographs}\p{IsHiragana}])+)" // Words
                       + @"( *(\p{Pc}|\p{Pd}|\p{Pe}|\p{Pf})+)?"); // Optional trailing symbols (no starting symbols or spaces)
 
         [SerializeField]
