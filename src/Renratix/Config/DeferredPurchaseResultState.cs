@@ -1,7 +1,0 @@
-namespace Renratix.Config {
-	public enum DeferredPurchaseResultState {
-		Success,
-		Cancel,
-		Failure
-	}
-}
