@@ -12,7 +12,7 @@ namespace Renratix
 
 			var metadata = product.metadata;
 			Title = metadata.localizedTitle;
-			Price = metadata.localizedPrice.ToString();
+			Price = metadata.localizedPrice.ToString( CultureInfo.InvariantCulture );
 			FormattedPrice = metadata.localizedPriceString;
 			Description = metadata.localizedDescription;
 			CurrencyCode = metadata.isoCurrencyCode;

@@ -516,12 +516,12 @@ namespace Ui
                 while (lineStart < breakingPos
                        && textMesh.GetComponent<Renderer>().bounds.size.x > size.x * transform.lossyScale.x)
                 {
-                    // Break at the last word boundary if one lies on this line. The +1 skips the
-                    // separator, which is a space or newline.
+                    // Break at the last word boundary if one lies on this line. A separating space
+                    // or newline is skipped; after a hyphen or between CJK characters there is none.
                     if (lastBreakingPos > lineStart)
                     {
                         lines.Add(new Line(lineStart, lastBreakingPos));
-                        lineStart = lastBreakingPos + 1;
+                        lineStart = lastBreakingPos + (char.IsWhiteSpace(text[lastBreakingPos]) ? 1 : 0);
                     }
                     else
                     {

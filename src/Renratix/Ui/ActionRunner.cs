@@ -126,9 +126,8 @@ public class ActionRunner : MonoBehaviour
     /// </summary>
     public void AddBreakPoint()
     {
-        // Checks the front of the queue, not the back, so a breakpoint is skipped while one is
-        // first in line.
-        if (actions.Count > 0 && !(actions[0] is BreakPointAction))
+        // No breakpoint right after another, where a tap would stop at nothing.
+        if (actions.Count > 0 && !(actions[actions.Count - 1] is BreakPointAction))
         {
             AddAction(new BreakPointAction(), false);
         }
