@@ -9,5 +9,7 @@ namespace UnityEngine.Purchasing
 		ProductCollection products { get; }
 		void InitiatePurchase(string productId);
 		void FetchAdditionalProducts(HashSet<ProductDefinition> products, Action successCallback, Action<InitializationFailureReason> failCallback);
+		// Added for IAP.consumePurchase.
+		void ConfirmPendingPurchase(Product product);
 	}
 }

@@ -14,5 +14,11 @@ namespace UnityEngine.Purchasing
 		public ProductMetadata metadata { get; private set; }
 		public string transactionID { get; internal set; }
 		public string receipt { get; internal set; }
+
+		// Added for IAP.restoreCompletedTransactions: true once a purchase of it went through.
+		public bool hasReceipt
+		{
+			get { return !string.IsNullOrEmpty(receipt); }
+		}
 	}
 }

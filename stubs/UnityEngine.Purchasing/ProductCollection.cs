@@ -12,7 +12,7 @@ namespace UnityEngine.Purchasing
 			get { return products.ToArray(); }
 		}
 
-		internal Product WithID(string id)
+		public Product WithID(string id)
 		{
 			foreach (Product product in products)
 			{

@@ -88,6 +88,14 @@ namespace UnityEngine.Purchasing
 				product.receipt = "{\"Store\":\"GooglePlay\",\"TransactionID\":\"" + transactionID + "\",\"Payload\":\"\"}";
 				listener.ProcessPurchase(new PurchaseEventArgs(product));
 			}
+
+			// Added for IAP.consumePurchase: the purchase is used up, so the product holds no receipt any more.
+			public void ConfirmPendingPurchase(Product product)
+			{
+				Debug.Log("Store: purchase of " + product.definition.id + " confirmed");
+				product.transactionID = null;
+				product.receipt = null;
+			}
 		}
 	}
 }
