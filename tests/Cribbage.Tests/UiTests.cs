@@ -205,6 +205,39 @@ namespace Cribbage.Tests
 			Assert.Equal(new[] { 3 }, values);
 		}
 
+		[Fact]
+		public void SwipingAPagedScrollViewMovesItsContentOnePage()
+		{
+			ResetEngine();
+			GameObject root;
+			GameObject camera = MakeScreen(out root);
+			GameObject view = MakeControlObject("View", root.transform, Vector3.zero, new Vector2(7.2f, 12.8f));
+			GameObject content = new GameObject("Content");
+			content.transform.parent = view.transform;
+			ScrollController scroller = view.AddComponent<ScrollController>();
+			scroller.PagingEnabled = true;
+			scroller.PageWidth = 7.2f;
+			scroller.PageCountX = 3;
+			scroller.AllowsHorizontalScrolling = true;
+			scroller.editorScrollables = new[] { content.AddComponent<ScrollableGameObject>() };
+			List<int> pages = new List<int>();
+			scroller.CurrentPageChange += (sender, e) => pages.Add(e.NewPageX);
+			root.SetActive(true);
+			camera.SetActive(true);
+			Host.Step(Frame);
+
+			Touch(TouchPhase.Began, 2f, 0f);
+			Touch(TouchPhase.Moved, 1f, 0f);
+			Touch(TouchPhase.Moved, 0f, 0f);
+			Touch(TouchPhase.Moved, -1f, 0f);
+			Touch(TouchPhase.Ended, -1f, 0f);
+			Host.Run(2f);
+
+			Assert.Equal(1, scroller.CurrentPageIndexX);
+			Assert.Equal(-7.2f, content.transform.localPosition.x, 2);
+			Assert.Equal(new[] { 1 }, pages);
+		}
+
 		static TextBox MakeTextBox(string text, bool wrap)
 		{
 			TextBox box = new GameObject("Text").AddComponent<TextBox>();
