@@ -24,7 +24,7 @@ namespace Renratix.Util {
         /// The secure variant differs only in that every integral number literal becomes a
         /// SecureConstantExpression instead of a plain double constant.
         /// </summary>
-        public static EvaluatorFunc<T> ParseInfixToSecureFunction<T>(string infixExpression, out bool isConstant, bool logErrors = false) {
+        public static EvaluatorFunc<T> ParseInfixToSecureFunction<T>(this string infixExpression, out bool isConstant, bool logErrors = false) {
             string rpnExpr = ParseInfixToRPN(infixExpression, logErrors);
             return ParseRPNToSecureFunction<T>(rpnExpression: rpnExpr, isConstant: out isConstant, logErrors: logErrors);
         }
@@ -277,7 +277,7 @@ namespace Renratix.Util {
                             if (logErrors) Log.W("Cannot parse hexadecimal number {0}", token);
                             return null;
                         }
-                        result = intResult;
+                        result = sign * intResult;
                     } else {
                         // The number is read from the unsplit token, so a sign such as "-2.5" is
                         // kept by double.TryParse instead of through SignExpression.
@@ -365,7 +365,7 @@ namespace Renratix.Util {
                         stack.Push(MethodCallExpression.Placeholder(token.Substring(1), returnType, args));
                     }
 
-                } else if (stack.Count >= OperandCount(currentString)) {
+                } else if (token[0] != '$' && stack.Count >= OperandCount(currentString)) {
                     IEvaluatorExpression newStackItem;
                     int numOperands = OperandCount(currentString);
                     if (numOperands == 3) {

@@ -279,6 +279,19 @@ namespace Renratix.Util {
                             lastParsed == InfixParseTokenType.Function || lastParsed == InfixParseTokenType.Method ||
                             lastParsed == InfixParseTokenType.ParameterSeparator ||
                             lastParsed == InfixParseTokenType.None) {
+                            int next = i + 1;
+                            while (next < len && infix[next] == ' ') next++;
+                            // A sign before "(" or "@f" can't join a token: "-" becomes "-1 *",
+                            // pushed without popping so that it binds to that operand alone.
+                            if (next < len && (infix[next] == '(' || infix[next] == '@')) {
+                                ParameterStart(lastParsed, operators, outStr);
+                                if (current == '-') {
+                                    outStr.Append(" -1 ");
+                                    operators.Push("*");
+                                    lastParsed = InfixParseTokenType.Operator;
+                                }
+                                continue;
+                            }
                             goto default;
                         }
                         goto case '%';
