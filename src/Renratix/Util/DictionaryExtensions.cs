@@ -42,6 +42,22 @@ namespace Renratix.Util {
             return defaultValue;
         }
 
+		/// <summary>
+		/// The value under the key, or defaultValue. The unused last parameter keeps the
+		/// three-type-argument Get preferred where both apply.
+		/// </summary>
+		public static V Get<K,V>(this IDictionary<K,V> dict, K key, V defaultValue = default(V), bool unused = false) {
+			V value;
+			if (dict == null || !dict.TryGetValue(key, out value)) {
+				return defaultValue;
+			}
+			return value;
+		}
+
+		public static R Get<R>(this IDictionary<string, object> dict, string key, R defaultValue = default(R)) {
+			return dict.Get<R, string, object>(key, defaultValue);
+		}
+
 		public static R GetValueType<R>(this Dictionary<string, object> dict, string key, R defaultValue = default(R)) where R : struct {
 			if(dict == null) {
 				return defaultValue;

@@ -120,7 +120,7 @@ namespace Renratix.Util {
     /// <param name="callback">Function to call when loaded.</param>
     /// <param name="asynchronous">If true, load the asset asynchronously</param>
     public static IEnumerator LoadCoroutine<T>(string name, LoadCallback<T> callback,
-        bool asynchronous) where T: Object {
+        bool asynchronous = false) where T: Object {
       return Instance.PerformTask(new PrefabLoadTask(name, typeof(T), asynchronous), r => {
         callback((T) r);
       });

@@ -287,7 +287,7 @@ namespace Renratix.Util
         /// <param name="token">The remote content token.</param>
         /// <param name="unloadAllLoadedObjects">If set to <c>true</c>, then
         /// all loaded objects will be unloaded from their assets.</param>
-        public void Delete(RemoteContentToken token, bool unloadAllLoadedObjects)
+        public void Delete(RemoteContentToken token, bool unloadAllLoadedObjects = false)
         {
             if(token == null)
             {

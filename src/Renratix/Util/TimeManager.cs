@@ -8,8 +8,8 @@ namespace Renratix.Util
 {
 	public class TimeManager
 	{
-		[ DllImport( "Renratix", EntryPoint = "CSGetMonotonicTime" ) ]
-		private static extern long CSGetMonotonicTime();
+		// Milliseconds since the system started, unaffected by wall-clock changes.
+		private static long CSGetMonotonicTime() { return Environment.TickCount64; }
 
 		public const string TimestampChangedNotification = "CSTimeManagerTimestampChanged";
 		public const string TimestampSourceKey = "source";

@@ -1,0 +1,3 @@
+namespace Renratix.Diagnostics {
+	// No type of this namespace is used; files import it.
+}

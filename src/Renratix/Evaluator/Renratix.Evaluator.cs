@@ -1,0 +1,3 @@
+namespace Renratix.Evaluator {
+	// No type of this namespace is used; files import it.
+}

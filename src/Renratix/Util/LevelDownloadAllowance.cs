@@ -1,0 +1,9 @@
+namespace Renratix.Util {
+	/// <summary>
+	/// When a level may be downloaded.
+	/// </summary>
+	public enum LevelDownloadAllowance {
+		Always,
+		WifiOnly,
+	}
+}

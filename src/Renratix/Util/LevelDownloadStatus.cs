@@ -1,0 +1,10 @@
+namespace Renratix.Util {
+	public enum LevelDownloadStatus {
+		NotStarted,
+		NotDownloading,
+		Downloading,
+		Success,
+		Failed,
+		Canceled,
+	}
+}
