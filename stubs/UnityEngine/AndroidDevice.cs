@@ -2,7 +2,8 @@
 // plain device. A test device only if Host.IsTestDevice; one device id made once and kept in the data
 // folder; no push token; the ratings prompt is declined (the answer comes back a frame later, the way the
 // Java side answers: UnitySendMessage to the "Aragog" object's NativeCallback); an empty install referrer;
-// no launch link, no pending local notifications. Every other call answers the type's default.
+// no launch link; scheduled local notifications are kept (as their JSON) until cancelled. Every other call
+// answers the type's default.
 using System;
 using System.IO;
 
@@ -14,6 +15,7 @@ namespace UnityEngine
 		const string DeviceIDFile = "android_device_id";
 		static readonly object idLock = new object();
 		static string deviceID;
+		static readonly System.Collections.Generic.List<string> pendingNotifications = new System.Collections.Generic.List<string>();
 
 		internal static object Answer(string className, string method, object[] args)
 		{
@@ -34,11 +36,18 @@ namespace UnityEngine
 			case Bridge + "InstallSourceBroadcastReceiver.consumeAndReturnReferrer":
 				return string.Empty;
 			case Bridge + "LocalNotification.getPendingNotifications":
-				return "[]";
+				return "[" + string.Join(",", pendingNotifications) + "]";
 			case Bridge + "LocalNotification.scheduleNotification":
 			case Bridge + "LocalNotification.presentNow":
 			case Bridge + "LocalNotification.cancel":
 				Debug.Log("LocalNotification." + method + ": " + args[0]);
+				if (method == "scheduleNotification")
+					pendingNotifications.Add((string)args[0]);
+				else if (method == "cancel")
+					pendingNotifications.Remove((string)args[0]);
+				return null;
+			case Bridge + "LocalNotification.cancelAll":
+				pendingNotifications.Clear();
 				return null;
 			case Bridge + "NativeDialog.show":
 				Debug.Log("NativeDialog: " + args[0] + " / " + args[1] + " [" + string.Join(", ", (string[])args[2]) + "]");
@@ -90,6 +99,7 @@ namespace UnityEngine
 			lock (idLock)
 			{
 				deviceID = null;
+				pendingNotifications.Clear();
 			}
 		}
 	}

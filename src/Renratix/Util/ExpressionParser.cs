@@ -417,7 +417,7 @@ namespace Renratix.Util {
                 } else if (token[0] == '$') {
                     // A "$" token that is neither a method call nor an operator names a context
                     // value.
-                    stack.Push(new ContextValueExpression(token));
+                    stack.Push(SignExpression.WithSign(new ContextValueExpression(token), sign));
                 } else {
                     if (logErrors) Log.W("Invalid token {0}", token);
                     return null;

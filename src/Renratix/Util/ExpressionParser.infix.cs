@@ -190,6 +190,12 @@ namespace Renratix.Util {
 
             return result;
         }
+        static bool IsMethodCall(string infix, int i) {
+            int j = i + 1;
+            while (j < infix.Length && (char.IsLetterOrDigit(infix[j]) || infix[j] == '_' || infix[j] == '.')) j++;
+            while (j < infix.Length && infix[j] == ' ') j++;
+            return j < infix.Length && infix[j] == '(';
+        }
         static bool ExplicitlyInvalidInfixOp(string op) {
             // The postfix forms are created internally only; written "+++" must not be taken as
             // one operator.
@@ -301,9 +307,9 @@ namespace Renratix.Util {
                     case '#':
                     case '{':
                     case '~':
-                        // "$" starts a method only after an operator, in practice "=>"; otherwise
-                        // it is kept as part of a context-value name.
-                        if (current == '$' && lastParsed != InfixParseTokenType.Operator) {
+                        // "$" starts a method only after an operator, in practice "=>", and when
+                        // "(" follows its name; otherwise it is kept as part of a context-value name.
+                        if (current == '$' && (lastParsed != InfixParseTokenType.Operator || !IsMethodCall(infix, i))) {
                             goto default;
                         }
 

@@ -64,9 +64,9 @@ namespace Renratix.Util {
 
 		public string ToJSON() {
 			JSONObject json = new JSONObject();
-			json[TitleKey] = title;
-			json[BodyKey] = body;
-			json[ActionKey] = action;
+			if (title != null) json[TitleKey] = title;
+			if (body != null) json[BodyKey] = body;
+			if (action != null) json[ActionKey] = action;
 			json[FireDateKey] = (long)(fireDate.ToSecondsSince1970() * 1000);
 			return json.ToString();
 		}

@@ -87,5 +87,13 @@ namespace Renratix.Util
 				}
 			}
 		}
+
+		/// <summary>
+		/// Posts at once on the main thread; from another thread the post is queued to it.
+		/// </summary>
+		public void PostNotificationOnMainThread(string name, object sender, Dictionary<string, object> userInfo = null)
+		{
+			ThreadingUtil.Instance.RunOnUnityMainThread(() => PostNotification(name, sender, userInfo));
+		}
 	}
 }
