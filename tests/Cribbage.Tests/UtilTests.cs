@@ -190,6 +190,18 @@ namespace Cribbage.Tests
 			log.Add("end");
 		}
 
+		static IEnumerator Nested()
+		{
+			yield return 1;
+			yield return Inner();
+			yield return 3;
+		}
+
+		static IEnumerator Inner()
+		{
+			yield return 2;
+		}
+
 		[Fact]
 		public void RunLaterStartsAtOnceOnTheMainThreadAndDelayedWorkRunsOnTime()
 		{
@@ -203,6 +215,14 @@ namespace Cribbage.Tests
 			Assert.Equal(new[] { "start", "end" }, log);
 			Host.Run(0.5f);
 			Assert.Equal(new[] { "start", "end", "late" }, log);
+
+			IEnumerator flat = ThreadingUtil.FlattenCoroutine(Nested());
+			List<object> steps = new List<object>();
+			while (flat.MoveNext())
+			{
+				steps.Add(flat.Current);
+			}
+			Assert.Equal(new object[] { 1, 2, 3 }, steps);
 
 			// The theme is loaded this way: the prefab's component comes back before the call returns.
 			Host.RegisterResource("UtilTests/prefab", () => Host.MakeAsset(() => new GameObject("prefab", typeof(BoxCollider))));
@@ -281,6 +301,42 @@ namespace Cribbage.Tests
 			LocalNotificationManager.ScheduleLocalNotification(scheduled[0]);
 			LocalNotificationManager.CancelAllLocalNotifications();
 			Assert.Empty(LocalNotificationManager.ScheduledLocalNotifications);
+		}
+
+		[Fact]
+		public void ReachabilityCheckAnswersUnreachableForThePlaceholderHost()
+		{
+			AttachAragog();
+			List<bool> answers = new List<bool>();
+			ReachabilityChecker.Instance.CheckNow(answers.Add);
+			Assert.True(Host.RunUntil(() => answers.Count > 0, 20));
+			Assert.Equal(new[] { false }, answers);
+			Assert.False(ReachabilityChecker.Instance.IsReachable.Value);
+			Assert.False(ReachabilityChecker.Instance.HeadersMangled.Value);
+		}
+
+		[Fact]
+		public void GameplayConstantsAreKeptInSaveSlots()
+		{
+			DefaultGameplayConfigurationConstants constants = GameplayConfigurationConstantsManager.Initialize<DefaultGameplayConfigurationConstants>(-1);
+			constants.UseLocalTime = true;
+			constants.DesignConsoleValueOverrides["Coins"] = 5;
+			Assert.True(GameplayConfigurationConstantsManager.SaveFile(1));
+			Assert.True(GameplayConfigurationConstantsManager.GetSaveFileExists(1));
+
+			PlayerPrefs.SetInt(GameplayConfigurationConstantsManager.EnabledSaveSlotKey, 1);
+			DefaultGameplayConfigurationConstants loaded = GameplayConfigurationConstantsManager.Initialize<DefaultGameplayConfigurationConstants>(
+				PlayerPrefs.GetInt(GameplayConfigurationConstantsManager.EnabledSaveSlotKey, -1));
+			Assert.NotSame(constants, loaded);
+			Assert.True(loaded.UseLocalTime && GameTime.UsingDeviceTime);
+			Assert.Equal(5, loaded.DesignConsoleValueOverrides["Coins"]);
+
+			GameplayConfigurationConstantsManager.ResetToDefaults();
+			Assert.False(GameTime.UsingDeviceTime);
+			Assert.Null(GameplayConfigurationConstantsManager.LoadFile(1));
+			Assert.False(GameTime.UsingDeviceTime);
+			Assert.True(GameplayConfigurationConstantsManager.DeleteFile(1));
+			Assert.NotNull(GameplayConfigurationConstantsManager.LoadFile(1));
 		}
 
 		[Fact]
