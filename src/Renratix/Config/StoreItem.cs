@@ -5,6 +5,7 @@ using Renratix;
 using Renratix.Analytics;
 using Renratix.Saving;
 using Renratix.Util;
+using Renratix.Store;
 using UnityEngine;
 
 namespace Renratix.Config

@@ -29,7 +29,7 @@ namespace Renratix.Saving {
 			NotRequired, // For example mid-game (in progress) saving without forcing
 		}
 		public abstract SaveResult SaveData(
-			bool synchronize,
+			bool synchronize = true,
 			bool force = false,
 			bool wait = false,
 			Action<SyncResult> syncListener = null);

@@ -18,7 +18,7 @@ namespace Renratix.Saving
         {
             // The time is rounded to what the plist format can store, so that a value read back
             // compares equal to the one saved.
-            ExpirationDates[id] = expiration.NearestPListDateTime();
+            ExpirationDates[id] = PropertyList.NearestPListDateTime(expiration);
 
             if (game != null && ConfigurationFile.Instance != null)
             {

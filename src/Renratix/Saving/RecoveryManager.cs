@@ -109,7 +109,7 @@ namespace Renratix.Saving {
                                 null,
                                 true
                             );
-                        } else if(error1.Code != ErrorCode.None) {
+                        } else if(error1.Code != ErrorCode.NoError) {
                             SavedMessageDisplayer.DisplayAlert(
                                 "The data returned by the server is corrupt. (" + (int)error1.Code + ") Please try again or contact support for more assistance.",
                                 "Decoding Error",
