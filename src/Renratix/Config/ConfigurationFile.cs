@@ -81,10 +81,10 @@ namespace Renratix.Config
 			{
 				LoadValuesDict(RawValues);
 			}
-			// InAppPurchases is never assigned here, which is why Unload null-checks it and
-			// nothing else.
+			// InAppPurchases is loaded before Store, whose IAP-backed items look their products up.
 			Inventory = LoadInventory(root);
 			Expirables = LoadExpirables(root);
+			InAppPurchases = LoadInAppPurchases(root);
 			Store = LoadStore(root);
 			UniversalCodes = LoadUniversalCodes(root);
 		}

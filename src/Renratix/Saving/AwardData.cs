@@ -235,10 +235,15 @@ namespace Renratix.Saving
             {
                 if (Entries[i].Key == entry.Key)
                 {
-                    // Combine may return null, for example between fund entries with different
-                    // rates. The slot then ends up holding null.
-                    Entries[i] = Entries[i].Combine(entry);
-                    return;
+                    // Combine returns null for entries that must stay apart (real prizes); the
+                    // new entry is then added on its own.
+                    AwardEntry combined = Entries[i].Combine(entry);
+                    if (combined != null)
+                    {
+                        Entries[i] = combined;
+                        return;
+                    }
+                    break;
                 }
             }
 

@@ -92,11 +92,10 @@ namespace Renratix.Saving
 				}
 			};
 
-            // With no existing "tf" list, the key holds a single dictionary instead of a list. A
-            // second fund added to the same dict would then replace it rather than being appended.
+            // With no existing "tf" list, a new list is started so later funds are appended to it.
             if (list == null)
             {
-                dict["tf"] = fundDict;
+                dict["tf"] = new List<object> { fundDict };
             }
             else
             {

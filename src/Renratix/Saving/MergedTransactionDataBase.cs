@@ -200,11 +200,10 @@ namespace Renratix.Saving {
             foreach (var pair in txData.GetInventoryEntries()) {
                 // Cached balances are updated in place instead of cleared, keeping them correct
                 // without a full re-sum.
+                // A balance not cached yet stays uncached, so it is summed over all transactions
+                // when next asked for.
                 if (KnownBalances.ContainsKey(pair.Key)) {
                     KnownBalances[pair.Key] += pair.Value;
-                }
-                else {
-                    KnownBalances[pair.Key] = pair.Value;
                 }
             }
 
@@ -241,9 +240,6 @@ namespace Renratix.Saving {
             if (v > 0) {
                 if (KnownBalances.ContainsKey(key)) {
                     KnownBalances[key] += v;
-                }
-                else {
-                    KnownBalances[key] = v;
                 }
             }
 
