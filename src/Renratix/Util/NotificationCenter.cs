@@ -87,20 +87,5 @@ namespace Renratix.Util
 				}
 			}
 		}
-
-		/// <summary>
-		/// Posts at once on the Unity main thread; from another thread the post is queued to it.
-		/// </summary>
-		public void PostNotificationOnMainThread(string name, object sender, Dictionary<string, object> userInfo = null)
-		{
-			if (ThreadingUtil.Instance.IsMainThread)
-			{
-				PostNotification(name, sender, userInfo);
-			}
-			else
-			{
-				ThreadingUtil.Instance.RunOnUnityMainThread(() => PostNotification(name, sender, userInfo), 0f);
-			}
-		}
 	}
 }
