@@ -1,0 +1,12 @@
+namespace Renratix.Config
+{
+	/// <summary>
+	/// How a deferred purchase ended.
+	/// </summary>
+	public enum DeferredPurchaseResultState
+	{
+		Success,
+		Failure,
+		Cancel,
+	}
+}
