@@ -192,6 +192,27 @@ namespace Cribbage.Tests
 		}
 
 		[Fact]
+		public void RecoveryDataMergesIntoTheSaveUnlessItBelongsToAnotherUser()
+		{
+			Manager manager = Start();
+			SaveGame game = manager.CurrentSaveGame;
+			game.Identity.ID = "player-7";
+			SaveGame old = new SaveGame();
+			old.Transactions.AddTransaction(Purchase(old, "order-1", 100, "gem", 1));
+			var meta = new Metadata(manager.CurrentAppVersion, manager.MinAppVersion);
+
+			Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(manager.SaveDataToString(old, meta), false).Code);
+			Assert.Equal(100, game.Currency.GetCurrency(CurrencyType.None).Balance);
+			Assert.Equal(1, LoadAgain().Transactions.Count);
+
+			old.Identity.ID = "player-8";
+			old.Identity.IdentityName = "Sam";
+			Error error = manager.LoadRecoveryData(manager.SaveDataToString(old, meta), false);
+			Assert.Equal(ErrorCode.InvalidUser, error.Code);
+			Assert.Equal("Sam", error.UserInfo[Error.RequiredUserKey]);
+		}
+
+		[Fact]
 		public void SaveOfNewerAppIsRefusedAsIncompatible()
 		{
 			Manager manager = Start();
