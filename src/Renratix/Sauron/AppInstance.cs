@@ -194,10 +194,10 @@ namespace Renratix.Sauron {
             return null;
         }
 
-         public long Check(Object checkInfo) {
+         public long Check(object checkInfo) {
             long result = 
                 (Version != 0 ? Version / 2 : 0 ) + 
-                (DeviceType != null ? DeviceType.GetHashCode() : 0 ) +
+                (DeviceType != null ? BitConverter.ToInt32(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(DeviceType)), 0) : 0 ) +
                 (OsVersion != 0 ? OsVersion % 17: 0 ) +
                 (ScreenWidth != 0 ? ScreenWidth / 7: 0 ) + 
                 (ScreenHeight != 0 ? ScreenHeight / 5: 0 ) +

@@ -13,6 +13,7 @@ namespace Renratix.Sauron
 	public class RequestParameters
 	{
 		private const string savedInfoFile = "RequestParameters.csd";
+		public const string UseTestServerKey = Sauron.TestHostKey;
 		
 		private const int dataVersion1 = 1;
 		

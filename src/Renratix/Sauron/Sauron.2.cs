@@ -225,7 +225,7 @@ namespace Renratix.Sauron {
 			SaveUtil.WriteAllBytes(GetCacheConfigFilePath(), data);
 		}
 
-		public Dictionary<string, object> GetConfig(bool mustUseNonCached) {
+		public Dictionary<string, object> GetConfig(bool mustUseNonCached = false) {
 			lock (configLock) {
 				// Once a live config exists the cache is never read; mustUseNonCached returns null
 				// before the first download.

@@ -85,7 +85,7 @@ namespace Renratix.Sauron.TeamPlay
         {
             // A time requirement one hour in the past means a cached player updated within the
             // last hour is returned without a fetch.
-            GetBySocialNetworkID(SocialNetwork.GooglePlus, gameServicesID, Util.TimeUtil.BestGuessCurrentDateTime.AddHours(-1), default(PlayerFetchContext), callback);
+            GetBySocialNetworkID(SocialNetwork.GooglePlus, gameServicesID, Renratix.Util.TimeUtil.BestGuessCurrentDateTime.AddHours(-1), default(PlayerFetchContext), callback);
         }
     }
 }

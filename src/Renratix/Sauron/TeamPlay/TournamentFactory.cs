@@ -22,7 +22,7 @@ namespace Renratix.Sauron.TeamPlay
         {
             // Asks with the current date as the comparison time, then picks out the tournament
             // with the matching ID from the reply.
-            Session.GetTournaments(0, objectID, Util.TimeUtil.CurrentDate, string.Empty,
+            Session.GetTournaments(0, objectID, Renratix.Util.TimeUtil.CurrentDate, string.Empty,
                 delegate(Response<TournamentSchedule, Tournament[]> response, TournamentSchedule tournamentSchedule, Tournament[] tournaments)
                 {
                     if (callback != null)

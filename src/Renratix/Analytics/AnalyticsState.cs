@@ -1,0 +1,10 @@
+namespace Renratix.Analytics
+{
+    public enum AnalyticsState
+    {
+        Uninitialized,
+        AwaitingDataFromServer,
+        Running,
+        Stopped
+    }
+}

@@ -1,0 +1,3 @@
+namespace Renratix.Networking {
+	// No type of this namespace is used; files import it.
+}

@@ -1,0 +1,9 @@
+namespace Renratix.Sauron.TeamPlay
+{
+	public enum LocalPlayerRegistrationState
+	{
+		Unknown,
+		NewPlayer,
+		ExistingPlayer
+	}
+}

@@ -1,0 +1,12 @@
+namespace Renratix.Sauron.TeamPlay
+{
+	/// <summary>
+	/// A social network a player links, sent as a byte; 0 ends a list.
+	/// </summary>
+	public enum SocialNetwork
+	{
+		Facebook = 1,
+		GooglePlus = 2,
+		GameCenter = 3
+	}
+}

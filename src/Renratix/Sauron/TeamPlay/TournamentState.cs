@@ -1,0 +1,10 @@
+namespace Renratix.Sauron.TeamPlay
+{
+	public enum TournamentState
+	{
+		NotStarted,
+		Active,
+		Completing,
+		Completed
+	}
+}
