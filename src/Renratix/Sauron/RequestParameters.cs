@@ -13,7 +13,6 @@ namespace Renratix.Sauron
 	public class RequestParameters
 	{
 		private const string savedInfoFile = "RequestParameters.csd";
-		public const string UseTestServerKey = Sauron.TestHostKey;
 		
 		private const int dataVersion1 = 1;
 		
