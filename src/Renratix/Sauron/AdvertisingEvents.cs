@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using Renratix.Util;
 
 namespace Renratix.Sauron {
 	/// <summary>

@@ -194,7 +194,7 @@ namespace Renratix.Sauron {
             return null;
         }
 
-         public long Check(object checkInfo) {
+         public long Check(object checkInfo = null) {
             long result = 
                 (Version != 0 ? Version / 2 : 0 ) + 
                 (DeviceType != null ? BitConverter.ToInt32(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(DeviceType)), 0) : 0 ) +

@@ -79,7 +79,7 @@ namespace Renratix.Sauron {
 		private void SessionControlFinished(Notification note) {
 			// A missing result is read as a silent unregister success, so any other response also
 			// clears the unregister flag.
-			string result = note.UserInfo.Get(Sauron.SNSResultKey, null);
+			string result = note.UserInfo.Get(Sauron.SNSResultKey, (string)null);
 			if(!string.IsNullOrEmpty(result)) {
 				if (result.Equals("success")) {
 					needsToRegisterFromSessionController = false;
