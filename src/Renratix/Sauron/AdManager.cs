@@ -63,10 +63,8 @@ namespace Renratix.Sauron {
 
 			zerothInterstitialDisplayedTime = Time.unscaledTime;
 
-			// Resume is reported as paused = true and pause as paused = false; ad points receive
-			// these inverted values as passed.
-			Aragog.Instance.OnResume += () => HandleOnApplicationPauseEvent(true);
-			Aragog.Instance.OnPause += () => HandleOnApplicationPauseEvent(false);
+			Aragog.Instance.OnResume += () => HandleOnApplicationPauseEvent(false);
+			Aragog.Instance.OnPause += () => HandleOnApplicationPauseEvent(true);
 
 			NotificationCenter.DefaultCenter.AddObserver(AppConfigRefreshed, "ConfigurationLoadedNotification");
 

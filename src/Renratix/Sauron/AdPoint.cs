@@ -508,7 +508,7 @@ namespace Renratix.Sauron {
 				var settings = adPointInfo.Get("settings", (Dictionary<string, object>)null);
 				object time;
 				if (settings != null && settings != null && settings.TryGetValue("refreshInterval", out time)) {
-					interval = (float)time;
+					interval = Convert.ToSingle(time);
 				}
 			} else {
 				this.refreshInterval = 60;

@@ -251,20 +251,6 @@ namespace Renratix.Sauron.TeamPlay
                     else
                         newest.Next = entry;
                     newest = entry;
-                    if (entry == newest)
-                    {
-                        newest = entry.Previous;
-                    }
-                    if (entry.Next != null)
-                    {
-                        entry.Next.Previous = entry.Previous;
-                    }
-                    if (entry.Previous != null)
-                    {
-                        entry.Previous.Next = entry.Next;
-                    }
-                    entry.Next = null;
-                    entry.Previous = null;
 
                     nonretainedItems++;
                     ShrinkToCapacity();

@@ -1,6 +1,0 @@
-namespace Renratix.Sauron.TeamPlay
-{
-	public interface IClanFactory : ITeamPlayObjectFactory<ulong, Clan, object>
-	{
-	}
-}
