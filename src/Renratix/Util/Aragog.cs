@@ -14,7 +14,7 @@ namespace Renratix.Util {
         private static readonly Aragog instance = new Aragog();
 
         public static Aragog Instance {
-            get { if (instance.behaviour == null) instance.InitializeAragogBehaviour(); return instance; }
+            get { return instance; }
         }
         AragogBehaviour behaviour;
 

@@ -1,0 +1,6 @@
+namespace Renratix.Sauron.TeamPlay
+{
+	public interface IClanFactory : ITeamPlayObjectFactory<ulong, Clan, object>
+	{
+	}
+}
