@@ -304,23 +304,29 @@ namespace Cribbage.Tests
 		}
 
 		[Fact]
-		public void InboxActionsOpenUrlOpenStoreAndPurchaseUnpaid()
+		public void InboxMessageActionsOpenUrlOpenStoreAndPurchaseUnpaid()
 		{
 			BootAndConnect();
+			Assert.True(Host.RunUntil(() => InboxManager.Instance.GetAvailableMessages().Count > 0, 5f));
 			IAP.init("key");
-			Host.Run(0.2f);
 			IAPCompletionEventArgs purchase = null;
 			EventHandler<IAPCompletionEventArgs> completed = (sender, e) => purchase = e;
 			IAP.PurchaseCompleted += completed;
 			try
 			{
-				Assert.True(AdvertisingEvents.Instance.ActivateAdvertisingAction(this, "OpenURL:https://example.com/news"));
-				Assert.True(AdvertisingEvents.Instance.ActivateAdvertisingAction(this, "OpenStore:com.example.other"));
-				Assert.True(AdvertisingEvents.Instance.ActivateAdvertisingAction(this, "Purchase:aces_cribbage_remove_ads"));
-				Assert.True(Host.RunUntil(() => purchase != null, 2f));
-				Assert.False(purchase.Success);
+				foreach (string action in new[] { "OpenURL:https://example.com/news", "OpenStore:com.example.other", "Purchase:aces_cribbage_remove_ads" })
+				{
+					InboxDisplayer inbox = OpenInbox();
+					Host.Run(0.2f);
+					inbox.GetComponentInChildren<InboxMessageDisplayer>().PerformCustomAction(action);
+					Host.Run(0.2f);
+					// A handled action closes the inbox.
+					Assert.True(inbox == null);
+				}
 				Assert.True(Saw("OpenURL: https://example.com/news"));
 				Assert.True(Saw("OpenURL: market://details?id=com.example.other"));
+				Assert.True(Host.RunUntil(() => purchase != null, 2f));
+				Assert.False(purchase.Success);
 			}
 			finally
 			{
