@@ -8,8 +8,6 @@ namespace Renratix.Sauron.TeamPlay
 	public interface ITeamPlayObjectFactory<TID, TValue, TFetchHint>
 		where TValue : SessionObject
 	{
-		TeamPlaySession Session { get; }
-
 		TValue GetCached(TID objectID);
 
 		void Get(TID objectID, DateTime timeRequirement, TFetchHint fetchHint, TeamPlayCallback<TValue> callback);

@@ -5,8 +5,6 @@ namespace Renratix.Sauron.TeamPlay
 	/// </summary>
 	public enum SocialNetwork
 	{
-		Facebook = 1,
-		GooglePlus = 2,
-		GameCenter = 3
+		GooglePlus = 1
 	}
 }
