@@ -96,13 +96,14 @@ namespace Cribbage.Tests
 		// reachability check (whose coroutines the reset stopped half way).
 		static void NewProcess()
 		{
-			Aragog aragog = Aragog.Instance;
 			if (GameObject.Find("Aragog") == null)
 			{
 				new GameObject("Aragog").AddComponent(typeof(Aragog).GetNestedType("AragogBehaviour", BindingFlags.NonPublic));
 			}
 			typeof(ApplicationUtils).GetField("persistentDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			typeof(ReachabilityChecker).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			Aragog.Instance.OnPause -= InboxManager.Instance.SaveContentList;
+			Aragog.Instance.OnResume -= InboxManager.Instance.CheckForMailNow;
 			typeof(InboxManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(typeof(InboxManager), true));
 		}
 
