@@ -407,7 +407,7 @@ namespace Cribbage.Tests
 		[Fact]
 		public void TeamPlayRegistersJoinsSubmitsAScoreAndRanksIt()
 		{
-			Host.Reset(folder);
+			BootAndConnect();
 			TeamPlaySession session = new TeamPlaySession("cribbage");
 			LocalPlayer me = session.LocalPlayer;
 			me.Name = "Ann";
