@@ -35,4 +35,5 @@ public class BuildInfo
   public const string BuildName = "google";
   public const bool Beta = false;
   public const string BuildComputer = "Build iMac";
+  public static readonly string Builder = BuildComputer;
 }

@@ -14,6 +14,11 @@ namespace Renratix.Sauron
 	{
 		private const string savedInfoFile = "RequestParameters.csd";
 		
+		/// <summary>
+		/// The PlayerPrefs key that makes requests go to the test host; the same key Sauron.HostName reads.
+		/// </summary>
+		public const string UseTestServerKey = Sauron.TestHostKey;
+		
 		private const int dataVersion1 = 1;
 		
 		static RequestParameters()

@@ -215,7 +215,7 @@ namespace Renratix.Util.DesignConsole
             TMainData mainData;
             Renratix.Saving.Error error = SaveManagerInstance.LoadMainRecord(mainRecordValue, out mainData);
             // On error, the previously loaded game and main data are left unchanged.
-            if (error.Code == ErrorCode.NONE)
+            if (error.Code == ErrorCode.NoError)
             {
                 LoadedMainData = mainData;
                 LoadedGame = CreateSaveGame( mainData );
@@ -262,7 +262,7 @@ namespace Renratix.Util.DesignConsole
             // Serializes the edited LoadedGame rather than LoadedMainData, so console edits are
             // what gets loaded.
             Renratix.Saving.Error error = SaveManagerInstance.LoadRecoveryData(mainRecordValue, true);
-            if (error.Code != ErrorCode.NONE)
+            if (error.Code != ErrorCode.NoError)
             {
                 UnityEngine.Debug.LogError("Error loading data into game: " + error.Code);
             }
@@ -333,7 +333,7 @@ namespace Renratix.Util.DesignConsole
 			string str = LoadedGameDataToString();
 			byte[] buffer = System.Text.Encoding.UTF8.GetBytes(str);
 			GameDataTransfer.Instance.TransferToServer(buffer, true, true, true, delegate(GameDataTransfer.Error obj) {
-				if(obj.ErrorType == GameDataTransfer.ErrorType.None) {
+				if(obj.ErrorType == GameDataTransfer.Error.Type.NoError) {
 					// uploadStatus is captured, so the pushed screen updates when the transfer
 					// callback runs.
 					uploadStatus.Text = "Upload Completed.";
