@@ -86,5 +86,31 @@ namespace UnityEngine
 		public static void EndScrollView()
 		{
 		}
+
+		// Added for the design console. A slider takes the host's typed number (Host.TypeGuiText) as the next
+		// text field would, clamped to its range.
+		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
+		{
+			float typed;
+			if (float.TryParse(GUI.Field(value.ToString(), -1), out typed))
+				return Mathf.Clamp(typed, Mathf.Min(leftValue, rightValue), Mathf.Max(leftValue, rightValue));
+			return value;
+		}
+
+		// Pressing an option's label selects it.
+		public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options)
+		{
+			for (int i = 0; i < texts.Length; i++)
+			{
+				if (GUI.Pressed(texts[i]))
+					selected = i;
+			}
+			return selected;
+		}
+
+		public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+			return GUI.Field(text, -1);
+		}
 	}
 }

@@ -9,6 +9,8 @@ namespace UnityEngine
 		public RectOffset padding = new RectOffset();
 		public TextAnchor alignment;
 		public GUIStyleState normal = new GUIStyleState();
+		public bool richText;
+		public bool wordWrap;
 
 		public GUIStyle()
 		{

@@ -13,7 +13,7 @@ namespace Renratix.Util.DesignConsole
 	{
 		private const int WindowID = 500;
 
-		private static Func<DesignConsoleScreen> createMainScreen = () => new DesignConsoleMainScreen();
+		private static Func<DesignConsoleScreen> createMainScreen = () => new DesignConsoleScreen();
 
 		private List<DesignConsoleScreen> screens = new List<DesignConsoleScreen>();
 		private List<Action> pendingChanges = new List<Action>();

@@ -217,9 +217,9 @@ namespace Renratix.Util.DesignConsole
 		
 		public void AddEnumSelectionGrid<T>(string labelOrNull, T selected, Action<T> changed, int width = -1)
 		{
-			// This assumes the enum values are exactly 0 to N-1 in declaration order, because the
-			// grid index is cast straight to T.
-			controls.Add(new DesignConsoleSelectionGridControl(labelOrNull, (int)(object)selected, Enum.GetNames(typeof(T)), delegate(int i) { changed((T)(object)i); }, width));
+			// The grid index is the value's place among the enum's values, which need not be 0 to N-1.
+			Array values = Enum.GetValues(typeof(T));
+			controls.Add(new DesignConsoleSelectionGridControl(labelOrNull, Array.IndexOf(values, selected), Enum.GetNames(typeof(T)), delegate(int i) { changed((T)values.GetValue(i)); }, width));
 		}
 		
 		public void AddEnumSelectionGrid<T>(string labelOrNull, T? selected, Action<T> changed, Action changedToNull, int width = -1) where T : struct
