@@ -98,16 +98,14 @@ public static class AnalyticsEvents
   // PRIVATE
   static void DoLog(string eventName, Dictionary<string, object> parameters = null)
   {
-    // One parameters object serves both targets, and its fields are overwritten for Google after
-    // the first log.
     var unityFacebook = new EventParameters(AnalyticsTarget.UnityFacebook, eventName);
     unityFacebook.Parameters = parameters;
     AnalyticsManager.LogEvent(unityFacebook);
 
     // Google always gets the fixed event name "Uncategorized", and the real event name goes in the
-    // action.
-    unityFacebook.Target = AnalyticsTarget.Google;
-    unityFacebook.EventName = "Uncategorized";
+    // action. It gets its own parameters object, since a queued event is kept by reference.
+    unityFacebook = new EventParameters(AnalyticsTarget.Google, "Uncategorized");
+    unityFacebook.Parameters = parameters;
     unityFacebook.Action = eventName;
 
     if (parameters != null) {

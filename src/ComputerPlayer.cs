@@ -28,10 +28,12 @@ public class ComputerPlayer : Player {
         playerIndex = RandomPlayerForIntelligence(intelligence);
     }
 
+    Intelligence intelligence;
     public Intelligence Intelligence
     {
-        get;
-        set;
+        get { return intelligence; }
+        // A new level also rebuilds the play decider, so play and discard use the same level.
+        set { intelligence = value; playDecider = new PlayDecider(value); }
     }
 
     [System.Runtime.Serialization.OnDeserialized]

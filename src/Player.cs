@@ -85,9 +85,10 @@ public abstract class Player
 
     public void CutDeckToDetermineStartCard()
     {
-        // The score is saved before each cut, so PreviousScore holds the score at the start of
-        // that hand.
-        this.PreviousScore = this.score;
+        // Every player's score is saved before each cut, so PreviousScore holds the score at the
+        // start of that hand.
+        foreach (Player player in this.Game.players)
+            player.PreviousScore = player.score;
         this.DoCutDeckToDetermineStartCard();
     }
 

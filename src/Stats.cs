@@ -6,9 +6,9 @@ public class Stats {
     private const string Hand20PointsAchievementId = "YOUR_ACHIEVEMENT_ID_20PT_HAND";
     private const string Hand27PointsAchievementId = "YOUR_ACHIEVEMENT_ID_27PT_HAND";
     private const string FortyPointsInAHandAchievementId = "YOUR_ACHIEVEMENT_ID_40PTS_IN_A_HAND";
-    private const string TotalWinsLeaderboardId = "YOUR_LEADERBOARD_ID_TOTAL_WINS";
-    private const string SkunksLeaderboardId = "YOUR_LEADERBOARD_ID_SKUNKS";
-    private const string DoubleSkunksLeaderboardId = "YOUR_LEADERBOARD_ID_DOUBLE_SKUNKS";
+    private const string TotalWinsLeaderboardId = LeaderboardsManager.Wins;
+    private const string SkunksLeaderboardId = LeaderboardsManager.Skunks;
+    private const string DoubleSkunksLeaderboardId = LeaderboardsManager.DoubleSkunks;
     private const string TotalGameWinsAchievementId = "YOUR_ACHIEVEMENT_ID_TOTAL_GAME_WINS";
     private const string TotalWins50AchievementId = "YOUR_ACHIEVEMENT_ID_TOTAL_WINS_50";
     private const string TotalWins262AchievementId = "YOUR_ACHIEVEMENT_ID_TOTAL_WINS_262";
