@@ -35,8 +35,4 @@ public class BuildInfo
   public const string BuildName = "google";
   public const bool Beta = false;
   public const string BuildComputer = "Build iMac";
-  /// <summary>
-  /// Who made the build; not recorded, so null.
-  /// </summary>
-  public static readonly string Builder = null;
 }
