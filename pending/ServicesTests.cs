@@ -374,5 +374,74 @@ namespace Cribbage.Tests
 				CheatCodes.CheatsEnabled = false;
 			}
 		}
+		[Theory]
+		[InlineData("RESETGAME", true, false)]        // commands match in any case
+		[InlineData("timePlayed:abc", true, true)]    // a known variable with a bad number does nothing
+		[InlineData("timePlayed", false, true)]       // a variable command needs a value
+		[InlineData("unknown=5", false, true)]
+		[InlineData("=5", false, true)]
+		public void CheatCommandsAreParsedByNameAndValue(string cheat, bool known, bool gameKept)
+		{
+			new GameObject("Init").AddComponent<CheatCodes>().SendMessage("DoInitialization");
+			PersistentData.SaveGame(new CribbageGame(null));
+			double seconds = Stats.Instance.SecondsPlayed;
+			Assert.Equal(known, CheatCodes.DoCheat(cheat));
+			Assert.Equal(gameKept, PersistentData.HasSaveGame());
+			Assert.Equal(seconds, Stats.Instance.SecondsPlayed);
+		}
+
+		[Fact]
+		public void FiveWinsWithinADayUnlockTheStreakAndALossBreaksIt()
+		{
+			GameServices.StartupAuthentication();
+			var stats = new Stats();
+			var human = new HumanPlayer(new CribbageGame(null));
+			DateTime now = DateTime.UtcNow;
+			const string streak = "YOUR_ACHIEVEMENT_ID_WIN_5_WITHIN_24_HOURS";
+			for (int i = 0; i < 4; i++)
+				stats.RecordStatsForGameOver(human, 121, 100, CribbageGame.WinState.NormalWin, now.AddHours(-30 + i), 8, true);
+			stats.RecordStatsForGameOver(null, 100, 121, CribbageGame.WinState.NormalLoss, now.AddHours(-5), 8, true);
+			for (int i = 0; i < 4; i++)
+				stats.RecordStatsForGameOver(human, 121, 100, CribbageGame.WinState.NormalWin, now.AddHours(-4 + i), 8, true);
+			Assert.False(Host.AchievementProgress.ContainsKey(streak));
+			stats.RecordStatsForGameOver(human, 121, 100, CribbageGame.WinState.NormalWin, now.AddMinutes(-10), 8, true);
+			Assert.Equal(100.0, Host.AchievementProgress[streak]);
+			Assert.Equal(1, stats.TotalLosses);
+		}
+
+		[Theory]
+		[InlineData(3, 10, 30.0)]
+		[InlineData(12, 10, 100.0)]   // capped at the maximum
+		[InlineData(-1, 10, 0.0)]
+		[InlineData(1, 0, 100.0)]     // a maximum below one counts as one step
+		public void AchievementProgressIsAPercentageOfTheSteps(int steps, int maxSteps, double percent)
+		{
+			Social.localUser.Authenticate(null);
+			AchievementsManager.SetAchievementProgress("progress", steps, maxSteps);
+			Assert.Equal(percent, Host.AchievementProgress["progress"]);
+		}
+
+		[Theory]
+		[InlineData(1, true)]    // saved before the last step existed: that step counts as seen
+		[InlineData(2, false)]   // older still: the new steps are unseen
+		public void OldTutorialFlagsGrowToTheCurrentSteps(int missing, bool lastSeen)
+		{
+			var stats = new Stats();
+			int count = Enum.GetNames(typeof(TutorialPrefs)).Length;
+			stats.HasSeenTutorial = new bool[count - missing];
+			Assert.True(stats.Validate());
+			Assert.Equal(count, stats.HasSeenTutorial.Length);
+			Assert.Equal(lastSeen, stats.HasSeenTutorial[count - 1]);
+		}
+
+		[Fact]
+		public void UnreadableSavedGameIsNotLoadedAndANewGameCanStart()
+		{
+			File.WriteAllText(Path.Combine(SaveUtil.PersistentDataPath(), "game.csd"), "not a game");
+			Assert.True(PersistentData.HasSaveGame());
+			Assert.False(MakeGameController().LoadGame());
+			gc.NewGame();
+			Assert.NotNull(gc.Game);
+		}
 	}
 }
