@@ -33,7 +33,7 @@ namespace Cribbage.Tests
 			Application.logMessageReceived += OnLog;
 			foreach (string name in new[] { "CribbageGameOver", "PlayerCountsNotification", "CribbageGameStarterCardDetermined",
 				"HumanPlayerChooseCard", "CribbageGameDiscardPhaseWillBegin", "PlayerStartsCountingNotification", "AfterPlayCard",
-				"CribbageGamePhasedLoaded", "PlayerScores", InAppPurchases.AdsNotRemovedNotification, InAppPurchases.AdsRemovedNotification })
+				"CribbageGamePhasedLoaded", "PlayerScores", "ChooseDealerPhasePlayerCutDeck", "CribbageGameCardsDiscarded", InAppPurchases.AdsNotRemovedNotification, InAppPurchases.AdsRemovedNotification })
 			{
 				NotificationCenter.DefaultCenter.AddObserver(Record, name);
 			}
@@ -201,6 +201,8 @@ namespace Cribbage.Tests
 			Assert.Equal(Math.Max(0, (int)counts[0]["MaximumPoints"] - 2), counts[0]["TruePointsScoredKey"]);
 			foreach (var count in counts.Skip(1))
 				Assert.Equal(count["MaximumPoints"], count["TruePointsScoredKey"]);
+			Assert.Contains(Posted("ChooseDealerPhasePlayerCutDeck"), n => n.UserInfo["player"] == gc.Human);
+			Assert.Contains(Posted("CribbageGameCardsDiscarded"), n => n.UserInfo["player"] == gc.Human);
 			Assert.Contains(Posted("HumanPlayerChooseCard"), n => n.Sender == gc.Human);
 			Assert.Equal(121, Math.Max(gc.Human.Score, gc.Computer.Score));
 			// Each player's previous score is the score it had when the starter was cut.
