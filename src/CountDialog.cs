@@ -54,7 +54,7 @@ public class CountDialog : MonoBehaviour
     /// </summary>
     public virtual void SubmitCount() {
         if (!countSubmitted) {
-            if (!countHandler.SubmitCount(currentCount)) {
+            if (!countHandler.SubmitCount(currentCount, false)) {
                 ResetCount();
             }
         }
