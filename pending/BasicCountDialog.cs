@@ -70,9 +70,9 @@ public class BasicCountDialog : CountDialog
 		}
 
 		ResetCount();
-		TextBox ticker = pointTicker.GetComponentInChildren<TextBox>(true);
-		ticker.Text = "0";
 		pointTicker.SetActive(true);
+		TextBox ticker = pointTicker.GetComponentInChildren<TextBox>();
+		ticker.Text = "0";
 		// Queued behind the counting player's turn; a tap skips the ticking.
 		foreach (int part in parts)
 		{

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Renratix.Ui;
 using Renratix.Util;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using Renratix.Util;
+using Renratix.Ui;
 
 /// <summary>
 /// Creates the board and environment from the theme and pushes score changes to its pegs.
