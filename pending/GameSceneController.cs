@@ -30,6 +30,8 @@ public class GameSceneController : MonoBehaviour
 		if (!gameController.LoadGame())
 		{
 			gameController.NewGame();
+			// Nothing else gives the players their pegs: the human takes the first, the computer the other.
+			gameController.SetHumanPegType(0);
 		}
 		actionRunner.enabled = true;
 
