@@ -273,15 +273,13 @@ public class CardLocation : MonoBehaviour
         var move = GetPositionForCard(cardView, index, null);
         var rotation = GetRotationForCard(cardView, index, null);
 
-        // Only focused cards are offset; a selected but unfocused card gets distance 1 yet stays
-        // at its base position here.
-        if (cardView.Focused)
+        if (distance != 0f)
         {
             move += rotation * Vector3.up * distance;
         }
 
         cardView.transform.position = move;
-        ((BoxCollider)cardView.GetComponent<Collider>()).center = cardView.Focused ? Vector3.down * distance : Vector3.zero;
+        ((BoxCollider)cardView.GetComponent<Collider>()).center = distance != 0f ? Vector3.down * distance : Vector3.zero;
     }
 
     /// <summary>
