@@ -27,6 +27,7 @@ public class GrabberController : MonoBehaviour
 	private void Start()
 	{
 		NotificationCenter.DefaultCenter.AddObserver(GameInitialized, GameController.GameInitializedNotification);
+		NotificationCenter.DefaultCenter.AddObserver(PegTypeChanged, Player.PegTypeChangedNotification);
 		NotificationCenter.DefaultCenter.AddObserver(ScoreAnimated, GameAnimations.PlayerScoreAnimationCompleteNotification);
 		NotificationCenter.DefaultCenter.AddObserver(CutCardShown, CutController.CutAnimationFinishedNotification);
 	}
@@ -59,6 +60,12 @@ public class GrabberController : MonoBehaviour
 		GameController gameController = (GameController)note.Sender;
 		playerScores[gameController.Human.PegType].Text = gameController.Human.Score.ToString();
 		playerScores[gameController.Computer.PegType].Text = gameController.Computer.Score.ToString();
+	}
+
+	private void PegTypeChanged(Notification note)
+	{
+		Player player = (Player)note.Sender;
+		playerScores[player.PegType].Text = player.Score.ToString();
 	}
 
 	private void ScoreAnimated(Notification note)
