@@ -92,17 +92,29 @@ public class DiscardPhaseController : MonoBehaviour
 	{
 		CribbageGame game = (CribbageGame)note.Sender;
 		CardLocation crib = game.dealerIndex == 0 ? HumanCribLocation : ComputerCribLocation;
+		CardList cards = (CardList)note.UserInfo[CribbageGame.CardsKey];
 		if (note.UserInfo[CribbageGame.PlayerKey] == (object)GameController.Human)
 		{
 			DiscardButton.SetActive(false);
-			foreach (DiscardController tray in DiscardTrays)
-			{
-				GameController.AddAction(tray.RemoveCardAndGoAway());
-			}
+			// Queued behind the trays' captures: a tray must not go away while it is still closing.
+			GameController.AddAction(() => {
+				foreach (DiscardController tray in DiscardTrays)
+				{
+					GameController.AddAction(tray.RemoveCardAndGoAway());
+				}
+				MoveToCrib(cards, crib);
+			});
 		}
+		else
+		{
+			MoveToCrib(cards, crib);
+		}
+	}
 
+	private void MoveToCrib(CardList cards, CardLocation crib)
+	{
 		CardLocation.BeginAnimationGroup();
-		foreach (Card card in (CardList)note.UserInfo[CribbageGame.CardsKey])
+		foreach (Card card in cards)
 		{
 			CardController.GetCardView(card).Location = crib;
 		}
