@@ -190,6 +190,12 @@ namespace Renratix.Util {
 
             return result;
         }
+        static bool IsMethodCall(string infix, int i) {
+            int j = i + 1;
+            while (j < infix.Length && (char.IsLetterOrDigit(infix[j]) || infix[j] == '_' || infix[j] == '.')) j++;
+            while (j < infix.Length && infix[j] == ' ') j++;
+            return j < infix.Length && infix[j] == '(';
+        }
         static bool ExplicitlyInvalidInfixOp(string op) {
             // The postfix forms are created internally only; written "+++" must not be taken as
             // one operator.
@@ -279,6 +285,19 @@ namespace Renratix.Util {
                             lastParsed == InfixParseTokenType.Function || lastParsed == InfixParseTokenType.Method ||
                             lastParsed == InfixParseTokenType.ParameterSeparator ||
                             lastParsed == InfixParseTokenType.None) {
+                            int next = i + 1;
+                            while (next < len && infix[next] == ' ') next++;
+                            // A sign before "(" or "@f" can't join a token: "-" becomes "-1 *",
+                            // pushed without popping so that it binds to that operand alone.
+                            if (next < len && (infix[next] == '(' || infix[next] == '@')) {
+                                ParameterStart(lastParsed, operators, outStr);
+                                if (current == '-') {
+                                    outStr.Append(" -1 ");
+                                    operators.Push("*");
+                                    lastParsed = InfixParseTokenType.Operator;
+                                }
+                                continue;
+                            }
                             goto default;
                         }
                         goto case '%';
@@ -288,9 +307,9 @@ namespace Renratix.Util {
                     case '#':
                     case '{':
                     case '~':
-                        // "$" starts a method only after an operator, in practice "=>"; otherwise
-                        // it is kept as part of a context-value name.
-                        if (current == '$' && lastParsed != InfixParseTokenType.Operator) {
+                        // "$" starts a method only after an operator, in practice "=>", and when
+                        // "(" follows its name; otherwise it is kept as part of a context-value name.
+                        if (current == '$' && (lastParsed != InfixParseTokenType.Operator || !IsMethodCall(infix, i))) {
                             goto default;
                         }
 
