@@ -26,17 +26,22 @@ namespace Cribbage.Tests
 			Start.Boot.Run();
 			Host.Run(1f);
 			Assert.NotNull(Object.FindObjectOfType<SettingsMenuController>());
-			Start.Program.Command("key escape");
-			Start.Program.Command("wait 1");
-			Start.Program.Command("tap Play");
-			GameController game = Object.FindObjectOfType<GameController>();
 
+			// Stats and the save place stay for the process, so after other tests the menu may offer
+			// Resume (then New Game forfeits it) or open the inbox (the back key closes it).
 			bool counted = false;
 			int next = 1;
+			GameController game = null;
 			for (int step = 0; step < 300; step++)
 			{
 				Start.Program.Command("wait 1");
-				if (TutorialDialog.shown)
+				game = Object.FindObjectOfType<GameController>();
+				if (game == null && Object.FindObjectOfType<Dialog>() == null)
+				{
+					bool menu = Object.FindObjectOfType<SettingsMenuController>() == null && Object.FindObjectOfType<Renratix.Sauron.InboxDisplayer>() == null;
+					Start.Program.Command(!menu ? "key escape" : GameObject.Find("Play") != null ? "tap Play" : "tap NewGame");
+				}
+				else if (TutorialDialog.shown)
 				{
 					Start.Program.Command("tap TutorialMessage");
 				}
@@ -65,7 +70,7 @@ namespace Cribbage.Tests
 					next = next % Count("HumanHand") + 1;
 					Start.Program.Command("drag HumanHand#" + next + " InPlay");
 				}
-				counted |= game.CurrentPhase == GameController.PhaseCount;
+				counted |= game != null && game.CurrentPhase == GameController.PhaseCount;
 			}
 
 			Assert.True(counted, "the hand was counted");
