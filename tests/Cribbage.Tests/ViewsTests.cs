@@ -29,27 +29,22 @@ namespace Cribbage.Tests
 			return go;
 		}
 
-		T Location<T>(string name, Vector3 position) where T : CardLocation
+		T Location<T>(string name) where T : CardLocation
 		{
-			GameObject go = Make(name);
-			go.transform.position = position;
-			T location = go.AddComponent<T>();
+			T location = Make(name).AddComponent<T>();
 			location.GameController = Game;
 			location.CardController = Cards;
 			return location;
 		}
 
-		T Hand<T>(string name, Vector3 position) where T : PlayerHandLocation
+		T Hand<T>(string name) where T : PlayerHandLocation
 		{
-			T hand = Location<T>(name, position);
+			T hand = Location<T>(name);
 			hand.gameObject.AddComponent<SizeBehavior>().LayoutSize = new Vector2(12f, 3f);
 			return hand;
 		}
 
-		static TextBox Text(string name, Transform parent)
-		{
-			return Make(name, parent).AddComponent<TextBox>();
-		}
+		static TextBox Text(string name, Transform parent) { return Make(name, parent).AddComponent<TextBox>(); }
 
 		// A controller with a clip a state (named as the state) that sends its events ('+' between) 0.2 s in.
 		static RuntimeAnimatorController Clips(params string[] stateAndEvent)
@@ -111,33 +106,30 @@ namespace Cribbage.Tests
 			runner.AnimationSkipper.GameController = Game;
 			controllerObject.AddComponent<GameSceneController>().IntroTime = 0.5f;
 
-			GameObject camera = Make("Camera");
-			camera.AddComponent<Camera>();
 			Cards = Make("Cards").AddComponent<CardController>();
 			Cards.GameController = Game;
-			Cards.Camera3D = camera.GetComponent<Camera>();
 
-			HumanHand = Hand<HumanPlayerHandLocation>("HumanHand", new Vector3(0f, -5f));
+			HumanHand = Hand<HumanPlayerHandLocation>("HumanHand");
 			DragCardInputHandler humanInput = HumanHand.gameObject.AddComponent<DragCardInputHandler>();
-			HumanHand.FloatingLayer = Location<CardLocation>("Floating", Vector3.zero);
+			HumanHand.FloatingLayer = Location<CardLocation>("Floating");
 			HumanHand.SortCards = true;
-			PlayerHandLocation ComputerHand = Hand<PlayerHandLocation>("ComputerHand", new Vector3(0f, 5f));
+			PlayerHandLocation ComputerHand = Hand<PlayerHandLocation>("ComputerHand");
 			ComputerHand.FaceDown = true;
 
 			CutController cut = Make("Cut").AddComponent<CutController>();
 			cut.GameController = Game;
 			cut.CardController = Cards;
-			DeckFanLocation fan = Hand<DeckFanLocation>("DeckFan", Vector3.zero);
+			DeckFanLocation fan = Hand<DeckFanLocation>("DeckFan");
 			fan.gameObject.AddComponent<SelectCardInputHandler>();
 			cut.DeckFanLocation = Fan = fan;
-			cut.FanOutOffScreen = Location<SingleCardLocation>("OffScreen", new Vector3(-20f, 0f));
-			cut.CardChosenHumanPosition = Location<SingleCardLocation>("ChosenHuman", new Vector3(0f, -2f));
-			cut.CardChosenComputerPosition = Location<SingleCardLocation>("ChosenComputer", new Vector3(0f, 2f));
-			cut.DealerDeckHuman = Location<DealFromLocation>("DealFromHuman", new Vector3(-6f, -3f));
-			cut.DealerDeckComputer = Location<DealFromLocation>("DealFromComputer", new Vector3(-6f, 3f));
-			cut.CutCardPosition = Location<SingleCardLocation>("CutCard", new Vector3(3f, 0f));
-			cut.CutMoveToPosition = Location<SingleCardLocation>("Starter", new Vector3(6f, 0f));
-			cut.CutCardMovingLocation = Location<SingleCardLocation>("CutMoving", Vector3.zero);
+			cut.FanOutOffScreen = Location<SingleCardLocation>("OffScreen");
+			cut.CardChosenHumanPosition = Location<SingleCardLocation>("ChosenHuman");
+			cut.CardChosenComputerPosition = Location<SingleCardLocation>("ChosenComputer");
+			cut.DealerDeckHuman = Location<DealFromLocation>("DealFromHuman");
+			cut.DealerDeckComputer = Location<DealFromLocation>("DealFromComputer");
+			cut.CutCardPosition = Location<SingleCardLocation>("CutCard");
+			cut.CutMoveToPosition = Location<SingleCardLocation>("Starter");
+			cut.CutCardMovingLocation = Location<SingleCardLocation>("CutMoving");
 			cut.CutTutorial = Text("CutTutorial", Make("CutTutorialPanel").transform);
 
 			Grabber = Make("Grabber").AddComponent<GrabberController>();
@@ -153,14 +145,14 @@ namespace Cribbage.Tests
 				trayObject.AddComponent<Animator>().runtimeAnimatorController = Clips("Open:true", "CardReleaseFinished", "Open:false", "CardCaptureFinished");
 				tray.GameController = Game;
 				tray.ReturnLocation = HumanHand;
-				tray.HeldCardLocation = Location<SingleCardLocation>("Held" + i, new Vector3(-2f + 4f * i, -1f));
+				tray.HeldCardLocation = Location<SingleCardLocation>("Held" + i);
 				tray.HeldCardLocation.transform.parent = trayObject.transform;
 				tray.HeldCardLocation.gameObject.AddComponent<DiscardCardInputHandler>();
 				Trays[i] = tray;
 			}
-			HumanCrib = Location<CribDiscardLocation>("HumanCrib", new Vector3(-5f, -2f));
+			HumanCrib = Location<CribDiscardLocation>("HumanCrib");
 			((CribDiscardLocation)HumanCrib).TransformParent = HumanCrib.transform;
-			ComputerCrib = Location<CribDiscardLocation>("ComputerCrib", new Vector3(-5f, 2f));
+			ComputerCrib = Location<CribDiscardLocation>("ComputerCrib");
 			((CribDiscardLocation)ComputerCrib).TransformParent = ComputerCrib.transform;
 
 			GameObject hint = Make("CribHint");
@@ -209,13 +201,13 @@ namespace Cribbage.Tests
 			Count.miscountPrefab = miscount;
 			Count.HumanCribTray = Tray(true);
 			Count.ComputerCribTray = Tray(false);
-			HumanCountHand = Count.HumanCountHand = Hand<PlayerHandLocation>("HumanCount", new Vector3(0f, -3f));
+			HumanCountHand = Count.HumanCountHand = Hand<PlayerHandLocation>("HumanCount");
 			HumanCountHand.gameObject.AddComponent<SelectCardInputHandler>();
-			Count.ComputerCountHand = Hand<PlayerHandLocation>("ComputerCount", new Vector3(0f, 3f));
-			Count.HumanAutoCountHand = Hand<PlayerHandLocation>("HumanAutoCount", new Vector3(0f, -1f));
-			Count.ComputerAutoCountHand = Hand<PlayerHandLocation>("ComputerAutoCount", new Vector3(0f, 1f));
-			Count.HumanTrash = Location<SingleCardLocation>("HumanTrash", new Vector3(9f, -4f));
-			Count.ComputerTrash = Location<SingleCardLocation>("ComputerTrash", new Vector3(9f, 4f));
+			Count.ComputerCountHand = Hand<PlayerHandLocation>("ComputerCount");
+			Count.HumanAutoCountHand = Hand<PlayerHandLocation>("HumanAutoCount");
+			Count.ComputerAutoCountHand = Hand<PlayerHandLocation>("ComputerAutoCount");
+			Count.HumanTrash = Location<SingleCardLocation>("HumanTrash");
+			Count.ComputerTrash = Location<SingleCardLocation>("ComputerTrash");
 			Count.CalculatorCreationLocation = Count.CalculatorCreationLocationWhenScaledDown = Make("CalculatorAt").transform;
 			Ticker = Make("Ticker");
 			TickerText = Text("ticks", Ticker.transform);
@@ -236,7 +228,7 @@ namespace Cribbage.Tests
 			PlayPhaseController play = Make("Play").AddComponent<PlayPhaseController>();
 			play.GameController = Game;
 			play.CardController = Cards;
-			InPlay = play.InPlay = Location<PlayLocation>("InPlay", new Vector3(0f, 0f));
+			InPlay = play.InPlay = Location<PlayLocation>("InPlay");
 			InPlay.gameObject.AddComponent<SizeBehavior>().LayoutSize = new Vector2(10f, 4f);
 			((PlayLocation)InPlay).cardGlow = Make("Glow");
 			((PlayLocation)InPlay).Controller = Game;
@@ -306,7 +298,7 @@ namespace Cribbage.Tests
 			foreach (NotificationCenter.NotificationHandler handler in TestObservers)
 				NotificationCenter.DefaultCenter.RemoveObserver(handler.Target);
 			TestObservers.Clear();
-			Host.Reset(Path.Combine(Path.GetTempPath(), "cribbage-views-tests"));
+			Host.Reset(Path.Combine(Path.GetTempPath(), "cribbage-views-tests-" + System.Environment.ProcessId));
 		}
 
 		static readonly List<NotificationCenter.NotificationHandler> TestObservers = new List<NotificationCenter.NotificationHandler>();
@@ -330,10 +322,7 @@ namespace Cribbage.Tests
 			return tray;
 		}
 
-		public HumanPlayer Human
-		{
-			get { return Game.Human; }
-		}
+		public HumanPlayer Human { get { return Game.Human; } }
 
 		// A tap on a card through the input handler of the location holding it, as CardController passes a
 		// touch on.
@@ -346,17 +335,9 @@ namespace Cribbage.Tests
 			handler.TouchEnded(Cards, touch);
 		}
 
-		bool asked;
+		public bool Asked;
 
-		void HumanAsked(Notification note)
-		{
-			asked = true;
-		}
-
-		public bool Asked
-		{
-			get { return asked; }
-		}
+		void HumanAsked(Notification note) { Asked = true; }
 
 		// Plays for the human: taps the middle card of the deck fan (to cut when asked), plays its first card
 		// that fits when asked.
@@ -364,9 +345,9 @@ namespace Cribbage.Tests
 		{
 			if (Fan.Cards.Count > 0)
 				Tap(Fan.Cards[Fan.Cards.Count / 2].Card);
-			if (asked && play)
+			if (Asked && play)
 			{
-				asked = false;
+				Asked = false;
 				foreach (Card card in new List<Card>(Human.Hand))
 				{
 					if (Human.UserTriesToPlayCard(card))
@@ -397,10 +378,7 @@ namespace Cribbage.Tests
 			}, seconds, 0.1f);
 		}
 
-		public CardLocation LocationOf(Card card)
-		{
-			return Cards.GetCardView(card).Location;
-		}
+		public CardLocation LocationOf(Card card) { return Cards.GetCardView(card).Location; }
 	}
 
 	[Collection("Engine")]
@@ -716,6 +694,23 @@ namespace Cribbage.Tests
 			Host.PressGuiButton("Yes");
 			Host.Step(0.1f);
 			Assert.True(Host.QuitRequested);
+		}
+
+		[Theory]
+		[InlineData("Facebook", "OpenURL: http://www.facebook.com/GamesStudioPage")]
+		[InlineData("Twitter", "OpenURL: http://www.twitter.com/GamesStudioPage")]
+		[InlineData("MoreGames", "OpenURL: http://www.games-studio.example/web/games/")]
+		[InlineData("Achievements", "Social: achievements UI asked for")]
+		[InlineData("Leaderboards", "Social: leaderboard UI asked for")]
+		public void MenuButtonsOpenTheirPagesAndTheGameServicesScreens(string button, string opened)
+		{
+			MainMenuController menu = NewMenu(false);
+			List<string> log = new List<string>();
+			Application.LogCallback record = (text, stack, type) => log.Add(text);
+			Application.logMessageReceived += record;
+			menu.SendMessage(button, 0);
+			Application.logMessageReceived -= record;
+			Assert.Contains(opened, log);
 		}
 	}
 }
