@@ -1312,6 +1312,12 @@ public class CribbageGame
 				// If there are still cards to be played, begin the next play.
 				if (cardsRemaining + cardsRemainingOpponent > 0)
 				{
+					// Neither player can go on, so the last player to play a card takes the go, unless the play
+					// ended on 31.
+					if (!scoredThirtyOne && !AddScoreToCurrentPlayer(ScoreType.Go, 1))
+					{
+						return true;
+					}
 					game.actionQueue.AddAction(new RunnableAction.DoAction(BeginNewPlay));
 				} 
 				// Else, the last card was played and, if not scored for 31, score the last card.
@@ -1332,24 +1338,7 @@ public class CribbageGame
 			}
 			else // This person is ending another person's play.
 			{
-				// goProcessed is true when this player can still play their first card under 31;
-				// in that case no go point is awarded for it alone.
-				var goProcessed = cardsRemaining > 0 && 
-					!(game.players[currentPlayerIndex].Hand[0].Value + currentPlayCards.GetTotalValue() > 31);
-
-				// If other player still has cards or if this player still has cards and they won't call go/31, award
-				// them a point.
-				if (cardsRemainingOpponent > 0 || (cardsRemaining > 0 && !goProcessed))
-				{
-					if (!AddScoreToCurrentPlayer(ScoreType.Go, 1))
-					{
-						if (!scoredThirtyOne)
-						{
-							return true;
-						}
-					}
-				}
-
+				// The go is paid once this player cannot go on either (above), so a 31 after a go pays 2 alone.
 				// Wait until now to check if the person's play ended the game.
 				game.actionQueue.AddAction(new RunnableAction.DoAction(() =>
 						game.players[currentPlayerIndex].SelectCardToPlay(currentPlayCards)));

@@ -1,6 +1,9 @@
 using System.Linq;
 using Xunit;
 
+// The engine stand-in, Random and the notification center are global: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Cribbage.Tests
 {
 	public class RulesTests
