@@ -276,6 +276,77 @@ namespace Cribbage.Tests
 			Assert.True(mesh.transform.localScale.x >= 0.8f);
 		}
 
+		// Runs the body with only the test's own listeners on IAP's events (the game's InAppPurchases, once
+		// made, listens too and would turn ads off on any success).
+		static void WithOwnIapListeners(System.Action body)
+		{
+			FieldInfo completed = typeof(IAP).GetField("PurchaseCompleted", BindingFlags.NonPublic | BindingFlags.Static);
+			FieldInfo listed = typeof(IAP).GetField("ProductListReceived", BindingFlags.NonPublic | BindingFlags.Static);
+			object others = completed.GetValue(null), otherLists = listed.GetValue(null);
+			completed.SetValue(null, null);
+			listed.SetValue(null, null);
+			try
+			{
+				body();
+			}
+			finally
+			{
+				completed.SetValue(null, others);
+				listed.SetValue(null, otherLists);
+			}
+		}
+
+		[Fact]
+		public void RemoveAdsPurchaseThroughIapEndsUnpaidAndTheProductListArrives()
+		{
+			ResetEngine();
+			WithOwnIapListeners(() =>
+			{
+				List<IAPCompletionEventArgs> results = new List<IAPCompletionEventArgs>();
+				List<IAPProductListReceivedEventArgs> lists = new List<IAPProductListReceivedEventArgs>();
+				IAP.PurchaseCompleted += (sender, e) => results.Add(e);
+				IAP.ProductListReceived += (sender, e) => lists.Add(e);
+				IAP.init("key");
+				IAP.requestProductData(new List<ProductDefinition> { new ProductDefinition("aces_cribbage_remove_ads", ProductType.NonConsumable) });
+				Assert.True(lists[0].Success);
+				Assert.Equal("aces_cribbage_remove_ads", lists[0].Products[0].ProductId);
+
+				IAP.purchaseNonconsumableProduct("aces_cribbage_remove_ads");
+				Assert.False(results[0].Success);
+				Assert.False(results[0].Canceled);
+				Assert.Equal("payment was declined", results[0].Error);
+			});
+		}
+
+		[Fact]
+		public void RestoreReportsWhatTheStoreHoldsAReceiptForUntilItIsConsumed()
+		{
+			ResetEngine();
+			WithOwnIapListeners(() =>
+			{
+				List<IAPCompletionEventArgs> results = new List<IAPCompletionEventArgs>();
+				IAP.PurchaseCompleted += (sender, e) => results.Add(e);
+				IAP.init("key");
+				IAP.requestProductData(new List<ProductDefinition> { new ProductDefinition("aces_cribbage_coins", ProductType.Consumable) });
+				IAP.restoreCompletedTransactions();
+				Assert.Empty(results);
+				Assert.True(IAP.IsUnconsumedPurchasesInitialized);
+
+				Host.MarkProductBought("aces_cribbage_coins");
+				IAP.purchaseConsumableProduct("aces_cribbage_coins");
+				IAP.restoreCompletedTransactions();
+				Assert.Equal(2, results.Count);
+				Assert.True(results[1].Success);
+				Assert.Equal(results[0].Purchase.PurchaseID, results[1].Purchase.PurchaseID);
+				IAPPurchase unconsumed = IAP.UnconsumedPurchases["aces_cribbage_coins"];
+
+				IAP.consumePurchase(unconsumed);
+				Assert.False(IAP.UnconsumedPurchases.ContainsKey("aces_cribbage_coins"));
+				IAP.restoreCompletedTransactions();
+				Assert.Equal(2, results.Count);
+			});
+		}
+
 		[Fact]
 		public void ProductPriceReadsTheSameOnACommaLocale()
 		{
