@@ -28,7 +28,7 @@ namespace Cribbage.Tests
 
 		static void ResetEngine()
 		{
-			Host.Reset(Path.Combine(Path.GetTempPath(), "cribbage-ui-tests"));
+			Host.Reset(Path.Combine(Path.GetTempPath(), "cribbage-ui-tests-" + System.Environment.ProcessId));
 		}
 
 		// The camera (orthographic size 6.4 on the 720x1280 screen: 100 pixels a unit) with its touch
