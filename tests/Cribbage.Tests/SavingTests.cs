@@ -8,6 +8,7 @@ using System.Text;
 using Renratix;
 using Renratix.Config;
 using Renratix.Saving;
+using Renratix.Sauron;
 using Renratix.Util;
 using UnityEngine;
 using Xunit;
@@ -21,11 +22,13 @@ namespace Cribbage.Tests
 		static readonly FieldInfo CurrencyConfigsField = typeof(CurrencyTypeExtensions).GetField("currencyConfigurations", BindingFlags.NonPublic | BindingFlags.Static);
 		readonly object savedStaticConfig = StaticConfigField.GetValue(null);
 
-		// Other tests see the static config as it was.
+		// Other tests see the static config as it was, and no save manager or configuration file.
 		public void Dispose()
 		{
 			StaticConfigField.SetValue(null, savedStaticConfig);
 			((System.Collections.IDictionary)CurrencyConfigsField.GetValue(null)).Clear();
+			Manager.Forget();
+			Config.Forget();
 		}
 
 		// The game-side classes the framework's generic save types expect; the game itself has none.
@@ -65,11 +68,13 @@ namespace Cribbage.Tests
 			protected override MainData CreateMainData(byte[] i, byte[] m, byte[] g, byte[] t) { return new MainData(i, m, g, t); }
 			protected override SaveGame CreateSaveGame(MainData data) { return new SaveGame(data); }
 			protected override SaveGame CreateNewSaveGame() { return new SaveGame(); }
+			public static void Forget() { abstractInstance = null; }
 		}
 
 		public class Config : ConfigurationFile
 		{
 			public Config(Dictionary<string, object> root) : base(root) { }
+			public static void Forget() { if (Instance != null) Instance.Unload(); Instance = null; }
 		}
 
 		// Only tells the readers how long a signature is; checks nothing.
@@ -115,6 +120,11 @@ namespace Cribbage.Tests
 		static Manager Start()
 		{
 			Host.Reset(Path.Combine(Path.GetTempPath(), "cribbage-saving-tests"));
+			return Setup();
+		}
+
+		static Manager Setup()
+		{
 			// The game's static config names no currency symbols; prices need one for CurrencyType.None.
 			var staticConfig = new Dictionary<string, object>(StaticConfigurationFile.StaticConfig ?? new Dictionary<string, object>());
 			staticConfig["Currency"] = D("None", D("ConfigSymbols", "¢", "FormatString", "¢{0}"));
@@ -212,6 +222,81 @@ namespace Cribbage.Tests
 			Assert.Equal("Sam", error.UserInfo[Error.RequiredUserKey]);
 		}
 
+		class Alerts : AlertDisplayer
+		{
+			public readonly List<string> Titles = new List<string>();
+			public override object DisplayAlert(string message, string title, Action dismissed = null, bool showOK = true)
+			{
+				Titles.Add(title);
+				return title;
+			}
+		}
+
+		// The start's part for the server client (as in SauronTests): a new process on the data folder,
+		// the boot object's SauronBehaviour with an empty bundled app config, connected to the server.
+		static void BootAndConnect(string folder)
+		{
+			if (Sauron.Instance != null)
+			{
+				NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
+				NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
+				NotificationCenter.DefaultCenter.RemoveObserver(AdManager.Instance);
+				NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
+				Sauron.TearDownUnitTestingSauron();
+			}
+			Host.Reset(folder);
+			if (GameObject.Find("Aragog") == null)
+				new GameObject("Aragog").AddComponent(typeof(Aragog).GetNestedType("AragogBehaviour", BindingFlags.NonPublic));
+			typeof(ApplicationUtils).GetField("persistentDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			GameplayConfigurationConstants.Initialize();
+			var stream = new MemoryStream();
+			PropertyListWriter.WriteObjectToStream(D("app", D()), stream);
+			byte[] bundled = stream.ToArray();
+			byte[] file = new byte[] { 0, 0, 0, (byte)(bundled.Length >> 8), (byte)bundled.Length }.Concat(bundled).ToArray();
+			GameObject boot = new GameObject("Boot");
+			boot.AddComponent<GoogleAnalyticsV4>();
+			SauronBehaviour sauron = boot.AddComponent<SauronBehaviour>();
+			sauron.AppID = "cribbage";
+			sauron.BuildType = "release";
+			sauron.defaultAndroidAppConfigFile = new TextAsset(file);
+			boot.SendMessage("DoInitialization");
+			Assert.True(Host.RunUntil(() => Sauron.Instance.AppConfigID != 0, 5f));
+		}
+
+		[Fact]
+		public void RecoveryLinkLoadsTheSaveStoredOnTheServer()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "cribbage-saving-" + Guid.NewGuid().ToString("N"));
+			BootAndConnect(folder);
+			Manager manager = Setup();
+			SaveGame old = new SaveGame();
+			old.Transactions.AddTransaction(Purchase(old, "order-1", 100, "gem", 2));
+			string record = manager.SaveDataToString(old, new Metadata(manager.CurrentAppVersion, manager.MinAppVersion));
+			GameDataTransfer.Error? uploaded = null;
+			GameDataTransfer.Instance.TransferToServer(Encoding.UTF8.GetBytes(record), false, false, true, error => uploaded = error);
+			Assert.True(Host.RunUntil(() => uploaded != null, 2f));
+			// The key reaches the player by mail (the recovery link); here it is read off the server's store.
+			string key = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(folder, "makerserver.json"))).RootElement
+				.GetProperty("SaveKeys").GetProperty("user:" + RequestParameters.Instance.UserID).GetString();
+
+			Aragog.Instance.LastHandledURL = "valdarel://recovery?" + key;
+			try
+			{
+				GameObject boot = new GameObject("Recovery");
+				RecoveryManager recovery = boot.AddComponent<RecoveryManager>();
+				Alerts alerts = boot.AddComponent<Alerts>();
+				recovery.MessageDisplayer = alerts;
+				boot.SendMessage("DoInitialization");
+				Assert.True(Host.RunUntil(() => manager.CurrentSaveGame.Transactions.Count == 1, 3f));
+				Assert.Equal(100, manager.CurrentSaveGame.Currency.GetCurrency(CurrencyType.None).Balance);
+				Assert.Equal(new[] { "Data Recovery" }, alerts.Titles);
+			}
+			finally
+			{
+				Aragog.Instance.LastHandledURL = null;
+			}
+		}
+
 		[Fact]
 		public void SaveOfNewerAppIsRefusedAsIncompatible()
 		{
@@ -280,9 +365,12 @@ namespace Cribbage.Tests
 			var results = new List<PromoCodeResult>();
 			game.PromoCodes.HandleCode("FREE100", results.Add);
 			game.PromoCodes.HandleCode("free100", results.Add);
-			// A dated code needs the server's time, which a device without a connection lacks.
+			Assert.Equal(new[] { PromoCodeResult.Success, PromoCodeResult.AlreadyRedeemedLocally }, results);
+
+			// A code past its end date is refused: Expired by the server's time, Unavailable without it.
 			game.PromoCodes.HandleCode("spring", results.Add);
-			Assert.Equal(new[] { PromoCodeResult.Success, PromoCodeResult.AlreadyRedeemedLocally, PromoCodeResult.Unavailable }, results);
+			Assert.Contains(results[2], new[] { PromoCodeResult.Expired, PromoCodeResult.Unavailable });
+			Assert.False(game.Transactions.TransactionExists("spring"));
 
 			// Redeeming saved the unclaimed award; claiming it pays out.
 			Assert.Single(LoadAgain().Transactions.GetUnclaimedTransactions());
