@@ -275,8 +275,10 @@ namespace Cribbage.Tests
 			inbox.AddComponent<SizeBehavior>().Size = new Vector2(400, 0);
 			InboxDisplayer displayer = inbox.AddComponent<InboxDisplayer>();
 			GameObject scroller = new GameObject("Scroller");
+			scroller.transform.parent = inbox.transform;
 			scroller.AddComponent<SizeBehavior>().Size = new Vector2(400, 300);
 			displayer.MainScroller = scroller.AddComponent<ScrollController>();
+			displayer.MainScroller.editorScrollables = new ScrollableGameObject[0];
 			displayer.PushNotifications = new GameObject("Pushes").AddComponent<Renratix.Ui.Button>();
 			displayer.NoActionPrefab = displayer.ActionPrefab = displayer.LoadingActionPrefab = displayer.LoadingNoActionPrefab = message;
 			displayer.DefaultMessageHeight = 100;
