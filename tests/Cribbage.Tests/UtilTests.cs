@@ -162,6 +162,44 @@ namespace Cribbage.Tests
 		}
 
 		[Fact]
+		public void BinaryPropertyListIsReadPlainAndEncryptedGzipped()
+		{
+			Dictionary<string, object> config = new Dictionary<string, object>
+			{
+				{ "name", "Cribbage" },
+				{ "version", 3 },
+				{ "ratio", 0.25 },
+				{ "ads", true },
+				{ "hosts", new List<object> { "a", "b" } },
+				{ "nested", new Dictionary<string, object> { { "key", "value" } } },
+			};
+			MemoryStream plist = new MemoryStream();
+			PropertyListWriter.WriteObjectToStream(config, plist);
+			byte[] bytes = plist.ToArray();
+			Assert.Equal("bplist00", System.Text.Encoding.ASCII.GetString(bytes, 0, 8));
+
+			MemoryStream zipped = new MemoryStream();
+			using (System.IO.Compression.GZipStream zip = new System.IO.Compression.GZipStream(zipped, System.IO.Compression.CompressionMode.Compress, true))
+			{
+				zip.Write(bytes, 0, bytes.Length);
+			}
+			byte[] padded = new byte[(zipped.Length + 15) / 16 * 16];
+			Array.Copy(zipped.ToArray(), padded, zipped.Length);
+			byte[] encrypted = EncryptionUtil.EncryptData(padded, "UtilTests key", System.Security.Cryptography.PaddingMode.None);
+
+			foreach (PropertyList read in new[] { new PropertyList(bytes, null), new PropertyList(encrypted, "UtilTests key") })
+			{
+				Dictionary<string, object> root = (Dictionary<string, object>)read.RootObject;
+				Assert.Equal("Cribbage", root["name"]);
+				Assert.Equal(3L, Convert.ToInt64(root["version"]));
+				Assert.Equal(0.25, Convert.ToDouble(root["ratio"]));
+				Assert.Equal(true, root["ads"]);
+				Assert.Equal(new object[] { "a", "b" }, (IEnumerable<object>)root["hosts"]);
+				Assert.Equal("value", ((IDictionary<string, object>)root["nested"])["key"]);
+			}
+		}
+
+		[Fact]
 		public void NotificationReachesObserversInOrderAndNotAfterRemoval()
 		{
 			NotificationCenter center = NotificationCenter.DefaultCenter;
@@ -274,32 +312,23 @@ namespace Cribbage.Tests
 		}
 
 		[Fact]
-		public void LocalNotificationsAreScheduledAndCancelledOnTheDevice()
+		public void LocalNotificationsAreScheduledOnPauseAndCancelledOnResume()
 		{
+			AttachAragog();
 			LocalNotificationManager.CancelAllLocalNotifications();
-			LocalNotification note = new LocalNotification();
-			note.Title = "Come back";
-			note.Body = "Play now";
-			note.Action = "Play";
-			note.FireDate = DateTime.Now.AddDays(2);
-			LocalNotificationManager.ScheduleLocalNotification(note);
-			Assert.Throws<InvalidOperationException>(() => note.Title = "changed");
-
-			LocalNotification past = new LocalNotification();
-			past.Title = "Old";
-			past.FireDate = DateTime.Now.AddDays(-1);
-			LocalNotificationManager.ScheduleLocalNotification(past);
-
-			LocalNotification[] scheduled = LocalNotificationManager.ScheduledLocalNotifications;
-			Assert.Single(scheduled);
-			Assert.Equal("Come back", scheduled[0].Title);
-			Assert.Equal("Play now", scheduled[0].Body);
-			Assert.True(Math.Abs((scheduled[0].FireDate - note.FireDate).TotalSeconds) < 1);
-
-			LocalNotificationManager.CancelLocalNotification(note);
+			GameObject boot = new GameObject("Boot");
+			boot.AddComponent<CribbageLocalNotifications>();
+			boot.SendMessage("DoInitialization");
+			Host.Pause(false);
 			Assert.Empty(LocalNotificationManager.ScheduledLocalNotifications);
-			LocalNotificationManager.ScheduleLocalNotification(scheduled[0]);
-			LocalNotificationManager.CancelAllLocalNotifications();
+
+			Host.Pause(true);
+			LocalNotification[] scheduled = LocalNotificationManager.ScheduledLocalNotifications;
+			Assert.NotEmpty(scheduled);
+			Assert.All(scheduled, n => Assert.True(n.FireDate > DateTime.Now));
+			Assert.Throws<InvalidOperationException>(() => scheduled[0].Title = "changed");
+
+			Host.Pause(false);
 			Assert.Empty(LocalNotificationManager.ScheduledLocalNotifications);
 		}
 
