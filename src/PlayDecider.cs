@@ -3,6 +3,7 @@ using System.Text;
 using System.Collections.Generic;
 
 using UnityEngine;
+using Face = Card.CardFace;
 
 /// <summary>
 /// Scores each playable card with weighted strategies and keeps the reasons, so the same pass both
@@ -106,9 +107,9 @@ public class PlayDecider
                 // the 2-and-3 one.
                 if (!choiceTracker.HasReason(9))
                 {
-                    if ((handInfo.faceCount[(int)Face.One] > 0) && (handInfo.faceCount[(int)Face.Four] > 0))
+                    if ((handInfo.faceCount[(int)Face.Ace] > 0) && (handInfo.faceCount[(int)Face.Four] > 0))
                     {
-                        choiceTracker.AddWeightForFace((int)Face.One, 2, true, 9);
+                        choiceTracker.AddWeightForFace((int)Face.Ace, 2, true, 9);
                         choiceTracker.AddWeightForFace((int)Face.Four, 2.5f, true, 9);
                     }
                 }
@@ -143,7 +144,7 @@ public class PlayDecider
                                 amount = 3;
                                 break;
                         }
-                        choiceTracker.AddWeightForFace((int)Face.One, amount, false, 10);
+                        choiceTracker.AddWeightForFace((int)Face.Ace, amount, false, 10);
                         choiceTracker.AddWeightForFace((int)Face.Two, amount, false, 10);
                         choiceTracker.AddWeightForFace((int)Face.Three, amount, false, 10);
                         choiceTracker.AddWeightForFace((int)Face.Four, amount, false, 10);
@@ -360,7 +361,7 @@ public class PlayDecider
             {
                 // These use reason 13 (NumberOfFaces happens to equal it), which maps to "Keep low
                 // cards".
-                choiceTracker.AddWeightForFace((int)Face.One, -1, false, NumberOfFaces);
+                choiceTracker.AddWeightForFace((int)Face.Ace, -1, false, NumberOfFaces);
                 choiceTracker.AddWeightForFace((int)Face.Two, -0.5f, false, NumberOfFaces);
                 choiceTracker.AddWeightForFace((int)Face.Three, -0.5f, false, NumberOfFaces);
                 choiceTracker.AddWeightForFace((int)Face.Four, -0.5f, false, NumberOfFaces);
