@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Renratix.Analytics;
 using Renratix.Ui;
 using Renratix.Util;
@@ -15,7 +16,8 @@ namespace Cribbage.Tests
 	[Collection("Engine")]
 	public class ServicesTests : IDisposable
 	{
-		static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "cribbage-services-tests");
+		// One folder a test process, so runs side by side keep their saves apart.
+		static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "cribbage-services-tests-" + Environment.ProcessId);
 		readonly List<Notification> notes = new List<Notification>();
 		readonly List<string> logs = new List<string>();
 		GameController gc;
@@ -24,6 +26,9 @@ namespace Cribbage.Tests
 		{
 			Directory.CreateDirectory(DataFolder);
 			Host.Reset(DataFolder);
+			// The saves follow the data folder (the game caches it once a process).
+			typeof(SaveUtil).GetField("cachedPersistentDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(ApplicationUtils).GetField("persistentDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Host.AddResourceFolder(Path.Combine(AppContext.BaseDirectory, "Resources"));
 			// The theme the game controller loads by name, with nothing in it.
 			Host.RegisterResource("classic_theme", () => Host.MakeAsset(() => new GameObject("classic_theme").AddComponent<Theme>().gameObject));
@@ -246,8 +251,8 @@ namespace Cribbage.Tests
 			Assert.Equal(playCount, gc.Game.GetCurrentPlay().Count);
 			// The computer both discards and plays at the new level.
 			Assert.Equal(Intelligence.Superlative, gc.Computer.Intelligence);
-			var decider = typeof(ComputerPlayer).GetField("playDecider", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(gc.Computer);
-			Assert.Equal(Intelligence.Superlative, typeof(PlayDecider).GetField("intelligence", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(decider));
+			var decider = typeof(ComputerPlayer).GetField("playDecider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gc.Computer);
+			Assert.Equal(Intelligence.Superlative, typeof(PlayDecider).GetField("intelligence", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(decider));
 			PlayHuman(gc.Human, gc.Game);
 			Assert.False(PersistentData.HasSaveGame());
 		}
@@ -301,7 +306,7 @@ namespace Cribbage.Tests
 		{
 			// No backend yet, as at start.
 			foreach (string field in new[] { "Instance", "FastStartAnalytics" })
-				typeof(AnalyticsManager).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+				typeof(AnalyticsManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			new GameObject("GoogleAnalytics").AddComponent<GoogleAnalyticsV4>();
 			Facebook.Unity.FB.Init(null, null);
 			AnalyticsEvents.StatsViewed();
@@ -334,8 +339,10 @@ namespace Cribbage.Tests
 		public void CheatCodesRunFromThePromptOnlyWhenCheatsAreEnabled()
 		{
 			var camera = new GameObject("Camera");
+			camera.SetActive(false);
 			camera.AddComponent<Camera>().orthographic = true;
-			camera.AddComponent<TouchDispatcher>();
+			typeof(TouchDispatcher).GetField("sortingLayerNames", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(camera.AddComponent<TouchDispatcher>(), new[] { "Default" });
+			camera.SetActive(true);
 			var init = new GameObject("Init");
 			init.AddComponent<CheatCodes>();
 			PersistentData.SaveGame(new CribbageGame(null));
