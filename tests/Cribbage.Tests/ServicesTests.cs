@@ -36,9 +36,9 @@ namespace Cribbage.Tests
 			GameplayConfigurationConstants.Initialize();
 			PersistentData.DeleteSaveGame();
 			Application.logMessageReceived += OnLog;
-			foreach (string name in new[] { "CribbageGameOver", "PlayerCountsNotification", "CribbageGameStarterCardDetermined",
-				"HumanPlayerChooseCard", "CribbageGameDiscardPhaseWillBegin", "PlayerStartsCountingNotification", "AfterPlayCard",
-				"CribbageGamePhasedLoaded", "PlayerScores", "ChooseDealerPhasePlayerCutDeck", "CribbageGameCardsDiscarded", InAppPurchases.AdsNotRemovedNotification, InAppPurchases.AdsRemovedNotification })
+			foreach (string name in new[] { "CribbageGameOver", "PlayerCountsNotification", "HumanPlayerChooseCard", "CribbageGamePhasedLoaded",
+				"PlayerScores", "ChooseDealerPhasePlayerCutDeck", "CribbageGameCardsDiscarded", InAppPurchases.AdsNotRemovedNotification,
+				InAppPurchases.AdsRemovedNotification })
 			{
 				NotificationCenter.DefaultCenter.AddObserver(Record, name);
 			}
@@ -320,6 +320,8 @@ namespace Cribbage.Tests
 			Assert.Single(logs, l => l.StartsWith("Analytics.CustomEvent: New Game Started"));
 			Assert.Single(logs, l => l.StartsWith("FB.LogAppEvent: New Game Started"));
 			Assert.Single(logs, l => l == "GoogleAnalyticsV4.LogEvent: Uncategorized / New Game Started / gamesPlayed / 3");
+			// Google's copy goes to Google only.
+			Assert.DoesNotContain(logs, l => l.StartsWith("Analytics.CustomEvent: Uncategorized") || l.StartsWith("FB.LogAppEvent: Uncategorized"));
 		}
 
 		[Fact]
@@ -383,6 +385,7 @@ namespace Cribbage.Tests
 				CheatCodes.CheatsEnabled = false;
 			}
 		}
+
 		[Theory]
 		[InlineData("RESETGAME", true, false)]        // commands match in any case
 		[InlineData("timePlayed:abc", true, true)]    // a known variable with a bad number does nothing
