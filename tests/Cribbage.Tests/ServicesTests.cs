@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Renratix.Analytics;
 using Renratix.Ui;
 using Renratix.Util;
@@ -15,7 +16,8 @@ namespace Cribbage.Tests
 	[Collection("Engine")]
 	public class ServicesTests : IDisposable
 	{
-		static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "cribbage-services-tests");
+		// One folder a test process, so runs side by side keep their saves apart.
+		static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "cribbage-services-tests-" + Environment.ProcessId);
 		readonly List<Notification> notes = new List<Notification>();
 		readonly List<string> logs = new List<string>();
 		GameController gc;
@@ -24,6 +26,9 @@ namespace Cribbage.Tests
 		{
 			Directory.CreateDirectory(DataFolder);
 			Host.Reset(DataFolder);
+			// The saves follow the data folder (the game caches it once a process).
+			typeof(SaveUtil).GetField("cachedPersistentDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(ApplicationUtils).GetField("persistentDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Host.AddResourceFolder(Path.Combine(AppContext.BaseDirectory, "Resources"));
 			// The theme the game controller loads by name, with nothing in it.
 			Host.RegisterResource("classic_theme", () => Host.MakeAsset(() => new GameObject("classic_theme").AddComponent<Theme>().gameObject));
@@ -31,9 +36,9 @@ namespace Cribbage.Tests
 			GameplayConfigurationConstants.Initialize();
 			PersistentData.DeleteSaveGame();
 			Application.logMessageReceived += OnLog;
-			foreach (string name in new[] { "CribbageGameOver", "PlayerCountsNotification", "CribbageGameStarterCardDetermined",
-				"HumanPlayerChooseCard", "CribbageGameDiscardPhaseWillBegin", "PlayerStartsCountingNotification", "AfterPlayCard",
-				"CribbageGamePhasedLoaded", "PlayerScores", "ChooseDealerPhasePlayerCutDeck", "CribbageGameCardsDiscarded", InAppPurchases.AdsNotRemovedNotification, InAppPurchases.AdsRemovedNotification })
+			foreach (string name in new[] { "CribbageGameOver", "PlayerCountsNotification", "HumanPlayerChooseCard", "CribbageGamePhasedLoaded",
+				"PlayerScores", "ChooseDealerPhasePlayerCutDeck", "CribbageGameCardsDiscarded", InAppPurchases.AdsNotRemovedNotification,
+				InAppPurchases.AdsRemovedNotification })
 			{
 				NotificationCenter.DefaultCenter.AddObserver(Record, name);
 			}
@@ -246,8 +251,8 @@ namespace Cribbage.Tests
 			Assert.Equal(playCount, gc.Game.GetCurrentPlay().Count);
 			// The computer both discards and plays at the new level.
 			Assert.Equal(Intelligence.Superlative, gc.Computer.Intelligence);
-			var decider = typeof(ComputerPlayer).GetField("playDecider", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(gc.Computer);
-			Assert.Equal(Intelligence.Superlative, typeof(PlayDecider).GetField("intelligence", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(decider));
+			var decider = typeof(ComputerPlayer).GetField("playDecider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gc.Computer);
+			Assert.Equal(Intelligence.Superlative, typeof(PlayDecider).GetField("intelligence", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(decider));
 			PlayHuman(gc.Human, gc.Game);
 			Assert.False(PersistentData.HasSaveGame());
 		}
@@ -301,7 +306,7 @@ namespace Cribbage.Tests
 		{
 			// No backend yet, as at start.
 			foreach (string field in new[] { "Instance", "FastStartAnalytics" })
-				typeof(AnalyticsManager).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+				typeof(AnalyticsManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			new GameObject("GoogleAnalytics").AddComponent<GoogleAnalyticsV4>();
 			Facebook.Unity.FB.Init(null, null);
 			AnalyticsEvents.StatsViewed();
@@ -315,6 +320,8 @@ namespace Cribbage.Tests
 			Assert.Single(logs, l => l.StartsWith("Analytics.CustomEvent: New Game Started"));
 			Assert.Single(logs, l => l.StartsWith("FB.LogAppEvent: New Game Started"));
 			Assert.Single(logs, l => l == "GoogleAnalyticsV4.LogEvent: Uncategorized / New Game Started / gamesPlayed / 3");
+			// Google's copy goes to Google only.
+			Assert.DoesNotContain(logs, l => l.StartsWith("Analytics.CustomEvent: Uncategorized") || l.StartsWith("FB.LogAppEvent: Uncategorized"));
 		}
 
 		[Fact]
@@ -334,8 +341,10 @@ namespace Cribbage.Tests
 		public void CheatCodesRunFromThePromptOnlyWhenCheatsAreEnabled()
 		{
 			var camera = new GameObject("Camera");
+			camera.SetActive(false);
 			camera.AddComponent<Camera>().orthographic = true;
-			camera.AddComponent<TouchDispatcher>();
+			typeof(TouchDispatcher).GetField("sortingLayerNames", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(camera.AddComponent<TouchDispatcher>(), new[] { "Default" });
+			camera.SetActive(true);
 			var init = new GameObject("Init");
 			init.AddComponent<CheatCodes>();
 			PersistentData.SaveGame(new CribbageGame(null));
@@ -376,6 +385,7 @@ namespace Cribbage.Tests
 				CheatCodes.CheatsEnabled = false;
 			}
 		}
+
 		[Theory]
 		[InlineData("RESETGAME", true, false)]        // commands match in any case
 		[InlineData("timePlayed:abc", true, true)]    // a known variable with a bad number does nothing
