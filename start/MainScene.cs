@@ -32,8 +32,8 @@ namespace Start
 			menu.NewResumeButtons = newResume;
 			Start.Build.Button("Settings", content, "Settings", menu, "GotoSettings", -2.2f, 1f);
 			Start.Build.Button("Help", content, "Help", menu, "Help", 2.2f, 1f);
-			menu.SoundOnButton = Start.Build.Button("SoundOn", content, "Sound: on", menu, "ToggleSound", -2.2f, -1f).gameObject;
-			menu.SoundOffButton = Start.Build.Button("SoundOff", content, "Sound: off", menu, "ToggleSound", -2.2f, -1f).gameObject;
+			menu.SoundOnButton = Start.Build.Button("Sound", content, "Sound: on", menu, "ToggleSound", -2.2f, -1f).gameObject;
+			menu.SoundOffButton = Start.Build.Button("Sound", content, "Sound: off", menu, "ToggleSound", -2.2f, -1f).gameObject;
 			menu.RemoveAdsButton = Start.Build.Button("RemoveAds", content, "Remove Ads", menu, "RemoveAds", 2.2f, -1f).gameObject;
 			Start.Build.Button("GameServices", content, "Play Games", menu, "GameService", -2.2f, -3f);
 			Start.Build.Button("Inbox", content, "Inbox", menu, "Inbox", 2.2f, -3f);
