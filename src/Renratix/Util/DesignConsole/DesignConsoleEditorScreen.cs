@@ -158,7 +158,7 @@ namespace Renratix.Util.DesignConsole
             }
             else if (type == typeof(float))
             {
-                AddFloatTextField(name, min, max, () => (float)getValue(), value => setter(value));
+                AddFloatTextField(name, float.IsNaN(min) ? float.MinValue : min, float.IsNaN(max) ? float.MaxValue : max, () => (float)getValue(), value => setter(value));
             }
             else if (type == typeof(int))
             {
