@@ -44,13 +44,16 @@ public class DesignConsoleGameScoresScreen : DesignConsoleScreen
 					gameController.Human.Score = pointsToSet;
 					// The board view and grabber text are not updated by setting Score, so each is
 					// set here explicitly.
-					boardController.BoardView.SetScore(pointsToSet, gameController.Human.PegType, false, false);
+					// The back peg goes to the old front hole, or to the start hole for a lower score.
+					int leading = boardController.BoardView.GetCurrentPegHoleIndex(gameController.Human.PegType, 1);
+					boardController.BoardView.SetScore(-1, leading <= pointsToSet ? leading : -1, pointsToSet, gameController.Human.PegType, false, false);
 					grabberController.playerScores[gameController.Human.PegType].Text = pointsToSet.ToString();
 				}
 				else
 				{
 					gameController.Computer.Score = pointsToSet;
-					boardController.BoardView.SetScore(pointsToSet, gameController.Computer.PegType, false, false);
+					int leading = boardController.BoardView.GetCurrentPegHoleIndex(gameController.Computer.PegType, 1);
+					boardController.BoardView.SetScore(-1, leading <= pointsToSet ? leading : -1, pointsToSet, gameController.Computer.PegType, false, false);
 					grabberController.playerScores[gameController.Computer.PegType].Text = pointsToSet.ToString();
 				}
 			} 

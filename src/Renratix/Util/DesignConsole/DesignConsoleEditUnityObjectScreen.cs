@@ -33,8 +33,8 @@ namespace Renratix.Util.DesignConsole {
 			public ActuallyField(UnityEngine.Object unityObject, FieldInfo info) : base(unityObject, info) {
 				field = info;
 			}
-			public override Type Type { get { return this.field.FieldType; } }
-			public override object Value { get { return this.field.GetValue(UnityObject); } set { this.field.SetValue(UnityObject, value); } }
+			public override Type Type { get { return field.FieldType; } }
+			public override object Value { get { return field.GetValue(UnityObject); } set { field.SetValue(UnityObject, value); } }
 			public override bool Settable { get { return true; } }
 		}
 		
