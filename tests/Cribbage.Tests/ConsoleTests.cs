@@ -19,7 +19,7 @@ namespace Cribbage.Tests
 		// A fresh engine on the data folder the framework's path cache already holds, if any.
 		static string NewData()
 		{
-			Host.Reset(Path.Combine(Path.GetTempPath(), "console-tests-" + Guid.NewGuid().ToString("N")));
+			Host.Reset(Path.Combine(Path.GetTempPath(), "cribbage-console-tests"));
 			string data = ApplicationUtils.PersistentDataPath;
 			Host.Reset(data);
 			Directory.CreateDirectory(data);
