@@ -24,6 +24,21 @@ namespace Cribbage.Tests
 			// The game keeps the first data folder of the process for its saves.
 			Directory.CreateDirectory(Renratix.Util.SaveUtil.PersistentDataPath());
 			Start.Boot.Run();
+			try
+			{
+				PlayOneHand();
+			}
+			finally
+			{
+				// The boot's dialog prefabs are static: later tests get the GUI dialogs again.
+				Dialog.SetGenericDialogPrefabs(null);
+				TutorialDialog.SetTutorialDialogPrefab(null);
+				Host.Quit();
+			}
+		}
+
+		static void PlayOneHand()
+		{
 			Host.Run(1f);
 			Assert.NotNull(Object.FindObjectOfType<SettingsMenuController>());
 
@@ -79,7 +94,6 @@ namespace Cribbage.Tests
 			Assert.Equal(game.Human.Score.ToString(), GameObject.Find("HumanScore").GetComponent<TextBox>().Text);
 			Assert.Equal(game.Computer.Score.ToString(), GameObject.Find("ComputerScore").GetComponent<TextBox>().Text);
 			Assert.True(game.Human.Score + game.Computer.Score > 0);
-			Host.Quit();
 		}
 	}
 }
