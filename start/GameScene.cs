@@ -190,6 +190,11 @@ namespace Start
 			animations.ComputerScore = Start.Build.Text("ComputerScore", hud.transform, "0", 8f, 18.5f, 3f, 1f);
 			animations.MenuButton = Start.Build.Button("Menu", hud.transform, "Menu", game, "LeaveGame", -8f, 18.5f);
 			animations.HumanHandInput = handInput;
+			HelpButtonController help = Start.Build.Add<HelpButtonController>(Start.Build.Obj("Help", hud.transform));
+			help.HelpScreen = Start.Build.Text("GameHelp", hud.transform, "Make 15s, pairs and runs to score; the dealer also scores the crib. First to 121 wins.", 0f, 12f, 18f, 3f).gameObject;
+			help.HelpScreen.SetActive(false);
+			Start.Build.Button("HelpButton", hud.transform, "?", help, "ToggleHelp", 8f, 16.5f);
+			game.HelpButtonController = help;
 			GrabberController grabber = Start.Build.Add<GrabberController>(hud);
 			grabber.playerScores = new TextBox[] { animations.HumanScore, animations.ComputerScore };
 			grabber.CutCardHolder = cutCard.transform;

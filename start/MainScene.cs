@@ -92,6 +92,7 @@ namespace Start
 				settings.ThemeButtons.Add(Start.Build.Button<ToggleButton>("ClassicTheme", content, "Classic", settings, "ChooseTheme", 0, -2.5f, -4.5f));
 				Start.Build.Button("Info", content, "Info", settings, "Info", 2.5f, -4.5f);
 				settings.ResetTutorialButton = Start.Build.Button("ResetTutorial", content, "Reset tutorial", settings, "ResetTutorial", 0f, -6f).gameObject;
+				settings.RestorePurchasesButton = Start.Build.Button("RestorePurchases", content, "Restore purchases", settings, "RestorePurchases", 0f, -7.5f).gameObject;
 
 				GameObject avatars = Start.Build.Obj("AvatarScroller", content, 0f, 6.5f);
 				settings.AvatarScroller = Scroller(avatars, 9f, 2f, true);
