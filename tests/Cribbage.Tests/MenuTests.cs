@@ -163,7 +163,7 @@ namespace Cribbage.Tests
 		}
 
 		[Fact]
-		public void GameServicesSignsInAndOpensThePickerThatTheBackKeyCloses()
+		public void GameServicesOpensThePickerOfTheSignedInPlayerAndTheBackKeyClosesIt()
 		{
 			Boot();
 			Do("key escape", "wait 1", "tap GameServices", "wait 0.5");
