@@ -61,9 +61,14 @@ namespace Cribbage.Tests
 			File.WriteAllBytes(Path.Combine(folder, "appconfig.plist"), Plist(config));
 		}
 
+		void Boot()
+		{
+			Boot(folder);
+		}
+
 		// The start: the boot object with the SauronBehaviour of the build, sent DoInitialization. A
 		// second call is a restart of the app on the same data folder.
-		void Boot()
+		internal static void Boot(string folder)
 		{
 			if (Sauron.Instance != null)
 			{
@@ -109,7 +114,12 @@ namespace Cribbage.Tests
 
 		void BootAndConnect()
 		{
-			Boot();
+			BootAndConnect(folder);
+		}
+
+		internal static void BootAndConnect(string folder)
+		{
+			Boot(folder);
 			Assert.True(Host.RunUntil(() => Sauron.Instance.AppConfigID != 0, 5f));
 		}
 

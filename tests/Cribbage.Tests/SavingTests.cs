@@ -232,42 +232,11 @@ namespace Cribbage.Tests
 			}
 		}
 
-		// The start's part for the server client (as in SauronTests): a new process on the data folder,
-		// the boot object's SauronBehaviour with an empty bundled app config, connected to the server.
-		static void BootAndConnect(string folder)
-		{
-			if (Sauron.Instance != null)
-			{
-				NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
-				NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
-				NotificationCenter.DefaultCenter.RemoveObserver(AdManager.Instance);
-				NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
-				Sauron.TearDownUnitTestingSauron();
-			}
-			Host.Reset(folder);
-			if (GameObject.Find("Aragog") == null)
-				new GameObject("Aragog").AddComponent(typeof(Aragog).GetNestedType("AragogBehaviour", BindingFlags.NonPublic));
-			typeof(ApplicationUtils).GetField("persistentDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			GameplayConfigurationConstants.Initialize();
-			var stream = new MemoryStream();
-			PropertyListWriter.WriteObjectToStream(D("app", D()), stream);
-			byte[] bundled = stream.ToArray();
-			byte[] file = new byte[] { 0, 0, 0, (byte)(bundled.Length >> 8), (byte)bundled.Length }.Concat(bundled).ToArray();
-			GameObject boot = new GameObject("Boot");
-			boot.AddComponent<GoogleAnalyticsV4>();
-			SauronBehaviour sauron = boot.AddComponent<SauronBehaviour>();
-			sauron.AppID = "cribbage";
-			sauron.BuildType = "release";
-			sauron.defaultAndroidAppConfigFile = new TextAsset(file);
-			boot.SendMessage("DoInitialization");
-			Assert.True(Host.RunUntil(() => Sauron.Instance.AppConfigID != 0, 5f));
-		}
-
 		[Fact]
 		public void RecoveryLinkLoadsTheSaveStoredOnTheServer()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "cribbage-saving-" + Guid.NewGuid().ToString("N"));
-			BootAndConnect(folder);
+			SauronTests.BootAndConnect(folder);
 			Manager manager = Setup();
 			SaveGame old = new SaveGame();
 			old.Transactions.AddTransaction(Purchase(old, "order-1", 100, "gem", 2));
