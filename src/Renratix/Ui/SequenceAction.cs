@@ -29,14 +29,13 @@ namespace Renratix.Ui {
                 if (dt <= 0 && duration > 0) {
                     return false;
                 }
-                float elapsed = next.Elapsed;
+                float remaining = Math.Max(duration - next.Elapsed, 0);
                 bool done = next.Update(dt);
-                float used = done ? Math.Max(duration - elapsed, 0) : dt;
-                Elapsed += Math.Min(used, dt);
+                Elapsed += done ? Math.Min(remaining, dt) : dt;
                 if (!done) {
                     return false;
                 }
-                dt -= Math.Max(duration - elapsed, 0);
+                dt -= remaining;
                 current++;
             }
             return true;
