@@ -6,8 +6,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 
 namespace ServerStandIn
 {
@@ -78,13 +80,11 @@ namespace ServerStandIn
 								return SessionControl(postData);
 							case "/inbox":
 								ReadParameters(OpenRequest(postData));
-								return Json("{\"messages\":[{\"messageID\":1,\"messageDate\":\"" + DateTimeOffset.FromUnixTimeMilliseconds(store.Created).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) +
-									"\",\"title\":\"Welcome\",\"messageText\":\"Welcome! News and offers will show up here.\"}]}");
+								return Answer("messages", store.Inbox.OrderByDescending(message => Value(message, "messageDate"), StringComparer.Ordinal));
 							case "/concreteAd":
-								ReadParameters(OpenRequest(postData));
-								return Json("{\"ads\":[]}");
+								return ConcreteAds(ReadParameters(OpenRequest(postData)));
 							case "/content":
-								return Json("{\"error\":\"Content not found\"}");
+								return Content(postData);
 							case "/uploadGameData":
 								return Upload(postData);
 							case "/downloadGameData":
@@ -117,6 +117,52 @@ namespace ServerStandIn
 			config["app"] = app;
 			config["adPoints"] = new Dictionary<string, object>();
 			return config;
+		}
+
+		// The ads stored for the ad point asked for, the one after the last shown (lastAdID) first: the client
+		// takes the first it can show.
+		static ServerResponse ConcreteAds(Dictionary<string, string> parameters)
+		{
+			string adPoint, lastAdID;
+			parameters.TryGetValue("lastAdID", out lastAdID);
+			List<Dictionary<string, object>> ads;
+			if (!parameters.TryGetValue("adPoint", out adPoint) || !store.Ads.TryGetValue(adPoint, out ads))
+				ads = new List<Dictionary<string, object>>();
+			int last = ads.FindIndex(ad => Value(ad, "adID") == lastAdID);
+			return Answer("ads", ads.Skip(last + 1).Concat(ads.Take(last + 1)));
+		}
+
+		// Body: url-encoded form fields, among them bucketName and contentName. Answer: the content entry stored
+		// under both (the token the client reads), else an error.
+		static ServerResponse Content(byte[] postData)
+		{
+			Dictionary<string, string> form = new Dictionary<string, string>();
+			foreach (string field in Encoding.UTF8.GetString(postData).Split('&'))
+			{
+				int equals = field.IndexOf('=');
+				if (equals > 0)
+					form[Uri.UnescapeDataString(field.Substring(0, equals))] = Uri.UnescapeDataString(field.Substring(equals + 1));
+			}
+			string bucket, content;
+			form.TryGetValue("bucketName", out bucket);
+			form.TryGetValue("contentName", out content);
+			foreach (Dictionary<string, object> entry in store.Content)
+			{
+				if (Value(entry, "bucketName") == bucket && Value(entry, "contentName") == content)
+					return Json(JsonSerializer.Serialize(entry));
+			}
+			return Json("{\"error\":\"Content not found\"}");
+		}
+
+		static string Value(Dictionary<string, object> item, string name)
+		{
+			object value;
+			return item.TryGetValue(name, out value) && value != null ? Convert.ToString(value, CultureInfo.InvariantCulture) : null;
+		}
+
+		static ServerResponse Answer(string name, IEnumerable<Dictionary<string, object>> items)
+		{
+			return Json(JsonSerializer.Serialize(new Dictionary<string, object> { { name, items.ToList() } }));
 		}
 
 		// Body: i64 client time, the parameters, byte 0. Answer (not gzipped): segments [code][u32 length][body]

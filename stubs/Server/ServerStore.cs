@@ -1,7 +1,9 @@
 // Stand-in for the maker's server: what it stores (ids per device, saved games, team-play players and
-// entries), kept as JSON in the file makerserver.json of the data folder so it survives a restart.
+// entries, inbox messages, house ads and content), kept as JSON in the file makerserver.json of the data
+// folder so it survives a restart.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.Json;
 
@@ -24,6 +26,14 @@ namespace ServerStandIn
 		public Dictionary<string, long> SaveLifetime = new Dictionary<string, long>();
 		public Dictionary<ulong, TeamPlayer> Players = new Dictionary<ulong, TeamPlayer>();
 		public List<TournamentEntry> Entries = new List<TournamentEntry>();
+		// Each an object as the client reads it. A message: messageID, messageDate (yyyy-MM-dd), title,
+		// messageText, optionally appAction, buttonTitle, messageHeight, evaluator, bucketName, contentName,
+		// bundleName. An ad (listed by ad point): adID, optionally evaluator, bucketName, contentName,
+		// bundleName. A content entry: bucketName, contentName, contentURL, optionally contentVersion,
+		// contentCRC, contentSize.
+		public List<Dictionary<string, object>> Inbox = new List<Dictionary<string, object>>();
+		public Dictionary<string, List<Dictionary<string, object>>> Ads = new Dictionary<string, List<Dictionary<string, object>>>();
+		public List<Dictionary<string, object>> Content = new List<Dictionary<string, object>>();
 
 		[System.Text.Json.Serialization.JsonIgnore]
 		public string File;
@@ -47,6 +57,9 @@ namespace ServerStandIn
 			{
 				store = new ServerStore();
 				store.Created = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+				store.Inbox.Add(new Dictionary<string, object> { { "messageID", 1 },
+					{ "messageDate", DateTimeOffset.FromUnixTimeMilliseconds(store.Created).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) },
+					{ "title", "Welcome" }, { "messageText", "Welcome! News and offers will show up here." } });
 			}
 			store.File = file;
 			return store;

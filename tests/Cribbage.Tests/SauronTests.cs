@@ -297,23 +297,31 @@ namespace Cribbage.Tests
 		}
 
 		[Fact]
-		public void InboxDownloadsShowsMarksReadAndDeletesMessages()
+		public void InboxListsTheStoredMessagesNewestFirstAndKeepsReadAndDeletedAcrossRestart()
 		{
+			File.WriteAllText(Path.Combine(folder, "makerserver.json"), "{\"Inbox\":[" +
+				"{\"messageID\":1,\"messageDate\":\"2026-01-05\",\"title\":\"Old\",\"messageText\":\"a\"}," +
+				"{\"messageID\":2,\"messageDate\":\"2026-03-01\",\"title\":\"Newest\",\"messageText\":\"b\"}," +
+				"{\"messageID\":3,\"messageDate\":\"2026-02-01\",\"title\":\"Middle\",\"messageText\":\"c\",\"appAction\":\"OpenURL:https://example.com\",\"buttonTitle\":\"Read\"}," +
+				"{\"messageID\":4,\"messageDate\":\"2026-01-01\",\"title\":\"Oldest\",\"messageText\":\"d\"}]}");
 			BootAndConnect();
-			Assert.True(Host.RunUntil(() => InboxManager.Instance.GetAvailableMessages().Count > 0, 5f));
-			Assert.Equal(1, InboxManager.Instance.CountUnreadMessages());
+			Assert.True(Host.RunUntil(() => InboxManager.Instance.GetAvailableMessages().Count == 4, 5f));
+			Assert.Equal(4, InboxManager.Instance.CountUnreadMessages());
 
 			InboxDisplayer inbox = OpenInbox();
 			Host.Run(0.2f);
-			InboxMessageDisplayer shown = inbox.GetComponentInChildren<InboxMessageDisplayer>();
-			Assert.Equal("Welcome", shown.Message.Title);
+			InboxMessageDisplayer[] shown = inbox.GetComponentsInChildren<InboxMessageDisplayer>();
+			Assert.Equal(new[] { "Newest", "Middle", "Old", "Oldest" }, Array.ConvertAll(shown, displayer => displayer.Message.Title));
+			Assert.Equal("Read", shown[1].Message.ButtonTitle);
 			Assert.Equal(0, InboxManager.Instance.CountUnreadMessages());
 
-			shown.DeleteMessage();
-			Host.Run(0.2f);
-			Assert.Empty(InboxManager.Instance.GetAvailableMessages());
-			InboxManager.Instance.SaveContentList();
-			Assert.Contains("Deleted", File.ReadAllText(Path.Combine(folder, "inbox.json")));
+			shown[1].DeleteMessage();
+			inbox.Close();
+			Host.Pause(true);
+			BootAndConnect();
+			Host.Run(1f);
+			Assert.Equal(new[] { "Newest", "Old", "Oldest" }, InboxManager.Instance.GetAvailableMessages().ConvertAll(message => message.Title));
+			Assert.Equal(0, InboxManager.Instance.CountUnreadMessages());
 		}
 
 		[Fact]
