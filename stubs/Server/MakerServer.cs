@@ -119,17 +119,14 @@ namespace ServerStandIn
 			return config;
 		}
 
-		// The ads stored for the ad point asked for, the one after the last shown (lastAdID) first: the client
-		// takes the first it can show.
+		// The ads stored for the ad point asked for.
 		static ServerResponse ConcreteAds(Dictionary<string, string> parameters)
 		{
-			string adPoint, lastAdID;
-			parameters.TryGetValue("lastAdID", out lastAdID);
+			string adPoint;
 			List<Dictionary<string, object>> ads;
 			if (!parameters.TryGetValue("adPoint", out adPoint) || !store.Ads.TryGetValue(adPoint, out ads))
 				ads = new List<Dictionary<string, object>>();
-			int last = ads.FindIndex(ad => Value(ad, "adID") == lastAdID);
-			return Answer("ads", ads.Skip(last + 1).Concat(ads.Take(last + 1)));
+			return Answer("ads", ads);
 		}
 
 		// Body: url-encoded form fields, among them bucketName and contentName. Answer: the content entry stored
