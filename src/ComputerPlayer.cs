@@ -47,7 +47,7 @@ public class ComputerPlayer : Player {
     static int RandomPlayerForIntelligence(Intelligence intelligence)
     {
         // Confusing bit of math, but essentially it will convert from Intelligence to the range of Players
-        float intVariety = (float)NumberOfAvatars / System.Enum.GetValues(typeof(Intelligence)).Length;
+        float intVariety = (float)NumberOfAvatars / ((int)Intelligence.Superlative + 1);
         float intSetStart = intVariety * (int)intelligence;
         float intSetMax = intSetStart + intVariety;
         int lowestIndex = (int)intSetStart;

@@ -23,10 +23,10 @@ public abstract class Player
         set
         {
             // LastPegScore saves the score from before the change, so a peg can move from where it
-            // was. Setting the same value keeps the old LastPegScore.
+            // was; a lower score starts the back peg over. Setting the same value keeps the old LastPegScore.
             if (this.score != value)
             {
-                this.LastPegScore = this.score;
+                this.LastPegScore = value < this.score ? -1 : this.score;
                 this.score = value;
 
                 // Cap score at 121

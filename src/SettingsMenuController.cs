@@ -75,6 +75,7 @@ public class SettingsMenuController : MenuController
 	}
 
 	public void RestorePurchases() {
+		InAppPurchases.Instance.RestorePurchases();
 	}
 
 	void OnDestroy () {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SceneManagement.Scene: the loaded scene's name and its root objects.
+// Stand-in for UnityEngine.SceneManagement.Scene: the loaded scene's name, handle and root objects.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,15 +7,22 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		readonly string m_Name;
+		readonly int m_Handle;
 
-		internal Scene(string name)
+		internal Scene(string name, int handle)
 		{
 			m_Name = name;
+			m_Handle = handle;
 		}
 
 		public string name
 		{
 			get { return m_Name; }
+		}
+
+		public int handle
+		{
+			get { return m_Handle; }
 		}
 
 		public GameObject[] GetRootGameObjects()

@@ -13,7 +13,12 @@ namespace UnityEngine.SceneManagement
 
 		public static Scene GetSceneAt(int index)
 		{
-			return new Scene(Host.ActiveSceneName);
+			return GetActiveScene();
+		}
+
+		public static Scene GetActiveScene()
+		{
+			return new Scene(Host.ActiveSceneName, Host.ActiveSceneHandle);
 		}
 
 		public static void LoadScene(string sceneName)

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.GUI (immediate-mode GUI): draws nothing. It records every text it is given
 // during an OnGUI pass (Host.GuiLabels), answers a button the host pressed (Host.PressGuiButton) and hands
-// the host's typed text (Host.TypeGuiText) to the next text field.
+// the host's typed text (Host.TypeGuiText) to the next text field: the first one drawn after the text the host
+// last pressed if no button took that press (a slider's or field's label), else the first one.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -15,6 +16,10 @@ namespace UnityEngine
 		static string s_PendingPress;
 		static string s_Press;
 		static string s_Typed;
+		static string s_PassPress;
+		static string s_TypeAfter;
+		static bool s_TypeAfterSeen;
+		static bool s_TypedWaited;
 
 		public static GUISkin skin = new GUISkin();
 
@@ -44,20 +49,26 @@ namespace UnityEngine
 		internal static void Type(string text)
 		{
 			s_Typed = text;
+			s_TypedWaited = false;
 		}
 
 		// Starts an OnGUI pass: the press the host gave since the last pass counts in this one only.
 		internal static void BeginPass()
 		{
 			s_Drawn = new List<string>();
-			s_Press = s_PendingPress;
+			s_Press = s_PassPress = s_PendingPress;
 			s_PendingPress = null;
+			s_TypeAfterSeen = false;
 		}
 
 		internal static void EndPass()
 		{
 			s_LastPass = new ReadOnlyCollection<string>(s_Drawn);
+			if (s_PassPress != null)
+				s_TypeAfter = s_Press != null ? s_PassPress.Trim() : null;
 			s_Press = null;
+			// No field after the pressed text took the typed text: later passes give it to the first field.
+			s_TypedWaited = s_Typed != null;
 		}
 
 		internal static void ResetGui()
@@ -67,6 +78,8 @@ namespace UnityEngine
 			s_PendingPress = null;
 			s_Press = null;
 			s_Typed = null;
+			s_TypeAfter = null;
+			s_TypedWaited = false;
 			skin = new GUISkin();
 		}
 
@@ -74,6 +87,8 @@ namespace UnityEngine
 		{
 			if (!string.IsNullOrEmpty(text))
 				s_Drawn.Add(text);
+			if (s_TypeAfter != null && text != null && text.Trim().StartsWith(s_TypeAfter))
+				s_TypeAfterSeen = true;
 		}
 
 		// True once for the label the host pressed.
@@ -89,7 +104,7 @@ namespace UnityEngine
 		// The host's typed text, once, in place of what the field held.
 		internal static string Field(string text, int maxLength)
 		{
-			if (s_Typed != null)
+			if (s_Typed != null && (s_TypeAfter == null || s_TypeAfterSeen || s_TypedWaited))
 			{
 				text = s_Typed;
 				s_Typed = null;

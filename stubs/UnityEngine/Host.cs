@@ -36,6 +36,9 @@ namespace UnityEngine
 
 		internal static string ActiveSceneName { get; private set; }
 
+		// Counts the scenes loaded: a scene loaded again under the same name is another scene.
+		internal static int ActiveSceneHandle { get; private set; }
+
 		public static bool QuitRequested { get; internal set; }
 
 		// Raised each frame after Update and the coroutines, with the scaled frame time.
@@ -356,6 +359,7 @@ namespace UnityEngine
 						go.DestroyNow();
 				}
 				ActiveSceneName = name;
+				ActiveSceneHandle++;
 				try
 				{
 					build();

@@ -33,7 +33,15 @@ namespace Renratix.Config
 			byte[] digest = Hash.Hash;
 			Hash = null;
 			RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
-			RSA.ImportParameters(PublicKey);
+			try
+			{
+				RSA.ImportParameters(PublicKey);
+			}
+			catch (CryptographicException)
+			{
+				// A key that cannot check a signature (the placeholder above) passes no file.
+				return false;
+			}
 			RSAPKCS1SignatureDeformatter RSADeformatter = new RSAPKCS1SignatureDeformatter(RSA);
 			RSADeformatter.SetHashAlgorithm("SHA512");
 			// 256 bytes matches a 2048-bit RSA key.

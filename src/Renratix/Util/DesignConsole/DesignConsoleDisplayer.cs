@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Renratix.Util.DesignConsole
 {
@@ -18,9 +19,11 @@ namespace Renratix.Util.DesignConsole
 		private List<DesignConsoleScreen> screens = new List<DesignConsoleScreen>();
 		private List<Action> pendingChanges = new List<Action>();
 		private Vector2 scrollPosition;
+		private int rootScene;
 
 		/// <summary>
-		/// Sets the type of the root screen, which is built when the console is first shown.
+		/// Sets the type of the root screen, which is built when the console is first shown, and afresh
+		/// when it is opened again or returned to after the scene changed.
 		/// </summary>
 		public static void SetMainScreenType<T>() where T : DesignConsoleScreen, new()
 		{
@@ -55,6 +58,7 @@ namespace Renratix.Util.DesignConsole
 				scrollPosition = Vector2.zero;
 				screen.OnDisappear();
 				screen.OnPop();
+				RefreshRootScreen();
 				if (screens.Count > 0)
 				{
 					screens[screens.Count - 1].OnAppear();
@@ -64,6 +68,7 @@ namespace Renratix.Util.DesignConsole
 
 		void OnEnable()
 		{
+			RefreshRootScreen();
 			if (screens.Count > 0)
 			{
 				screens[screens.Count - 1].OnShow();
@@ -85,6 +90,7 @@ namespace Renratix.Util.DesignConsole
 			{
 				PushScreen(createMainScreen());
 				ApplyPendingChanges();
+				rootScene = SceneManager.GetActiveScene().handle;
 			}
 			DesignConsoleControl.InitializeStyles();
 			WindowRect = new Rect(0, 0, Screen.width, Screen.height);
@@ -107,6 +113,17 @@ namespace Renratix.Util.DesignConsole
 			scrollPosition = GUILayout.BeginScrollView(scrollPosition);
 			screens[screens.Count - 1].OnGUI(this);
 			GUILayout.EndScrollView();
+		}
+
+		// The root screen reads the scene it is built in (a game's players), so on top in another scene it
+		// is built again.
+		void RefreshRootScreen()
+		{
+			if (screens.Count == 1 && rootScene != SceneManager.GetActiveScene().handle)
+			{
+				screens[0] = createMainScreen();
+				rootScene = SceneManager.GetActiveScene().handle;
+			}
 		}
 
 		void ApplyPendingChanges()
