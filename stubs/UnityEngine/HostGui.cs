@@ -12,7 +12,8 @@ namespace UnityEngine
 			GUI.Press(label);
 		}
 
-		// The next text field drawn returns this text.
+		// The next text field drawn returns this text: the first after the label last pressed if no button took
+		// that press, else the first.
 		public static void TypeGuiText(string text)
 		{
 			GUI.Type(text);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Renratix;
 using Renratix.Sauron;
 using Renratix.Ui;
 using Renratix.Util;
@@ -36,6 +37,7 @@ namespace Cribbage.Tests
 			TutorialDialog.SetTutorialDialogPrefab(null);
 			Host.Quit();
 			GameScene.Reset();
+			typeof(TestDevice).GetField("hasCachedTestDevice", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		}
 
 		// A first launch of the start in a new data folder (with theme, if given, chosen before), no game
@@ -46,6 +48,8 @@ namespace Cribbage.Tests
 			Host.Reset(Path.Combine(Path.GetTempPath(), "menu-tests-" + Path.GetRandomFileName()));
 			Directory.CreateDirectory(SaveUtil.PersistentDataPath());
 			PersistentData.DeleteSaveGame();
+			// A first launch's stats: read again from the new folder.
+			typeof(Stats).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Settings.Theme = theme;
 			Start.Boot.Run();
 			NewProcess();
@@ -148,10 +152,12 @@ namespace Cribbage.Tests
 		}
 
 		[Fact]
-		public void RemoveAdsAndRestorePurchasesAnswerUnpaidAndTheAdsStay()
+		public void RestorePurchasesAsksTheStoreAndRemoveAdsAnswersUnpaidAndTheAdsStay()
 		{
 			Boot();
+			typeof(IAP).GetProperty("IsUnconsumedPurchasesInitialized").SetValue(null, false);
 			Do("tap RestorePurchases", "wait 0.5", "key escape", "wait 1");
+			Assert.True(IAP.IsUnconsumedPurchasesInitialized);
 			Assert.False(InAppPurchases.Instance.AdsRemoved);
 			Do("tap RemoveAds", "wait 1");
 			Assert.Equal("Unable to complete the purchase. ", DialogText());
@@ -191,6 +197,48 @@ namespace Cribbage.Tests
 			Do("key escape", "wait 0.5");
 			Assert.Null(Find<InboxDisplayer>());
 			Assert.NotNull(GameObject.Find("Play"));
+		}
+
+		// On a test device, the design console opened by ten taps on the menu's logo, on its Game Scores
+		// screen, kept open into a new game that waits for the human's discard.
+		static GameController ConsoleOpenIntoAGame()
+		{
+			Boot();
+			Host.IsTestDevice = true;
+			typeof(TestDevice).GetField("hasCachedTestDevice", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			Do("key escape", "wait 1");
+			for (int i = 0; i < 10; i++)
+				Do("tap Logo");
+			Do("press Game Scores", "tap Play");
+			Assert.True(PlayUntil(() => Find<GameController>() != null && Find<GameController>().CurrentPhase == GameController.PhaseDiscard));
+			return Find<GameController>();
+		}
+
+		[Fact]
+		public void TheConsolesRootScreenReturnedToInAGameShowsAndSetsThePlayersScores()
+		{
+			GameController game = ConsoleOpenIntoAGame();
+			Do("press Back", "wait 0.1");
+			Assert.Contains("Player Score: 0", Host.GuiLabels);
+			Assert.Contains(game.Computer.Name + ": 0", Host.GuiLabels);
+			Do("press " + game.Computer.Name, "type 50");
+			Assert.Equal(50, game.Computer.Score);
+			Assert.Equal(0, game.Human.Score);
+		}
+
+		[Fact]
+		public void AScoreLoweredInTheConsoleShowsOnResume()
+		{
+			ConsoleOpenIntoAGame();
+			Do("press Human Player", "type 30", "press Set Score Now", "type 10", "press Set Score Now", "press Close");
+			// Discarding saves the game as the next phase begins.
+			Assert.True(PlayUntil(() => Find<GameController>().CurrentPhase != GameController.PhaseDiscard));
+			Do("key escape", "wait 1", "tap Resume", "wait 2");
+			GameController game = Find<GameController>();
+			BoardView board = Find<BoardController>().BoardView;
+			Assert.Equal(10, game.Human.Score);
+			Assert.Equal(-1, board.GetCurrentPegHoleIndex(game.Human.PegType, 0));
+			Assert.Equal(10, board.GetCurrentPegHoleIndex(game.Human.PegType, 1));
 		}
 
 		[Fact]

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -77,6 +78,21 @@ namespace Cribbage.Tests
 			Card card = decider.ChooseCardToPlay(Cards("KS 9C 3D"), Cards("10H 10D 8S"), new CardList(), C("2C"));
 			Assert.Equal(C("3D"), card);
 			Assert.Null(decider.ChooseCardToPlay(Cards("KS 9C 5D"), Cards("10H 10D 8S"), new CardList(), C("2C")));
+		}
+
+		[Theory]
+		[InlineData(Intelligence.AboveAverage, new[] { 5, 6 })]     // Hard
+		[InlineData(Intelligence.Superlative, new[] { 7, 8, 9 })]   // Master
+		public void HardAndMasterDrawTheirOpponentsFromTheirOwnAvatars(Intelligence level, int[] avatars)
+		{
+			UnityEngine.Random.InitState(11);
+			CribbageGame game = new CribbageGame(null);
+			SortedSet<int> drawn = new SortedSet<int>();
+			for (int i = 0; i < 60; i++)
+			{
+				drawn.Add(new ComputerPlayer(game, level).AvatarIndex);
+			}
+			Assert.Equal(avatars, drawn);
 		}
 
 		[Fact]

@@ -138,11 +138,11 @@ namespace Cribbage.Tests
 			return manager;
 		}
 
-		// Error dialogs are not shown: a refused file would otherwise ask again and again.
-		static ConfigurationFileLoader<Config> Loader(IConfigurationFileReader reader)
+		// Error dialogs go to the given displayer or nowhere: the GUI dialog of a refused file would ask again and again.
+		static ConfigurationFileLoader<Config> Loader(IConfigurationFileReader reader, ConfigurationFileLoader<Config>.MessageDisplayer display = null)
 		{
 			return new ConfigurationFileLoader<Config>("config", reader, "https://localhost/config/{0}", "https://localhost/test/{0}",
-				root => new Config(root), (message, title, ok, cancel, onClose) => { });
+				root => new Config(root), display ?? ((message, title, ok, cancel, onClose) => { }));
 		}
 
 		static TransactionData Purchase(ISaveGameBase game, string id, int currency, string item, int count)
@@ -412,20 +412,29 @@ namespace Cribbage.Tests
 		[Theory]
 		[InlineData("json")]
 		[InlineData("plist.gz")]
-		public void ConfigurationFileWithoutTheMakersSignatureIsRefused(string format)
+		public void ConfigurationFileWithoutTheMakersSignatureIsDroppedAndRefusedWithTheNoGameDataDialog(string format)
 		{
 			Start();
 			Host.RegisterResource("config." + format, () => new TextAsset(ConfigFile(format)));
-			ConfigurationFileLoader<Config> loader = Loader(Reader(format));
+			var dialogs = new List<string>();
+			ConfigurationFileLoader<Config> loader = Loader(Reader(format), (message, title, ok, cancel, onClose) => dialogs.Add(title + ": " + message));
+			File.WriteAllBytes(loader.CachedConfigPath, ConfigFile(format));
+			var log = new List<string>();
+			Application.LogCallback record = (text, stack, type) => log.Add(type + " " + text);
+			Application.logMessageReceived += record;
 			try
 			{
 				loader.InitializeConfigurationFile();
 			}
-			catch (System.Security.Cryptography.CryptographicException)
+			finally
 			{
-				// The key in the code is a placeholder that cannot verify anything.
+				Application.logMessageReceived -= record;
 			}
+			// The key in the code is a placeholder: neither the cached nor the built-in file passes.
 			Assert.Null(loader.Instance);
+			Assert.False(File.Exists(loader.CachedConfigPath));
+			Assert.Contains("Error No valid config. This is a very serious error!", log);
+			Assert.Equal(new[] { "No Game Data: Critical error. Connect to the internet and try again." }, dialogs);
 		}
 
 		[Fact]
