@@ -24,9 +24,10 @@ namespace Start
 			Host.RegisterResource("classic_theme", ThemeAssets.Make);
 
 			GameObject boot = Build.Root("Initialization");
+			// Awake before InitializationScript's: the analytics backends it installs log to it at once.
+			Build.Add<GoogleAnalyticsV4>(boot);
 			Build.Add<InitializationScript>(boot);
 			Build.Add<CribbageInit>(boot);
-			Build.Add<GoogleAnalyticsV4>(boot);
 			DialogInitialization dialogs = Build.Add<DialogInitialization>(boot);
 			dialogs.DialogPrefabs = new GameObject[] { Dialog(0), Dialog(1), Dialog(2) };
 			dialogs.TutorialDialogPrefab = TutorialDialog();
@@ -36,6 +37,11 @@ namespace Start
 			SauronBehaviour sauron = Build.Add<SauronBehaviour>(boot);
 			sauron.defaultAndroidAppConfigFile = DefaultAppConfig();
 			sauron.encryptionKey = null;
+			// The inspector values of a released Android build, placeholders: the app's name on the maker's
+			// server, its build type and the push sender's project number.
+			sauron.AppID = "cribbage";
+			sauron.BuildType = "release";
+			sauron.GooglePushRegistrationID = "000000000000";
 			TexturePreloader preloader = Build.Add<TexturePreloader>(boot);
 			preloader.NativePreloaderClass = "com.valdarel.unityjavabridge.TexturePreloader";
 			preloader.NativePreloadMethod = "getTextureHash";

@@ -65,9 +65,21 @@ namespace Start
 				output.WriteLine("pegs (back/front hole): " + owners[0] + " " + board.GetCurrentPegHoleIndex(0, 0) + "/" + board.GetCurrentPegHoleIndex(0, 1)
 					+ ", " + owners[1] + " " + board.GetCurrentPegHoleIndex(1, 0) + "/" + board.GetCurrentPegHoleIndex(1, 1));
 			}
+			foreach (UnityEngine.UI.Text text in Object.FindObjectsOfType<UnityEngine.UI.Text>())
+			{
+				if (text.text.Length > 0)
+				{
+					output.WriteLine("text " + text.name + ": " + text.text);
+				}
+			}
 			if (Host.GuiLabels.Count > 0)
 			{
-				output.WriteLine("gui: " + string.Join(" | ", Host.GuiLabels));
+				List<string> gui = new List<string>();
+				for (int i = 0; i < Host.GuiLabels.Count; i++)
+				{
+					gui.Add(Host.GuiLabels[i] + (Host.GuiLabelOn(i) ? " (on)" : ""));
+				}
+				output.WriteLine("gui: " + string.Join(" | ", gui));
 			}
 		}
 

@@ -1,9 +1,9 @@
 // Stand-in for the Android side of the maker's Java bridge (com.valdarel.unityjavabridge.*): answers as a
 // plain device. A test device only if Host.IsTestDevice; one device id made once and kept in the data
-// folder; no push token; the ratings prompt is declined (the answer comes back a frame later, the way the
-// Java side answers: UnitySendMessage to the "Aragog" object's NativeCallback); an empty install referrer;
-// no launch link; scheduled local notifications are kept (as their JSON) until cancelled. Every other call
-// answers the type's default.
+// folder; no push token (the registration is logged); the ratings prompt is declined (the answer comes back
+// a frame later, the way the Java side answers: UnitySendMessage to the "Aragog" object's NativeCallback);
+// an empty install referrer, consumed by the first call; no launch link; scheduled local notifications are
+// kept (as their JSON) until cancelled. Every other call answers the type's default.
 using System;
 using System.IO;
 
@@ -15,6 +15,7 @@ namespace UnityEngine
 		const string DeviceIDFile = "android_device_id";
 		static readonly object idLock = new object();
 		static string deviceID;
+		static bool referrerConsumed;
 		static readonly System.Collections.Generic.List<string> pendingNotifications = new System.Collections.Generic.List<string>();
 
 		internal static object Answer(string className, string method, object[] args)
@@ -33,8 +34,14 @@ namespace UnityEngine
 				return new AndroidJavaObject(Bridge + "DeviceUID");
 			case Bridge + "GcmBridge.getInstance":
 				return new AndroidJavaObject(Bridge + "GcmBridge");
+			case Bridge + "GcmBridge.register":
+				Debug.Log("GcmBridge.register: sender " + args[1] + ", pushes " + ((bool)args[0] ? "on" : "off") + ", no token");
+				return null;
 			case Bridge + "InstallSourceBroadcastReceiver.consumeAndReturnReferrer":
-				return string.Empty;
+				// Consumed: only the first call gets it.
+				string referrer = referrerConsumed ? null : string.Empty;
+				referrerConsumed = true;
+				return referrer;
 			case Bridge + "LocalNotification.getPendingNotifications":
 				return "[" + string.Join(",", pendingNotifications) + "]";
 			case Bridge + "LocalNotification.scheduleNotification":
@@ -99,6 +106,7 @@ namespace UnityEngine
 			lock (idLock)
 			{
 				deviceID = null;
+				referrerConsumed = false;
 				pendingNotifications.Clear();
 			}
 		}

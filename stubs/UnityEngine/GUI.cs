@@ -12,6 +12,8 @@ namespace UnityEngine
 
 		static List<string> s_Drawn = new List<string>();
 		static IList<string> s_LastPass = new ReadOnlyCollection<string>(new List<string>());
+		static HashSet<int> s_On = new HashSet<int>();
+		static HashSet<int> s_LastOn = new HashSet<int>();
 		static string s_PendingPress;
 		static string s_Press;
 		static string s_Typed;
@@ -36,6 +38,19 @@ namespace UnityEngine
 			get { return s_LastPass; }
 		}
 
+		internal static bool LastPassOn(int index)
+		{
+			return s_LastOn.Contains(index);
+		}
+
+		// Marks the text last drawn as this one as on: a toggle that is on, the chosen option of a grid.
+		internal static void MarkOn(string text)
+		{
+			int index = s_Drawn.LastIndexOf(text);
+			if (index >= 0)
+				s_On.Add(index);
+		}
+
 		internal static void Press(string label)
 		{
 			s_PendingPress = label;
@@ -50,6 +65,7 @@ namespace UnityEngine
 		internal static void BeginPass()
 		{
 			s_Drawn = new List<string>();
+			s_On = new HashSet<int>();
 			s_Press = s_PendingPress;
 			s_PendingPress = null;
 		}
@@ -57,6 +73,7 @@ namespace UnityEngine
 		internal static void EndPass()
 		{
 			s_LastPass = new ReadOnlyCollection<string>(s_Drawn);
+			s_LastOn = s_On;
 			s_Press = null;
 		}
 
@@ -64,6 +81,8 @@ namespace UnityEngine
 		{
 			s_Drawn = new List<string>();
 			s_LastPass = new ReadOnlyCollection<string>(new List<string>());
+			s_On = new HashSet<int>();
+			s_LastOn = new HashSet<int>();
 			s_PendingPress = null;
 			s_Press = null;
 			s_Typed = null;

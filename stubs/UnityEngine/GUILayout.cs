@@ -29,7 +29,10 @@ namespace UnityEngine
 		// A pressed toggle flips.
 		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options)
 		{
-			return GUI.Pressed(text) ? !value : value;
+			value = GUI.Pressed(text) ? !value : value;
+			if (value)
+				GUI.MarkOn(text);
+			return value;
 		}
 
 		public static void Label(string text, params GUILayoutOption[] options)
@@ -105,6 +108,8 @@ namespace UnityEngine
 				if (GUI.Pressed(texts[i]))
 					selected = i;
 			}
+			if (selected >= 0 && selected < texts.Length)
+				GUI.MarkOn(texts[selected]);
 			return selected;
 		}
 

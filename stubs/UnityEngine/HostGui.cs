@@ -23,5 +23,11 @@ namespace UnityEngine
 		{
 			get { return GUI.LastPass; }
 		}
+
+		// Whether the text at this index of GuiLabels is a toggle that is on or the chosen option of a grid.
+		public static bool GuiLabelOn(int index)
+		{
+			return GUI.LastPassOn(index);
+		}
 	}
 }
