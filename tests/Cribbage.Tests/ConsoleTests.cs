@@ -177,6 +177,8 @@ namespace Cribbage.Tests
 			Assert.Contains("Graphics Settings", Host.GuiLabels);
 			Press("Show Frame Rate");
 			Assert.Null(UnityEngine.Object.FindObjectOfType<FrameRateDisplayer>());
+			// Its text went with it.
+			Assert.Null(UnityEngine.Object.FindObjectOfType<UnityEngine.UI.Text>());
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Renratix.Analytics;
 using Renratix.Sauron;
 using Renratix.Ui;
 using Renratix.Util;
@@ -54,9 +55,11 @@ namespace Cribbage.Tests
 
 		// What a new process has and a later boot in the same one does not get back (the boot's
 		// initialization runs once a process, an engine reset destroys its objects): the Aragog object
-		// that takes the device's answers, the dialog prefabs.
+		// that takes the device's answers, the dialog prefabs, no game started this session (after three
+		// the menu opens the inbox over itself).
 		static void NewProcess()
 		{
+			Stats.Instance.GamesStartedThisSession = 0;
 			if (GameObject.Find("Aragog") == null)
 				new GameObject("Aragog").AddComponent(typeof(Aragog).GetNestedType("AragogBehaviour", BindingFlags.NonPublic));
 			DialogInitialization dialogs = Find<DialogInitialization>();
@@ -178,19 +181,62 @@ namespace Cribbage.Tests
 		}
 
 		[Fact]
-		public void TheInboxShowsTheServersMessageItsTabsSwitchAndTheBackKeyClosesIt()
+		public void TheInboxShowsTheServersMessageTakesTheTapsOverTheMenuSwitchesTabsAndDeletesTheMessageForGood()
 		{
 			Boot();
 			Do("key escape", "wait 1", "tap Inbox", "wait 1");
 			Assert.Equal("Welcome", GameObject.Find("MessageTitle").GetComponent<TextBox>().Text);
 			Assert.NotNull(GameObject.Find("MessagesTab"));
 			Assert.Null(GameObject.Find("SocialTab"));
+			// The menu's button under the inbox does not get the tap.
+			Do("tap RemoveAds", "wait 0.5");
+			Assert.Null(Find<Dialog>());
 			Do("tap SocialTabButton", "wait 0.5");
 			Assert.Null(GameObject.Find("MessagesTab"));
 			Assert.NotNull(GameObject.Find("OpenFacebook"));
 			Do("key escape", "wait 0.5");
 			Assert.Null(Find<InboxDisplayer>());
 			Assert.NotNull(GameObject.Find("Play"));
+
+			Do("tap Inbox", "wait 1", "tap DeleteMessage", "wait 0.5");
+			Assert.Null(GameObject.Find("MessageTitle"));
+			// The app goes to the background, and the next launch reads the inbox from the data folder.
+			Host.Pause(true);
+			InboxManager next = (InboxManager)System.Activator.CreateInstance(typeof(InboxManager), true);
+			Aragog.Instance.OnPause -= next.SaveContentList;
+			Aragog.Instance.OnResume -= next.CheckForMailNow;
+			Assert.Empty(next.GetAvailableMessages());
+			Host.Pause(false);
+		}
+
+		[Fact]
+		public void TheBootsAnalyticsLogTheMenuAndGameEventsAndItRegistersForPushesWithoutAToken()
+		{
+			// A new process: the boot's initialization runs again, with no analytics backend or server client yet.
+			typeof(Renratix.InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			typeof(AnalyticsManager).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			if (Sauron.Instance != null)
+			{
+				NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
+				NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
+				NotificationCenter.DefaultCenter.RemoveObserver(AdManager.Instance);
+				NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
+				Sauron.TearDownUnitTestingSauron();
+			}
+			Boot();
+			Assert.Contains(log, l => l.StartsWith("GcmBridge.register: ") && l.EndsWith(", no token"));
+			Stats.Instance.SetHasCompletedTutorial(true);
+			Do("key escape", "wait 1", "tap Play");
+			Assert.True(PlayUntil(() => Find<GameController>() != null && Find<GameController>().CurrentPhase == GameController.PhaseDiscard));
+			Do("key escape", "wait 1", "tap NewGame", "wait 0.5", "tap Yes", "wait 1");
+			Assert.True(PlayUntil(() => Find<GameController>() != null && Find<GameController>().CurrentPhase == GameController.PhaseDiscard));
+			Find<GameController>().Human.Score = 120;
+			Assert.True(PlayUntil(() => DialogText() == "You won! Play another game?"));
+			Do("tap NO", "wait 1", "tap Inbox", "wait 1");
+			Assert.Contains(log, l => l.StartsWith("Analytics.CustomEvent: New Game Started gamesPlayed="));
+			Assert.Contains(log, l => l.StartsWith("FB.LogAppEvent: Cribbage Game Completed") && l.EndsWith("gameStatus=forfeit"));
+			Assert.Contains(log, l => l.StartsWith("FB.LogAppEvent: Cribbage Game Completed") && l.EndsWith("gameStatus=finished"));
+			Assert.Contains("GoogleAnalyticsV4.LogEvent: Uncategorized / Inbox Opened /  / 0", log);
 		}
 
 		[Fact]
