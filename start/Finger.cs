@@ -18,9 +18,15 @@ namespace Start
 			{
 				return false;
 			}
+			TouchAt(point, frameStep);
+			return true;
+		}
+
+		// Touch down and up at a screen point (pixels, y up).
+		public static void TouchAt(Vector2 point, float frameStep)
+		{
 			Touch(TouchPhase.Began, point, frameStep);
 			Touch(TouchPhase.Ended, point, frameStep);
-			return true;
 		}
 
 		// Touch down on one object, move onto the other, lift.

@@ -11,6 +11,8 @@ namespace Start
 	{
 		public const float FrameStep = 1f / 30f;
 
+		static bool paused;
+
 		public static int Main(string[] args)
 		{
 			string dataFolder = Path.GetFullPath(args.Length > 0 ? args[0] : "data");
@@ -25,7 +27,7 @@ namespace Start
 			}
 			if (!Host.QuitRequested)
 			{
-				Host.Quit();
+				Command("quit");
 			}
 			return 0;
 		}
@@ -51,8 +53,26 @@ namespace Start
 					}
 					Host.Step(FrameStep);
 					break;
+				case "touch":
+					string[] xy = argument.Split(' ');
+					float x, y;
+					if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+						|| !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+					{
+						Console.WriteLine("Cannot touch " + argument);
+						break;
+					}
+					Finger.TouchAt(new Vector2(x, y), FrameStep);
+					Host.Step(FrameStep);
+					break;
 				case "press":
-					Host.PressGuiButton(argument);
+					// An open native dialog's button first, as it is in front of the app.
+					if (!Host.PressNativeDialogButton(argument))
+					{
+						Host.PressGuiButton(argument);
+					}
+					// The press counts in one GUI pass; a screen it opens is drawn in the next.
+					Host.Step(FrameStep);
 					Host.Step(FrameStep);
 					break;
 				case "type":
@@ -75,7 +95,19 @@ namespace Start
 				case "show":
 					Show.Print(Console.Out);
 					break;
+				case "pause":
+				case "resume":
+					paused = words[0] == "pause";
+					Host.Pause(paused);
+					Host.Step(FrameStep);
+					break;
 				case "quit":
+					// Android pauses an app before it destroys it.
+					if (!paused)
+					{
+						Command("pause");
+					}
+					paused = false;
 					Host.Quit();
 					break;
 				case "":

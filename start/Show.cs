@@ -65,6 +65,10 @@ namespace Start
 				output.WriteLine("pegs (back/front hole): " + owners[0] + " " + board.GetCurrentPegHoleIndex(0, 0) + "/" + board.GetCurrentPegHoleIndex(0, 1)
 					+ ", " + owners[1] + " " + board.GetCurrentPegHoleIndex(1, 0) + "/" + board.GetCurrentPegHoleIndex(1, 1));
 			}
+			foreach (string dialog in Host.NativeDialogs)
+			{
+				output.WriteLine("native dialog: " + dialog);
+			}
 			if (Host.GuiLabels.Count > 0)
 			{
 				output.WriteLine("gui: " + string.Join(" | ", Host.GuiLabels));

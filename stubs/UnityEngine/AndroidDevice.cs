@@ -2,8 +2,9 @@
 // plain device. A test device only if Host.IsTestDevice; one device id made once and kept in the data
 // folder; no push token; the ratings prompt is declined (the answer comes back a frame later, the way the
 // Java side answers: UnitySendMessage to the "Aragog" object's NativeCallback); an empty install referrer;
-// no launch link; scheduled local notifications are kept (as their JSON) until cancelled. Every other call
-// answers the type's default.
+// no launch link; scheduled local notifications are kept (as their JSON) until cancelled; a native dialog
+// stays open until the host presses one of its buttons (answered the same way). Every other call answers
+// the type's default.
 using System;
 using System.IO;
 
@@ -16,6 +17,8 @@ namespace UnityEngine
 		static readonly object idLock = new object();
 		static string deviceID;
 		static readonly System.Collections.Generic.List<string> pendingNotifications = new System.Collections.Generic.List<string>();
+		// The open native dialogs, the last shown on top: title, text, buttons and the callback's name.
+		static readonly System.Collections.Generic.List<object[]> openDialogs = new System.Collections.Generic.List<object[]>();
 
 		internal static object Answer(string className, string method, object[] args)
 		{
@@ -47,25 +50,59 @@ namespace UnityEngine
 					pendingNotifications.Remove((string)args[0]);
 				return null;
 			case Bridge + "LocalNotification.cancelAll":
+				Debug.Log("LocalNotification.cancelAll: " + pendingNotifications.Count + " cancelled");
 				pendingNotifications.Clear();
 				return null;
 			case Bridge + "NativeDialog.show":
-				Debug.Log("NativeDialog: " + args[0] + " / " + args[1] + " [" + string.Join(", ", (string[])args[2]) + "]");
+				Debug.Log("NativeDialog: " + DialogText(args));
+				openDialogs.Add(args);
 				return null;
 			case Bridge + "RatingsPrompt.showRatingsPrompt":
 				Debug.Log("RatingsPrompt: shown, declined");
-				string reply = "{\"message\": \"" + args[1] + "\", \"userData\": {\"thoughts\": \"skipped\", \"rate\": \"No\"}}";
-				Host.NextFrame(delegate
-				{
-					GameObject aragog = GameObject.Find("Aragog");
-					if (aragog != null)
-					{
-						aragog.SendMessage("NativeCallback", reply);
-					}
-				});
+				Reply("{\"message\": \"" + args[1] + "\", \"userData\": {\"thoughts\": \"skipped\", \"rate\": \"No\"}}");
 				return null;
 			}
 			return null;
+		}
+
+		// The Java side's answer, a frame later: UnitySendMessage to the "Aragog" object's NativeCallback.
+		static void Reply(string json)
+		{
+			Host.NextFrame(delegate
+			{
+				GameObject aragog = GameObject.Find("Aragog");
+				if (aragog != null)
+				{
+					aragog.SendMessage("NativeCallback", json);
+				}
+			});
+		}
+
+		static string DialogText(object[] dialog)
+		{
+			return dialog[0] + " / " + dialog[1] + " [" + string.Join(", ", (string[])dialog[2]) + "]";
+		}
+
+		internal static string[] OpenDialogs()
+		{
+			return openDialogs.ConvertAll(DialogText).ToArray();
+		}
+
+		// Closes the topmost open dialog with a button of that label and answers its callback with the
+		// button's index; false if no open dialog has it.
+		internal static bool PressDialogButton(string label)
+		{
+			for (int i = openDialogs.Count - 1; i >= 0; i--)
+			{
+				int button = Array.IndexOf((string[])openDialogs[i][2], label);
+				if (button >= 0)
+				{
+					Reply("{\"message\": \"" + openDialogs[i][3] + "\", \"userData\": {\"button\": " + button + "}}");
+					openDialogs.RemoveAt(i);
+					return true;
+				}
+			}
+			return false;
 		}
 
 		static string DeviceID()
@@ -100,6 +137,7 @@ namespace UnityEngine
 			{
 				deviceID = null;
 				pendingNotifications.Clear();
+				openDialogs.Clear();
 			}
 		}
 	}

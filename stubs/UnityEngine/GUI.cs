@@ -76,11 +76,11 @@ namespace UnityEngine
 				s_Drawn.Add(text);
 		}
 
-		// True once for the label the host pressed.
+		// True once for the label the host pressed (compared without the spaces around it).
 		internal static bool Pressed(string label)
 		{
 			Record(label);
-			if (label == null || label != s_Press)
+			if (label == null || s_Press == null || label.Trim() != s_Press.Trim())
 				return false;
 			s_Press = null;
 			return true;

@@ -34,6 +34,19 @@ namespace UnityEngine
 			get { lock (Social.scores) { return new ReadOnlyDictionary<string, long>(new Dictionary<string, long>(Social.scores)); } }
 		}
 
+		/// <summary>The open native dialogs ("title / text [buttons]"), the last shown last.</summary>
+		public static string[] NativeDialogs
+		{
+			get { return AndroidDevice.OpenDialogs(); }
+		}
+
+		/// <summary>Presses the button of that label on the topmost open native dialog that has it; its
+		/// callback hears the button's index a frame later. False if no open dialog has the label.</summary>
+		public static bool PressNativeDialogButton(string label)
+		{
+			return AndroidDevice.PressDialogButton(label);
+		}
+
 		/// <summary>Runs the action once, at the next Ticking (in the frame loop, after Update).</summary>
 		internal static void NextFrame(Action action)
 		{

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Social: a local player who is signed in after Authenticate; achievement
-// progress and leaderboard scores kept in memory; the native UIs only log that they were asked for.
+// progress and leaderboard scores kept in memory; the native UIs log that they were asked for and the kept
+// entries (achievement id and percent, board and score).
 using System;
 using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
@@ -60,11 +61,21 @@ namespace UnityEngine
 		public static void ShowAchievementsUI()
 		{
 			Debug.Log("Social: achievements UI asked for");
+			lock (achievements)
+			{
+				foreach (KeyValuePair<string, double> entry in achievements)
+					Debug.Log("  achievement " + entry.Key + ": " + entry.Value + "%");
+			}
 		}
 
 		public static void ShowLeaderboardUI()
 		{
 			Debug.Log("Social: leaderboard UI asked for");
+			lock (scores)
+			{
+				foreach (KeyValuePair<string, long> entry in scores)
+					Debug.Log("  leaderboard " + entry.Key + ": " + entry.Value);
+			}
 		}
 
 		internal static long ScoreOf(string board)

@@ -197,6 +197,8 @@ namespace Cribbage.Tests
 		public void AResetTutorialShowsItsMessagesOnTheNextGameAndTheHelpButtonShowsHelp()
 		{
 			Boot();
+			// A deal the computer deals: when the human cuts, the lift of that tap ends the scoring message it brings.
+			UnityEngine.Random.InitState(1);
 			Stats.Instance.SetHasCompletedTutorial(true);
 			Do("tap ResetTutorial", "wait 0.5");
 			Assert.Equal("Tutorial has been reset.", DialogText());
@@ -221,7 +223,7 @@ namespace Cribbage.Tests
 		}
 
 		[Fact]
-		public void AWinAsksForARatingThenShowsTheInterstitialThenOffersAnotherGame()
+		public void AWinAsksForARatingThenShowsTheInterstitialThenOffersAnotherGameAndGameServicesShowItsEntries()
 		{
 			// 25 minutes played in earlier launches, as a new process reads it from the preferences.
 			FieldInfo pastSessions = typeof(TimeUtil).GetField("totalPastSessionTime", BindingFlags.NonPublic | BindingFlags.Static);
@@ -248,6 +250,10 @@ namespace Cribbage.Tests
 				Do("tap NO", "wait 1");
 				Assert.Null(Find<GameController>());
 				Assert.NotNull(Find<MainMenuController>());
+
+				Do("tap GameServices", "wait 0.5", "tap Achievements", "wait 0.5", "tap GameServices", "wait 0.5", "tap Leaderboards", "wait 0.5");
+				Assert.Contains("  achievement YOUR_ACHIEVEMENT_ID_TOTAL_GAME_WINS: 100%", log);
+				Assert.Contains("  leaderboard " + LeaderboardsManager.Wins + ": " + Stats.Instance.TotalWins, log);
 			}
 			finally
 			{

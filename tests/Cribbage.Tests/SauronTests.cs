@@ -162,12 +162,15 @@ namespace Cribbage.Tests
 			Assert.Equal(-500274928L, instance.Check());
 		}
 
-		[Fact]
-		public void VersionCheckShowsUpdateDialogWhenConfigSaysExpired()
+		[Theory]
+		[InlineData("Install Update Now", true)]
+		[InlineData("Later", false)]
+		public void VersionCheckShowsUpdateDialogWhenConfigSaysExpiredAndItsButtonIsAnswered(string button, bool opensUrl)
 		{
 			ServerConfig(new Dictionary<string, object> {
 				{ "app", new Dictionary<string, object>() },
-				{ "expired", new Dictionary<string, object> { { "critical", false }, { "message", "Version 2 is out." } } },
+				{ "expired", new Dictionary<string, object> { { "critical", false }, { "message", "Version 2 is out." },
+					{ "cancelTitle", "Later" }, { "url", "https://example.com/update" } } },
 			});
 			Dictionary<string, object> shown = null;
 			NotificationCenter.NotificationHandler handler = note => shown = note.UserInfo;
@@ -180,7 +183,11 @@ namespace Cribbage.Tests
 				Assert.Equal("Update Available", shown[VersionManager.TitleKey]);
 				Assert.Equal("Version 2 is out.", shown[VersionManager.MessageKey]);
 				Host.Run(0.2f);
-			Assert.True(Saw("NativeDialog: Update Available / Version 2 is out. [Install Update Now, Continue]"));
+				Assert.True(Saw("NativeDialog: Update Available / Version 2 is out. [Install Update Now, Later]"));
+				Assert.True(Host.PressNativeDialogButton(button));
+				Host.Run(0.2f);
+				Assert.Equal(opensUrl, Saw("OpenURL: https://example.com/update"));
+				Assert.Empty(Host.NativeDialogs);
 				Assert.False(Host.QuitRequested);
 			}
 			finally
