@@ -72,6 +72,10 @@ namespace Start
 					output.WriteLine("text " + text.name + ": " + text.text);
 				}
 			}
+			foreach (string dialog in Host.NativeDialogs)
+			{
+				output.WriteLine("native dialog: " + dialog);
+			}
 			if (Host.GuiLabels.Count > 0)
 			{
 				List<string> gui = new List<string>();
