@@ -81,8 +81,8 @@ public class TutorialDialog : TouchEventListener
 	private void Dismiss()
     {
         // Touches can arrive twice (began and ended); nothing is done while no dialog is flagged
-        // as shown.
-        if (!TutorialDialog.shown)
+        // as shown, or before its message is up (the lift of the touch that brought it).
+        if (!TutorialDialog.shown || !this.messageText.gameObject.activeSelf)
         {
             return;
         }

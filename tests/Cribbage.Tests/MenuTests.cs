@@ -291,8 +291,8 @@ namespace Cribbage.Tests
 		public void AResetTutorialShowsItsMessagesOnTheNextGameAndTheHelpButtonShowsHelp()
 		{
 			Boot();
-			// A deal the computer deals: when the human cuts, the lift of that tap ends the scoring message it brings.
-			UnityEngine.Random.InitState(1);
+			// A deal the human cuts: the lift of that tap comes before the scoring message it brings is up.
+			UnityEngine.Random.InitState(2);
 			Stats.Instance.SetHasCompletedTutorial(true);
 			Do("tap ResetTutorial", "wait 0.5");
 			Assert.Equal("Tutorial has been reset.", DialogText());
