@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Renratix.Ui;
 using UnityEngine;
 
@@ -58,7 +59,8 @@ namespace Start
 		}
 
 		// The screen point of the named card, the n-th card of a location ("DeckFan#7"), or the named
-		// control or text.
+		// control or text; of controls that share a name, the top one, or the n-th from the top
+		// ("DeleteMessage#2").
 		public static bool Find(string name, out Vector2 point)
 		{
 			point = Vector2.zero;
@@ -67,43 +69,75 @@ namespace Start
 			{
 				return CardPoint(card, out point);
 			}
-			GameObject target = null;
+			TouchDispatcher dispatcher = UnityEngine.Object.FindObjectOfType<TouchDispatcher>();
+			if (dispatcher == null)
+			{
+				return false;
+			}
+			Camera camera = dispatcher.GetComponent<Camera>();
+			int hash = name.LastIndexOf('#');
+			int number;
+			if (hash <= 0 || !int.TryParse(name.Substring(hash + 1), out number))
+			{
+				number = 1;
+			}
+			else
+			{
+				name = name.Substring(0, hash);
+			}
+			List<GameObject> targets = new List<GameObject>();
 			foreach (SizeBehavior box in UnityEngine.Object.FindObjectsOfType<SizeBehavior>())
 			{
-				if (Matches(box.gameObject, name) && (target == null || box.GetComponent<Control>() != null))
+				if (Matches(box.gameObject, name))
 				{
-					target = box.gameObject;
+					targets.Add(box.gameObject);
 				}
 			}
-			if (target == null)
+			if (targets.Exists(target => target.GetComponent<Control>() != null))
 			{
+				targets.RemoveAll(target => target.GetComponent<Control>() == null);
+			}
+			if (targets.Count == 0)
+			{
+				List<GameObject> texts = new List<GameObject>();
 				foreach (TextBox text in UnityEngine.Object.FindObjectsOfType<TextBox>())
 				{
 					Control button = text.transform.parent != null ? text.transform.parent.GetComponent<Control>() : null;
 					if (button != null && string.Equals(text.Text, name, StringComparison.OrdinalIgnoreCase))
 					{
-						target = button.gameObject;
-						break;
+						targets.Add(button.gameObject);
 					}
-					if (Matches(text.gameObject, name))
+					else if (Matches(text.gameObject, name))
 					{
-						target = text.gameObject;
+						texts.Add(text.gameObject);
 					}
 				}
+				if (targets.Count == 0)
+				{
+					targets = texts;
+				}
 			}
-			TouchDispatcher dispatcher = UnityEngine.Object.FindObjectOfType<TouchDispatcher>();
-			if (target == null || dispatcher == null)
+			targets.Sort((a, b) => {
+				Vector2 pa = ScreenPoint(a, camera), pb = ScreenPoint(b, camera);
+				return pa.y != pb.y ? pb.y.CompareTo(pa.y) : pa.x.CompareTo(pb.x);
+			});
+			if (number < 1 || number > targets.Count)
 			{
 				return false;
 			}
+			point = ScreenPoint(targets[number - 1], camera);
+			return true;
+		}
+
+		static Vector2 ScreenPoint(GameObject target, Camera camera)
+		{
 			Vector3 centre = target.transform.position;
 			SizeBehavior size = target.GetComponent<SizeBehavior>();
 			if (size != null)
 			{
 				centre = target.transform.TransformPoint(new Vector3((0.5f - size.Anchor.x) * size.Size.x, (0.5f - size.Anchor.y) * size.Size.y, 0f));
 			}
-			point = dispatcher.GetComponent<Camera>().WorldToScreenPoint(centre);
-			return true;
+			return camera.WorldToScreenPoint(centre);
 		}
 
 		static bool Matches(GameObject go, string name)

@@ -21,7 +21,7 @@ namespace Start
 				Build.Add<Control>(backdrop);
 				Build.Text("InboxTitle", go.transform, "Inbox", 0f, 7f);
 
-				GameObject messages = Build.Obj("MessagesTab", go.transform);
+				GameObject messages = Build.Obj("MessagesTab", go.transform, 0f, -1f);
 				Build.Box(messages, 9f, 12f);
 				GameObject scroller = Build.Obj("InboxScroller", messages.transform);
 				Build.Box(scroller, 9f, 12f);
@@ -30,9 +30,13 @@ namespace Start
 				scrollerLayer.layerName = "UI";
 				scrollerLayer.orderInLayer = 1;
 				Build.Set(inbox.MainScroller, "verticalScrolling", true);
-				GameObject container = Build.Obj("Messages", scroller.transform, 0f, 5f);
-				// Its top at the scroller's top: messages stack down from it, and it grows to hold them.
+				GameObject container = Build.Obj("Messages", scroller.transform, 0f, 6f);
+				// Its top at the scroller's top: messages stack down from it, it grows to hold them, and the scroller
+				// moves it.
 				Build.Box(container, 9f, 0f).Anchor = new Vector2(0.5f, 1f);
+				ScrollableGameObject scrolled = Build.Add<ScrollableGameObject>(container);
+				scrolled.OffsetAtStartIsZero = true;
+				inbox.MainScroller.editorScrollables = new[] { scrolled };
 				inbox.MessageContainer = container;
 				inbox.MessageLayerBase = Build.Sprite("MessagesBackground", scroller.transform, "UI", 20);
 				inbox.DefaultMessageHeight = 3;
