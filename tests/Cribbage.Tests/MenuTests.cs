@@ -221,14 +221,7 @@ namespace Cribbage.Tests
 			// A new process: the boot's initialization runs again, with no analytics backend or server client yet.
 			typeof(Renratix.InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			typeof(AnalyticsManager).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			if (Sauron.Instance != null)
-			{
-				NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
-				NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
-				NotificationCenter.DefaultCenter.RemoveObserver(AdManager.Instance);
-				NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
-				Sauron.TearDownUnitTestingSauron();
-			}
+			SauronTests.TearDown();
 			Boot();
 			Assert.Contains(log, l => l.StartsWith("GcmBridge.register: ") && l.EndsWith(", no token"));
 			Stats.Instance.SetHasCompletedTutorial(true);

@@ -66,9 +66,8 @@ namespace Cribbage.Tests
 			Boot(folder);
 		}
 
-		// The start: the boot object with the SauronBehaviour of the build, sent DoInitialization. A
-		// second call is a restart of the app on the same data folder.
-		internal static void Boot(string folder)
+		// The server client of an earlier start gone, as in a new process.
+		internal static void TearDown()
 		{
 			if (Sauron.Instance != null)
 			{
@@ -78,6 +77,13 @@ namespace Cribbage.Tests
 				NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
 				Sauron.TearDownUnitTestingSauron();
 			}
+		}
+
+		// The start: the boot object with the SauronBehaviour of the build, sent DoInitialization. A
+		// second call is a restart of the app on the same data folder.
+		internal static void Boot(string folder)
+		{
+			TearDown();
 			Host.Reset(folder);
 			NewProcess();
 			GameplayConfigurationConstants.Initialize();
