@@ -117,15 +117,13 @@ namespace Start
 					targets = texts;
 				}
 			}
-			targets.Sort((a, b) => {
-				Vector2 pa = ScreenPoint(a, camera), pb = ScreenPoint(b, camera);
-				return pa.y != pb.y ? pb.y.CompareTo(pa.y) : pa.x.CompareTo(pb.x);
-			});
-			if (number < 1 || number > targets.Count)
+			List<Vector2> points = targets.ConvertAll(target => ScreenPoint(target, camera));
+			points.Sort((a, b) => a.y != b.y ? b.y.CompareTo(a.y) : a.x.CompareTo(b.x));
+			if (number < 1 || number > points.Count)
 			{
 				return false;
 			}
-			point = ScreenPoint(targets[number - 1], camera);
+			point = points[number - 1];
 			return true;
 		}
 
