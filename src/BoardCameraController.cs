@@ -225,15 +225,15 @@ public class BoardCameraController : MonoBehaviour {
         
         // Shifts the target so the pegs sit inside the uncovered area rather than the screen
         // centre.
-        float moveX = width * (0.5f - UIObscuringPortionLeft - leftWidth * 0.4f);
+        float moveX = width * (0.5f - UIObscuringPortionLeft - leftWidth * 0.5f);
         float moveZ = height * (0.5f - UIObscuringPortionBottom - bottomWidth * 0.5f);
         
         Vector3 altitudeDirection = new Vector3 (0, Mathf.Cos (Mathf.Deg2Rad * this.AltitudeDegrees), Mathf.Sin (Mathf.Deg2Rad * this.AltitudeDegrees));
         
         this.idealTarget = this.idealTarget + new Vector3(moveX, 0, 0) + altitudeDirection * moveZ;
         
-        // This recomputation drops MinDistance, so only the shift above uses the minimum.
-        maxNeededDistance = Mathf.Max (xNeededDistance, yNeededDistance);
+        // This recomputation keeps MinDistance, so both the shift above and the position use the minimum.
+        maxNeededDistance = Mathf.Max (Mathf.Max (xNeededDistance, yNeededDistance), this.MinDistance);
         
         this.idealPosition = new Vector3(this.idealTarget.x, this.idealTarget.y + maxNeededDistance * Mathf.Sin (angle) + extraHeight[cameraZoomIndex], this.idealTarget.z - maxNeededDistance * Mathf.Cos (angle));
         
