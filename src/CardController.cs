@@ -251,7 +251,9 @@ public class CardController : Renratix.Ui.Control {
 		if (colliderComponent != null) {
 			// The collider's state before dimming is saved, so undimming restores it rather than
 			// always turning it back on.
-			cardsEnabled[cardView] = colliderComponent.enabled;
+			if (!cardsEnabled.ContainsKey(cardView)) {
+				cardsEnabled[cardView] = colliderComponent.enabled;
+			}
 			colliderComponent.enabled = false;
 		}
 	}

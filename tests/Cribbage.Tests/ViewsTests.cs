@@ -478,6 +478,11 @@ namespace Cribbage.Tests
 			Card card = scene.Human.Hand.Find(c => c.Value + game.GetCurrentPlay().GetTotalValue() <= 31);
 			CardView view = scene.Cards.GetCardView(card);
 			Assert.Same(scene.HumanHand, view.Location);
+			// Dimmed by two plays past 31 in a row, then lit again as a new play starts: it takes touches again.
+			scene.Cards.DimCardView(view);
+			scene.Cards.DimCardView(view);
+			scene.Cards.UnDimCardView(view);
+			Assert.True(view.GetComponent<Collider>().enabled);
 			if (drag)
 			{
 				Vector2 at = view.transform.position;
