@@ -227,7 +227,7 @@ public class CribbageGame
 				counter = new CribbageCounter();
 				// Resuming a count: if every player has finished their hand, the remaining count
 				// must be the dealer's crib; otherwise a hand is still being counted.
-				bool bCrib = !Array.Find(playersFinishedCountingHand, (t) => !t);
+				bool bCrib = Array.TrueForAll(playersFinishedCountingHand, (t) => t);
 
 				PlayerCountHand(bCrib);
 			}
