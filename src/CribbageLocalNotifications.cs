@@ -43,6 +43,7 @@ public class CribbageLocalNotifications : MonoBehaviour
 
     private static void ScheduleLocalNotifications()
     {
+        CancelLocalNotifications();
         LocalNotification note = new LocalNotification();
 
         // Only players with zero games get the one-day nudge; which body they see depends on
@@ -77,8 +78,8 @@ public class CribbageLocalNotifications : MonoBehaviour
         // and even low info players can enjoy it on occasion.
 
         note = new LocalNotification();
-        // These lapsed-player reminders are queued for every player, so a pause with no cancel in
-        // between adds another full set.
+        // These lapsed-player reminders are queued for every player; any earlier set is cleared at
+        // the start of each scheduling pass.
         note.Title = "Come back to " + FullGameName + "!";
         note.Body = "Suit up and play some " + ShortGameName + "!";
         note.Action = "Play Now!";

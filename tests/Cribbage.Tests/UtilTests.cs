@@ -319,6 +319,10 @@ namespace Cribbage.Tests
 			GameObject boot = new GameObject("Boot");
 			boot.AddComponent<CribbageLocalNotifications>();
 			boot.SendMessage("DoInitialization");
+			// Sent to the background straight from the start: the start's reminders are not queued twice.
+			int atStart = LocalNotificationManager.ScheduledLocalNotifications.Length;
+			Host.Pause(true);
+			Assert.Equal(atStart, LocalNotificationManager.ScheduledLocalNotifications.Length);
 			Host.Pause(false);
 			Assert.Empty(LocalNotificationManager.ScheduledLocalNotifications);
 
