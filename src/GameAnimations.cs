@@ -260,10 +260,9 @@ public class GameAnimations : MonoBehaviour
         default:
             Debug.Log("Invalid Win State encountered while instantiating game over animation: " + state);
             gameOverAnimation = null;
-            // PromptNewGame is an iterator, so calling it here without StartCoroutine does not run
-            // its body.
+            // PromptNewGame is an iterator, so it is run as a coroutine.
             GameController.AddAction((RunnableAction.DoAction)delegate() {
-                PromptNewGame(winner);
+                StartCoroutine(PromptNewGame(winner));
             });
             break;
         }
