@@ -43,20 +43,21 @@ public static class GameServices {
 	}
 	
 	public static void UserInitiatedAuthentication (GameObject owner) {
-		Social.localUser.Authenticate(Authenticated);
-		// This reads the signed-in state right after the request, so an answer that arrives later
-		// is not counted and the error can still show.
-		if(!IsAuthenticated()) {
-			// Authentication failed
-			// Check if internet connection is the problem
-			if (ApplicationUtils.InternetReachability == NetworkReachability.NotReachable) {
-				ShowGameServicesErrorMessage("Connection Error. Please check your internet connection.", owner);
+		Social.localUser.Authenticate(success => {
+			Authenticated(success);
+			// This checks the result once the answer arrives, so the error shows only when sign-in fails.
+			if(!success) {
+				// Authentication failed
+				// Check if internet connection is the problem
+				if (ApplicationUtils.InternetReachability == NetworkReachability.NotReachable) {
+					ShowGameServicesErrorMessage("Connection Error. Please check your internet connection.", owner);
+				}
+				// Fallback - check if user is failing to login
+				else {
+					ShowGameServicesErrorMessage("Authentication Error. Make sure you're logged into Google Play and try again.", owner);
+				}
 			}
-			// Fallback - check if user is failing to login
-			else {
-				ShowGameServicesErrorMessage("Authentication Error. Make sure you're logged into Google Play and try again.", owner);
-			}
-		}
+		});
 	}
 
 	private static void ShowGameServicesErrorMessage(string error, GameObject parent) {
