@@ -218,7 +218,7 @@ namespace Renratix.Sauron
 			// If we were loading an ad, find another and download that. Otherwise, call the failure handler.
 			if (loadingAd) {
 				// Offline fallback: only ads whose content is already downloaded are considered.
-				bool adAvailable = FindAndDownloadAd(false);
+				bool adAvailable = ContentList != null && FindAndDownloadAd(false);
 				if (!adAvailable) {
 					// Reached only when no cached ad exists either; loadSuccessful is false, so
 					// ConcreteAdPoint logs it as an error.
