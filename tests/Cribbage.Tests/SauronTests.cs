@@ -383,6 +383,9 @@ namespace Cribbage.Tests
 				Assert.False(PushManager.Instance.ArePushesEnabled());
 				PushManager.Instance.SetPushesEnabled(true);
 				Assert.True(PushManager.Instance.ArePushesEnabled());
+				// Turned on again, the device is asked to register again.
+				lock (log)
+					Assert.Equal(2, log.FindAll(line => line.StartsWith("GcmBridge.register: sender 402958106, pushes on")).Count);
 				Assert.True(Saw("Client disconnected"));
 			}
 			finally

@@ -23,6 +23,7 @@ namespace Renratix.Sauron {
 		
 		private PushManager(string googleRegistrationID) {
 			Instance = this;
+			this.googleRegistrationID = googleRegistrationID;
 			NotificationCenter.DefaultCenter.AddObserver(SessionControlFinished, Sauron.SessionControlResponseNotification);
 			if (!string.IsNullOrEmpty(googleRegistrationID)) {
 				RegisterForPushNotifications(googleRegistrationID);
@@ -163,6 +164,7 @@ namespace Renratix.Sauron {
 		private bool needsToRegisterFromSessionController = false;
 		private bool needsToUnregisterFromSessionController = false;
 		private string token;
+		private string googleRegistrationID;
 		
 		public bool ArePushesEnabled () {
 			return PlayerPrefs.GetString("PushesEnabled", "true").Equals("true");
@@ -182,6 +184,9 @@ namespace Renratix.Sauron {
 			} else {
 				needsToRegisterFromSessionController = true;
 				needsToUnregisterFromSessionController = false;
+				if (!string.IsNullOrEmpty(googleRegistrationID)) {
+					RegisterForPushNotifications(googleRegistrationID);
+				}
 				if (ShouldUpdateSessionController(false)) {
 					Sauron.Instance.Send();
 				}
