@@ -154,7 +154,7 @@ namespace Renratix.Sauron.TeamPlay
             // Both checks throw before any state changes, so a failed precondition leaves
             // ProfileDataDirty as it was.
             if (string.IsNullOrEmpty(Name)) { throw new InvalidOperationException("Name is empty"); }
-            if (string.IsNullOrEmpty(playerKey)) { throw new ArgumentException("playerKey must be set"); }
+            if (playerKey == null) { throw new ArgumentException("playerKey must not be null"); }
             // The flag is cleared before the request is sent, so if registration later fails, the
             // earlier local edits are no longer marked dirty.
             ProfileDataDirty = false;
