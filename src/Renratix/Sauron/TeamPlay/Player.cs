@@ -256,10 +256,12 @@ namespace Renratix.Sauron.TeamPlay
         {
             Session.ClanFactory.Get(clanID, TeamPlaySession.NoTimeRequirement, null, delegate (Response<Clan> response, Clan clan)
             {
-                // The callback always gets a null response, even when the clan fetch failed and
-                // clan is null.
+                // The callback gets a response carrying the clan fetch's headers, time and error.
                 if (callback != null)
-                    callback(null, this, clan);
+                {
+                    Response<Player, Clan> responseClan = new Response<Player, Clan>(this, clan, response.Headers, response.ResponseTime, response.Error);
+                    callback(responseClan, this, clan);
+                }
             });
         }
     }
