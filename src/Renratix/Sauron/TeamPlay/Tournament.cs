@@ -129,7 +129,7 @@ namespace Renratix.Sauron.TeamPlay
 					if(!string.IsNullOrEmpty(RawPlayerTournamentData))
 					{
 						JSONObject playerJSON = JSONObject.Parse(RawPlayerTournamentData);
-						if(playerJSON != null)
+						if(playerJSON != null && json != null)
 							json = json.MergedObject(playerJSON) ?? json;
 					}
 					if(json != null)
