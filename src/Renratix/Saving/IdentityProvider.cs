@@ -149,13 +149,12 @@ namespace Renratix.Saving
 				}
 			}
 
-            // Only a rejected request with a listener receives InvalidStateError. In every other
-            // case currentResultListener is replaced, including with null, and any earlier pending
-            // listener is dropped without being called.
+            // Only a rejected request with a listener receives InvalidStateError. An accepted
+            // request replaces currentResultListener; a rejected one leaves the pending listener.
             if (!ret && resultListener != null) {
                 // We aren't currently logged in, so give the error directly and return false
                 resultListener(this, IdentityProviderError.InvalidStateError);
-            } else {
+            } else if (ret) {
                 currentResultListener = resultListener;
             }
 
