@@ -407,6 +407,11 @@ namespace Renratix.Saving
                 return;
             }
             
+            if (!originalValue.GetType().IsInstanceOfType(newValue)) {
+                Difference.AddNewIfDifferent(differences, prefix, name, originalValue, newValue);
+                return;
+            }
+            
             // Dispatch follows the original value's runtime type, and that type's method handles
             // newValue as well.
             TypeInfo info = TypeCache[originalValue.GetType()];
