@@ -22,9 +22,13 @@ namespace Renratix.Ui
 		public override void Finish()
 		{
 			base.Finish();
-			// Finish runs the action with no check on done, so an action that already ran can run
-			// again.
-			Run();
+			// Finish runs the action only if it has not already run since the last
+			// rewind.
+			if(!done)
+			{
+				done = true;
+				Run();
+			}
 		}
 
 		public override bool Update(float dt)
