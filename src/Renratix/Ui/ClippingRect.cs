@@ -76,6 +76,10 @@ namespace Renratix.Ui {
 				// A new texture holds undefined contents, so the next render clears it once.
 				doClear = true;
 			}
+			else
+			{
+				clippingCamera.targetTexture = clippingTexture;
+			}
 		}
 		
 		void OnDestroy()
