@@ -9,7 +9,13 @@ namespace Renratix.Ui {
 		public bool DisableForOther;
 
 		private void Awake() {
+#if UNITY_ANDROID
 			gameObject.SetActive(!DisableForAndroid );
+#elif UNITY_IOS
+			gameObject.SetActive(!DisableForiOS );
+#else
+			gameObject.SetActive(!DisableForOther );
+#endif
 		}
 	}
 }
