@@ -258,8 +258,8 @@ namespace Renratix.Ui {
       } else {
         // Turns the sprite's bounds centre into a 0..1 pivot; a centred sprite gives 0.5, and
         // pivotOffset then moves the mesh so that pivot sits at the origin.
-        this.pivot.x = sprite.bounds.center.x / sprite.bounds.size.x + 0.5f;
-        this.pivot.y = sprite.bounds.center.y / sprite.bounds.size.y + 0.5f;
+        this.pivot.x = 0.5f - sprite.bounds.center.x / sprite.bounds.size.x;
+        this.pivot.y = 0.5f - sprite.bounds.center.y / sprite.bounds.size.y;
         this.pivotOffset = new Vector2(this.pivot.x * -this.desiredSize.x, this.pivot.y * -this.desiredSize.y);
       }
     }
