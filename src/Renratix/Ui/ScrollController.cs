@@ -171,8 +171,8 @@ namespace Renratix.Ui
 				{
 					// Converts page counts into unit counts before the page size is reset, so the
 					// same total extent is kept. A count of 4 with width 2.5 becomes 10.
-					this.PageCountX = (int)(this.PageCountX / this.PageWidth);
-					this.PageCountY = (int)(this.PageCountY / this.PageHeight);
+					this.PageCountX = (int)(this.PageCountX * this.PageWidth);
+					this.PageCountY = (int)(this.PageCountY * this.PageHeight);
 					this.PageWidth = this.PageHeight = 1;
 				}
 			}
