@@ -274,8 +274,8 @@ namespace Renratix.Ui
 			//Update child position and size
 			float deltaWidth = MegaResize(rotationRequiresReversedHeightAndWidth ? delta.y : delta.x,
 			                              childWorkingWidth,
-			                              layoutSize.x,
-			                              anchor.x,
+			                              rotationRequiresReversedHeightAndWidth ? layoutSize.y : layoutSize.x,
+			                              rotationRequiresReversedHeightAndWidth ? anchor.y : anchor.x,
 			                              childTransform.localScale.x,
 			                              childSize.anchor.x,
 			                              childLocalPositionX,
@@ -287,8 +287,8 @@ namespace Renratix.Ui
 			//and height
 			float deltaHeight = MegaResize(rotationRequiresReversedHeightAndWidth ? delta.x : delta.y,
 			                               childWorkingHeight,
-			                               layoutSize.y,
-			                               anchor.y,
+			                               rotationRequiresReversedHeightAndWidth ? layoutSize.x : layoutSize.y,
+			                               rotationRequiresReversedHeightAndWidth ? anchor.x : anchor.y,
 			                               childTransform.localScale.y,
 			                               childSize.anchor.y,
 			                               childLocalPositionY,
