@@ -95,9 +95,17 @@ public class ASN1Reader {
             return null;
         }
         case V_ASN1_UTF8STRING:
-            return ReadUTF8String ();
+        {
+            string str = ReadUTF8String ();
+            pos += length;
+            return str;
+        }
         case V_ASN1_IA5STRING:
-            return ReadIA5String ();
+        {
+            string str = ReadIA5String ();
+            pos += length;
+            return str;
+        }
         default:
             // Unknown tags are skipped whole and returned as null, so the caller cannot tell them
             // apart from NULL.
