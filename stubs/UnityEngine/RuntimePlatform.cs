@@ -3,6 +3,8 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform
 	{
-		Android = 11
+		IPhonePlayer = 8,
+		Android = 11,
+		WebGLPlayer = 17
 	}
 }

@@ -117,8 +117,14 @@ namespace Renratix.Util
         }
 
         public static void OpenPlatformSpecificURL(string androidURL = null, string iosURL = null, string webGLURL = null) {
-            if (androidURL != null) {
-                Application.OpenURL(androidURL);
+            string url = androidURL;
+            if (Application.platform == RuntimePlatform.IPhonePlayer) {
+                url = iosURL;
+            } else if (Application.platform == RuntimePlatform.WebGLPlayer) {
+                url = webGLURL;
+            }
+            if (url != null) {
+                Application.OpenURL(url);
             }
         }
     }
