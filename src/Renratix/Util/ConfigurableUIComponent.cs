@@ -250,12 +250,12 @@ namespace Renratix.Util
 			// transparent, so the prefab shows instead of the sprite.
 			if (obj is GameObject) {
 				GameObject go = (GameObject)obj;
-				var layoutElement = image.gameObject.GetComponent<LayoutElement>();
-				if (layoutElement) {
-					// Removed so the child prefab, not stale constraints, decides the size.
-					GameObject.Destroy(layoutElement);
-				}
 				if (go.transform is RectTransform) {
+					var layoutElement = image.gameObject.GetComponent<LayoutElement>();
+					if (layoutElement) {
+						// Removed so the child prefab, not stale constraints, decides the size.
+						GameObject.Destroy(layoutElement);
+					}
 					go = GameObject.Instantiate(go);
 					go.transform.SetParent(image.transform, false);
 					image.color = Color.clear;
@@ -274,9 +274,11 @@ namespace Renratix.Util
 				// Marks textures the loader created, so the texture is destroyed with the object
 				// instead of leaking.
 				if (result.DestroyableTexture) {
-					if (image.GetComponent<DestroyableTexture>() == null) {
-						image.gameObject.AddComponent<DestroyableTexture>();
+					var destroyable = image.GetComponent<DestroyableTexture>();
+					if (destroyable == null) {
+						destroyable = image.gameObject.AddComponent<DestroyableTexture>();
 					}
+					destroyable.Texture = sprite.texture;
 				}
 			}
 		}
@@ -399,12 +401,15 @@ namespace Renratix.Util
 		}
 
 		/// <summary>
-		/// Assumes an Image with a sprite on this object when it is destroyed.
+		/// Destroys the recorded loader-created texture when this object is destroyed.
 		/// </summary>
 		private class DestroyableTexture : MonoBehaviour {
+			public Texture2D Texture;
+
 			void OnDestroy() {
-				var image = GetComponent<Image>();
-				Destroy(image.sprite.texture);
+				if (Texture != null) {
+					Destroy(Texture);
+				}
 			}
 		}
 	}
