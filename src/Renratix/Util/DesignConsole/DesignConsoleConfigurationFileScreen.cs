@@ -118,7 +118,7 @@ namespace Renratix.Util.DesignConsole {
 				// Falls back to null when the app dictionary has no entry under
 				// ConfigDictionaryKey.
 				var configData = sauron.GetAppDictionary().Get<Dictionary<string, object>, string, object>(ConfigDictionaryKey, null);
-                currentText = "Current (from app config): " + configData.Get("revision", -1);
+                currentText = "Current (from app config): " + (configData != null ? configData.Get("revision", -1) : -1);
 				string url;
 				// The URL is appended only when the entry exists and holds a string "url".
 				if (configData != null && configData.TryGetValue<string, string, object>("url", out url)) {
