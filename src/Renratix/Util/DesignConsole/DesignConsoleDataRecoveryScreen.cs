@@ -123,7 +123,7 @@ namespace Renratix.Util.DesignConsole
 
         /// <summary>
         /// Returns a setter that edits the balance indirectly by adjusting earned or spent totals.
-        /// The first call records the original earned and spent values; later calls restore them
+        /// The first call for each loaded game records the original earned and spent values; later calls restore them
         /// before applying, so repeated edits replace rather than accumulate. Example: earned 100,
         /// spent 40, balance 60; entering 50 sets spent to 50; then entering 80 restores spent to
         /// 40 and sets earned to 120.
@@ -133,10 +133,12 @@ namespace Renratix.Util.DesignConsole
             // -1 marks "not yet captured"; this relies on earned never legitimately being -1.
             int firstEarned = -1;
             int firstSpent = -1;
+            object firstGame = null;
             return delegate( int newBalance )
             {
-                if (firstEarned == -1)
+                if (firstEarned == -1 || !ReferenceEquals(firstGame, LoadedGame))
                 {
+                    firstGame = LoadedGame;
                     // don't actually save this as we promised... only when it's first entered.
                     firstEarned = getEarned();
                     firstSpent = getSpent();
