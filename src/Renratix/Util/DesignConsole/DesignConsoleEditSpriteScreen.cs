@@ -14,11 +14,11 @@ namespace Renratix.Util.DesignConsole
         public DesignConsoleEditSpriteScreen(DesignConsoleEditUnityObjectScreen.FieldOrProperty member) : base("Edit " + member.Name)
         {
             Member = member;
-            // A non-Sprite member value throws here; a null one fails on the next line.
+            // A non-Sprite member value throws here; a null one leaves the member unassigned.
             Sprite = (Sprite) member.Value;
             string[] hidden = null;
             // Packing fields are hidden for unpacked sprites.
-            if (!Sprite.packed)
+            if (Sprite != null && !Sprite.packed)
             {
                 hidden = new[] { "packingMode", "packingRotation" };
             }
