@@ -100,7 +100,7 @@ namespace Renratix.Util.DesignConsole
             if (type.IsArray)
             {
                 // The title is a lambda so the array length is reread each time it is shown.
-                AddCollectionButton(() => name + " (array of " + ((Array)getValue()).Length + " items)", BrowseArray, new object[] { name, getValue, type.GetElementType(), setter });
+                AddCollectionButton(() => { var currentArray = (Array)getValue(); return name + (currentArray == null ? " (null array)" : " (array of " + currentArray.Length + " items)"); }, BrowseArray, new object[] { name, getValue, type.GetElementType(), setter });
             }
             else if (typeof(IList).IsAssignableFrom(type))
             {
