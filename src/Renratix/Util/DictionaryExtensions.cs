@@ -249,7 +249,7 @@ namespace Renratix.Util {
                         return false;
                     }
                 }
-                else if(!item.Value.Equals(val)) {
+                else if(!EqualityComparer<V>.Default.Equals(item.Value, val)) {
                     return false;
                 }
             }
