@@ -52,7 +52,7 @@ namespace Renratix.Util {
 				int count = array.GetLength( 0 );
 
 				//By default unsigned ordering puts negative values last, so only sort when the last value is negative.
-				if((int)array.GetValue( count - 1 ) < 0) {
+				if(Convert.ToDouble( array.GetValue( count - 1 ) ) < 0) {
 					Array.Sort( array, values ); 
 					return values;
 				}
