@@ -161,12 +161,12 @@ namespace Renratix.Util
             if(LevelsAreScenes())
             {
                 LoadedLevels.UnionWith(from p in PrefabLoader.GetScenes()
-                                    select Path.GetFileNameWithoutExtension(p));
+                                    select Path.GetFileNameWithoutExtension(p).ToLower());
             }
             else
             {
                 LoadedLevels.UnionWith(from p in PrefabLoader.GetPrefabs()
-                                    select Path.GetFileNameWithoutExtension(p));
+                                    select Path.GetFileNameWithoutExtension(p).ToLower());
             }
 
             return LoadedLevels.Contains(asset);
