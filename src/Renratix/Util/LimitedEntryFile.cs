@@ -125,8 +125,9 @@ namespace Renratix.Util {
             if(entryNumber >= 0 && entryNumber < maxEntries) {
                 int position = GetPositionOfEntry(entryNumber);
                 if(position >= GetTotalHeaderLength()) {
+                    int length = GetLengthOfEntry(entryNumber);
                     fileStream.Position = position;
-                    byte[] buffer = new byte[GetLengthOfEntry(entryNumber)];
+                    byte[] buffer = new byte[length];
                     fileStream.Read(buffer, 0, buffer.Length);
                     return buffer;
                 }
@@ -202,8 +203,8 @@ namespace Renratix.Util {
                 lastPossiblePos = position + length;
             }
 
-            // If no gap fits, the record goes at the end and the file grows.
-            return (int) fileStream.Length;
+            // If no gap fits, the record goes right after the last live record.
+            return lastPossiblePos;
         }
 
         public bool CanWrite() {
