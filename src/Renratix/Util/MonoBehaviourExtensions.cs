@@ -100,7 +100,10 @@ namespace Renratix.Util
 			{
 				action();
 				// If it's not canceled, remove itself from the list of running Invokes.
-				RemoveRunningCoroutine(behavior, action);
+				Dictionary<Action, CoroutinePointer> behaviorCoroutines = ActiveCoroutines[behavior];
+				CoroutinePointer current;
+				if (behaviorCoroutines != null && behaviorCoroutines.TryGetValue(action, out current) && current == ptr)
+					RemoveRunningCoroutine(behavior, action);
 			}
 		}
 	}
