@@ -57,13 +57,18 @@ namespace Renratix.Util
 
 			System.Collections.IEnumerator taskEnum = DoPerformTask(task, (TResult taskResult) => { result = taskResult;	});
 
-			while(taskEnum.MoveNext())
+			try
 			{
-				yield return taskEnum.Current;
+				while(taskEnum.MoveNext())
+				{
+					yield return taskEnum.Current;
+				}
 			}
-
-			// The task is done, remove it from the pending list
-			PendingTasks.Remove(task);
+			finally
+			{
+				// The task is done, remove it from the pending list
+				PendingTasks.Remove(task);
+			}
 
 			// call all the callbacks with the loaded asset
 			CallCallbacks(taskInfo, task, result);
