@@ -9,7 +9,7 @@ namespace Renratix.Util
 	public class PropertyListWriter
 	{
 
-		private int writtenCount = 0;
+		private int writtenCount = 1;
 		private byte referenceSize = 0;
         private Dictionary<object, int> globalObjectTable = new Dictionary<object, int>();
         private IList objects = new List<object>();
@@ -42,7 +42,7 @@ namespace Renratix.Util
 
         private void AppendObjectIfNecessary(object o)
 		{
-			if (o is Dictionary<string, object>)
+			if (o is Dictionary<string, object> || o is IList)
 			{
 				// don't return early here, because we need to always make sure
 				// these get added again
@@ -80,7 +80,7 @@ namespace Renratix.Util
 					AppendObjectIfNecessary(obj);
 				}
 			}
-            else if (o is IList)
+            else if (o is IList && !(o is byte[]))
             {
                 IList array = (IList) o;
                 foreach (object obj in array)
