@@ -223,6 +223,8 @@ namespace Renratix.Util
             if(bundle != null)
             {
                 bundle.Unload(unloadAllLoadedObjects);
+                PrefabLoader.RemoveAssetBundle(bundle);
+                loadedBundles.Remove(token);
             }
         }
         #endregion
@@ -493,7 +495,7 @@ namespace Renratix.Util
                 UnityWebRequest tokenResponse = BeginTokenDownload(bucketName, contentName);
                 tokenResponse.Send();
 
-                while(!tokenResponse.downloadHandler.isDone)
+                while(!tokenResponse.isDone)
                 {
                     // Counts down scaled frame time as a total budget. Only the remainder goes to
                     // DownloadBundle: with 30 s and a 4 s token fetch, the bundle gets 26 s.
@@ -505,7 +507,7 @@ namespace Renratix.Util
                     yield return null; // DELAY!
                 }
 
-                if(!tokenResponse.downloadHandler.isDone)
+                if(!tokenResponse.isDone)
                 {
                     // Aborting frees the request. Every waiting listener fails, and the key is
                     // cleared.
@@ -579,7 +581,7 @@ namespace Renratix.Util
             UnityWebRequest tokenResponse = BeginTokenDownload(bucketName, contentName);
             tokenResponse.Send();
 
-            while(!tokenResponse.downloadHandler.isDone)
+            while(!tokenResponse.isDone)
             {
                 if((timeout -= Time.deltaTime) < 0)
                 {
@@ -589,7 +591,7 @@ namespace Renratix.Util
                 yield return null; // DELAY!
             }
 
-            if(!tokenResponse.downloadHandler.isDone)
+            if(!tokenResponse.isDone)
             {
                 tokenResponse.Abort();
                 yield break;
