@@ -93,6 +93,8 @@ namespace Renratix.Util
 		{
 			lock( managerlockObject )
 			{
+				stopNTPClock = false;
+				
 				if( !ntpClockRunning )
 				{
 					ntpClockRunning = true;
