@@ -197,7 +197,7 @@ namespace Renratix.Util
 			get
 			{
 				// Without a server time source, boot time plus uptime stands in for the current
-				// time.
+				// time, or the system clock while no boot time is known.
 				var src = TimeManager.Instance.AnySourceForTimestampType(Timestamp.TimestampType.ServerTime);
 				return src != null
 					? (
@@ -207,9 +207,9 @@ namespace Renratix.Util
 						+ TimeOffset
 					)
 					: (
-						ConvertMillisecondsSince1970ToDateTime(
+						(lastDeviceBootTime == 0 ? DateTime.UtcNow : ConvertMillisecondsSince1970ToDateTime(
 							lastDeviceBootTime + TimeManager.GetElapsedRealtime()
-						)
+						))
 						+ TimeOffset
 					);
 			}
