@@ -194,6 +194,8 @@ namespace Renratix.Util
 			
 			// Searches the whole backing array, so unused slots may hold stale objects.
 			var index = Array.IndexOf(Objects, obj);
+			while(index >= 0 && Times[index] <= 0)
+				index = Array.IndexOf(Objects, obj, index + 1);
 			if(index < 0)
 			{
 				Add(obj, time);
@@ -239,8 +241,9 @@ namespace Renratix.Util
 
 		public void Clear()
 		{
-			// Slots are not cleared, so GetMostRecentElement can still return stale objects
+			// Object slots are not cleared, so GetMostRecentElement can still return stale objects
 			// afterwards.
+			Array.Clear(Times, 0, Times.Length);
 			NextIndex = 0;
 			Count = 0;
 		}
