@@ -305,8 +305,9 @@ namespace Renratix.Util
 			/// </summary>
 			public void Clear()
 			{
-				// Old entries are dropped without resetting size.
+				// Old entries are dropped and size is reset.
 				this.buckets = new WeakEntry[INITIAL_BUCKET_COUNT];
+				this.size = 0;
 				this.calculateThreshold();
 				this.modCount++;
 			}
