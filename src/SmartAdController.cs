@@ -10,10 +10,11 @@ public class SmartAdController : MonoBehaviour
 	public static bool Displaying = false;
 
 	void Start () {
-		// A second copy destroys itself right away but still sets Displaying below, which then
-		// stays true.
-		if (ShowedAd)
+		// A second copy destroys itself right away and returns before setting Displaying below.
+		if (ShowedAd) {
 			Dismiss();
+			return;
+		}
 		Displaying = true;
 		ShowedAd = true;
 	}
