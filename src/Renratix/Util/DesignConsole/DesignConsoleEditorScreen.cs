@@ -106,23 +106,23 @@ namespace Renratix.Util.DesignConsole
             {
                 // Read once, so the count in the title stays as it was when the control was added.
                 var currentValue = (IList)getValue();
-                System.Type blah;
+                System.Type elementType;
                 // Element type comes from the single generic argument, else from the first
                 // element, else object.
                 var generics = type.GetGenericArguments();
                 if (generics != null && generics.Length == 1)
                 {
-                    blah = generics[0];
+                    elementType = generics[0];
                 }
                 else if (currentValue != null && currentValue.Count > 0)
                 {
-                    blah = currentValue[0].GetType();
+                    elementType = currentValue[0].GetType();
                 }
                 else
                 {
-                    blah = typeof(object);
+                    elementType = typeof(object);
                 }
-                AddCollectionButton(() => name + (currentValue == null ? " (null list)" : " (list of " + currentValue.Count + " items)"), BrowseList, new object[] { name, getValue, blah, setter, type });
+                AddCollectionButton(() => name + (currentValue == null ? " (null list)" : " (list of " + currentValue.Count + " items)"), BrowseList, new object[] { name, getValue, elementType, setter, type });
             }
             else if (typeof(IDictionary).IsAssignableFrom(type))
             {
