@@ -26,7 +26,7 @@ namespace Renratix.Util.DesignConsole
 				UpdateURLText();
 				// Revisions are limited to 0 through int.MaxValue, and each change redraws the
 				// URL.
-				AddIntTextField("Revision", () => revisionToDownload, UpdateVersionToDownload, 0, int.MaxValue);
+				AddIntTextField("Revision", () => revisionToDownload, UpdateRevisionToDownload, 0, int.MaxValue);
 				AddToggle("Use Test URL", test,
 					(b) => {
 						test = b;
@@ -37,7 +37,7 @@ namespace Renratix.Util.DesignConsole
 					() => { configFileScreen.Loader.DownloadTestData(revisionToDownload, test); });
 			}
 
-			private void UpdateVersionToDownload(int newValue) {
+			private void UpdateRevisionToDownload(int newValue) {
 				revisionToDownload = newValue;
 				UpdateURLText();
 			}

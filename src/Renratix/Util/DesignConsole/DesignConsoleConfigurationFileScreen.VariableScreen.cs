@@ -63,7 +63,7 @@ namespace Renratix.Util.DesignConsole
 					if (DesignConsoleButtonControl.DisplayOnce("Override"))
 					{
 						// The range is recomputed around the value just captured.
-						ConfigurationFile.SetDesignConsoleOverride(key, (double)varValue);
+						ConfigurationFile.SetDesignConsoleOverride(key, varValue);
 						SetupMax();
 					}
 				}

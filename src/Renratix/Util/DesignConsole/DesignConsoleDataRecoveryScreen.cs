@@ -275,8 +275,7 @@ namespace Renratix.Util.DesignConsole
             Renratix.Saving.SaveManager<TMainData, TSaveGame, TGameData, TMergedTransactionData, TPromoCodeRedeemer> saveInstance = SaveManagerInstance;
             Metadata metadata = new Metadata(saveInstance.CurrentAppVersion, saveInstance.MinAppVersion);
             metadata.SavingDeviceName = "Sample Studio Support";
-            string mainRecordValue = saveInstance.SaveDataToString(LoadedGame, metadata);
-            return mainRecordValue;
+            return saveInstance.SaveDataToString(LoadedGame, metadata);
         }
 
 		void GotoBrowseAllDataScreenInternal(DesignConsoleButtonControl.ButtonClickParameters parameters) {
@@ -332,17 +331,16 @@ namespace Renratix.Util.DesignConsole
 			DesignConsoleTextControl uploadStatus = new DesignConsoleTextControl("Uploading...", false);
 			secondScreen.AddControl(uploadStatus);
 			parameters.Displayer.PushScreen(secondScreen);
-			string str = LoadedGameDataToString();
-			byte[] buffer = System.Text.Encoding.UTF8.GetBytes(str);
-			GameDataTransfer.Instance.TransferToServer(buffer, true, true, true, delegate(GameDataTransfer.Error obj) {
-				if(obj.ErrorType == GameDataTransfer.Error.Type.NoError) {
+			byte[] buffer = System.Text.Encoding.UTF8.GetBytes(LoadedGameDataToString());
+			GameDataTransfer.Instance.TransferToServer(buffer, true, true, true, delegate(GameDataTransfer.Error error) {
+				if(error.ErrorType == GameDataTransfer.Error.Type.NoError) {
 					// uploadStatus is captured, so the pushed screen updates when the transfer
 					// callback runs.
 					uploadStatus.Text = "Upload Completed.";
-				} else if(string.IsNullOrEmpty(obj.Detail)) {
-					uploadStatus.Text = obj.ErrorType.ToString();
+				} else if(string.IsNullOrEmpty(error.Detail)) {
+					uploadStatus.Text = error.ErrorType.ToString();
 				} else {
-					uploadStatus.Text = obj.Detail;
+					uploadStatus.Text = error.Detail;
 				}
 			});
 		}

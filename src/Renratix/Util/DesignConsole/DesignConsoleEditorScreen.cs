@@ -127,22 +127,22 @@ namespace Renratix.Util.DesignConsole
             else if (typeof(IDictionary).IsAssignableFrom(type))
             {
                 var currentValue = (IDictionary)getValue();
-                System.Type blah2;
+                System.Type valueType;
                 var generics = type.GetGenericArguments();
                 // For dictionaries the value type is the second generic argument.
                 if (generics != null && generics.Length == 2)
                 {
-                    blah2 = generics[1];
+                    valueType = generics[1];
                 }
                 else if (currentValue != null && currentValue.Count > 0)
                 {
-                    blah2 = currentValue.Values.Cast<object>().First().GetType();
+                    valueType = currentValue.Values.Cast<object>().First().GetType();
                 }
                 else
                 {
-                    blah2 = typeof(object);
+                    valueType = typeof(object);
                 }
-                AddCollectionButton(() => name + (currentValue == null ? " (null dictionary)" : " (dictionary of " + currentValue.Count + " items)"), BrowseDictionary, new object[] { name, getValue, blah2 });
+                AddCollectionButton(() => name + (currentValue == null ? " (null dictionary)" : " (dictionary of " + currentValue.Count + " items)"), BrowseDictionary, new object[] { name, getValue, valueType });
             }
             else if (setter == null)
             {
@@ -176,7 +176,7 @@ namespace Renratix.Util.DesignConsole
             {
                 // Inside array or list editors the element value is added to the title, because
                 // the names alone do not tell the elements apart.
-                Func<string> title = () => { string jjj = name; if (this is DesignConsoleArrayEditorScreen || this is DesignConsoleListEditorScreen) jjj += " " + getValue(); return jjj; };
+                Func<string> title = () => { string text = name; if (this is DesignConsoleArrayEditorScreen || this is DesignConsoleListEditorScreen) text += " " + getValue(); return text; };
                 AddCollectionButton(title, BrowseObject, new object[] { name, getValue });
             }
             else
@@ -249,8 +249,7 @@ namespace Renratix.Util.DesignConsole
                 var constructor = type.GetConstructor(System.Type.EmptyTypes);
                 if (constructor != null)
                 {
-                    var element = constructor.Invoke(new object[] {});
-                    return element;
+                    return constructor.Invoke(new object[] {});
                 }
                 return null;
             }

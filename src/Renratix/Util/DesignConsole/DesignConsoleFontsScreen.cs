@@ -11,8 +11,8 @@ namespace Renratix.Util.DesignConsole {
 			foreach(TextMesh tm in textMeshes) {
 				fonts.Add(tm.font);
 			}
-			var utTexts = GameObject.FindObjectsOfType<Text>();
-			foreach(var t in utTexts) {
+			var uiTexts = GameObject.FindObjectsOfType<Text>();
+			foreach(var t in uiTexts) {
 				fonts.Add(t.font);
 			}
 

@@ -243,13 +243,13 @@ namespace Renratix.Util.DesignConsole
 				selectedVal = (int)(object)selected + 1;
 			}
 			
-			DesignConsoleSelectionGridControl.OnChanged var = delegate(int i) {
+			DesignConsoleSelectionGridControl.OnChanged onChanged = delegate(int i) {
 				
 				if(i == 0) { changedToNull(); } else { changed((T)(object)(i - 1)); }
 			
 			};
 			
-			controls.Add(new DesignConsoleSelectionGridControl(labelOrNull, selectedVal, options, var, width));
+			controls.Add(new DesignConsoleSelectionGridControl(labelOrNull, selectedVal, options, onChanged, width));
 		}
 		
 		public void AddGroup(DesignConsoleControlGroup.ShouldBeVisibleChecker shouldBeVisible, params DesignConsoleControl[] controlsInGroup)
