@@ -558,9 +558,7 @@ namespace Renratix.Util {
             }
 
             public static VariableValue Parse(string equation) {
-                // The 'as' cast turns a result of any other type into null, which is then treated
-                // as invalid.
-                IEvaluatorExpression<double> expression = ExpressionParser.ParseInfixToExpression<double>(equation, false) as IEvaluatorExpression<double>;
+                IEvaluatorExpression<double> expression = ExpressionParser.ParseInfixToExpression<double>(equation, false);
                 if (expression == null) {
                     // Unparseable input becomes a value that evaluates to 0 with a warning,
                     // instead of failing here.

@@ -435,8 +435,7 @@ namespace Renratix.Util {
 
             // Condense runs once on the finished tree so that constant subtrees can be folded
             // before the first evaluation.
-            IEvaluatorExpression ret = stack.Pop().Condense();
-            return ret;
+            return stack.Pop().Condense();
         }
         static IEvaluatorExpression<T> ParseRPNToExpression<T>(string rpnExpression, bool logErrors, bool secure) {
             IEvaluatorExpression rawExpression = ParseRPNToExpression(rpnExpression, logErrors, secure);

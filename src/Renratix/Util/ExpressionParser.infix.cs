@@ -84,9 +84,9 @@ namespace Renratix.Util {
                 return functionName.Substring(0, genericStart);
             }
 
-            int argCount = functionName.LastIndexOf('$');
-            if (argCount > 0) {
-                return functionName.Substring(0, argCount);
+            int dollarIndex = functionName.LastIndexOf('$');
+            if (dollarIndex > 0) {
+                return functionName.Substring(0, dollarIndex);
             }
 
             return functionName;
@@ -475,8 +475,7 @@ namespace Renratix.Util {
                 lastLength = prevLength;
                 prevLength = outStr.Replace("  ", " ").Length;
             }
-            string ret = outStr.ToString().Trim();
-            return ret;
+            return outStr.ToString().Trim();
         }
         #endregion
     }

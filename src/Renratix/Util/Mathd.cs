@@ -50,7 +50,7 @@ namespace Renratix.Util
 
 			if (t > length)
 			{
-				return (double)(length * 2.0 - t);
+				return length * 2.0 - t;
 			}
 			return t;
 		}

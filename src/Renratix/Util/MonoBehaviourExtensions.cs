@@ -27,8 +27,7 @@ namespace Renratix.Util
 		{
 			CoroutinePointer coroutine = new CoroutinePointer();
 
-			Coroutine obj = behavior.StartCoroutine(CallAfterDelay(behavior, method, time, 0, coroutine));
-			coroutine.Obj = obj;
+			coroutine.Obj = behavior.StartCoroutine(CallAfterDelay(behavior, method, time, 0, coroutine));
 
 			AddRunningCoroutine(behavior, method, coroutine);
 		}
@@ -38,8 +37,7 @@ namespace Renratix.Util
 		{
 			CoroutinePointer coroutine = new CoroutinePointer();
 
-			Coroutine obj = behavior.StartCoroutine(CallAfterDelay(behavior, method, time, repeatRate, coroutine));
-			coroutine.Obj = obj;
+			coroutine.Obj = behavior.StartCoroutine(CallAfterDelay(behavior, method, time, repeatRate, coroutine));
 
 			AddRunningCoroutine(behavior, method, coroutine);
 		}

@@ -204,9 +204,9 @@ namespace Renratix.Util
 						}
 						else
 						{
-							double daySinceEpoch = BitConverter.ToDouble(EndianUtil.Reverse(reader.ReadBytes(8)), 0);
+							double secondsSinceEpoch = BitConverter.ToDouble(EndianUtil.Reverse(reader.ReadBytes(8)), 0);
 
-							loadedObjects[id] = DateTimeFromPListDate(daySinceEpoch);
+							loadedObjects[id] = DateTimeFromPListDate(secondsSinceEpoch);
 						}
 						break;
 					case 0x40:	// data

@@ -115,7 +115,7 @@ namespace Renratix.Util
 			writer.Write(trailer);
 			writeLong(writer, objects.Count, 8);
 			writeLong(writer, 0, 8);
-			writeLong(writer, (Int64)currentOffset, 8);
+			writeLong(writer, currentOffset, 8);
         }
 
         private byte GetBytesNeededForInt(Int64 count)
@@ -156,12 +156,12 @@ namespace Renratix.Util
 			if (offsetTable.Count > i)
 			{
 				//this is an entry we've already written into the offset table
-				offsetTable[i] = (Int64)currentOffset;
+				offsetTable[i] = currentOffset;
 			} 
 			else if (offsetTable.Count == i)
 			{
 				//this is a new object which hasn't been seen yet
-				offsetTable.Add((Int64)currentOffset);
+				offsetTable.Add(currentOffset);
 			}
 			else
 			{
@@ -233,8 +233,8 @@ namespace Renratix.Util
 			else if (theObj is DateTime)
 			{
 				writer.Write((Byte) 0x33);
-				double millisSinceEpoch = PListDateFromDateTime((DateTime)theObj);
-				Int64 longVal = BitConverter.ToInt64(BitConverter.GetBytes(millisSinceEpoch), 0);
+				double secondsSinceEpoch = PListDateFromDateTime((DateTime)theObj);
+				Int64 longVal = BitConverter.ToInt64(BitConverter.GetBytes(secondsSinceEpoch), 0);
 				writeLong(writer, longVal, 8);
 
 				// date type byte + bytes for LongVal

@@ -147,8 +147,8 @@ namespace Renratix.Util
 
             // The bucket falls back to DefaultBucket. For example, bucket null, default "levels"
             // and content "forest" give the key "levels forest".
-            string listenerListKey = (RCI.BucketName ?? DefaultBucket) + " " + RCI.ContentName;
-            return tokens.Get(listenerListKey);
+            string key = (RCI.BucketName ?? DefaultBucket) + " " + RCI.ContentName;
+            return tokens.Get(key);
         }
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace Renratix.Util
             {
                 var localRequest = UnityWebRequest.GetAssetBundle(
                         localFileURL, token.version, token.crc + 1);
-                var x = localRequest.Send();
+                localRequest.Send();
             }
 
             // Drops the token entry and unloads the in-memory bundle, if any.

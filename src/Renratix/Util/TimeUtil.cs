@@ -166,8 +166,7 @@ namespace Renratix.Util
 		public static DateTime ConvertSecondsSince1970ToDateTime(double secondsSince1970)
 		{
 			DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-			DateTime javaTimeStampStart = epoch.AddSeconds(secondsSince1970);
-			return javaTimeStampStart;
+			return epoch.AddSeconds(secondsSince1970);
 		}
 		
 		public static DateTime ConvertMillisecondsSince1970ToDateTime(long millisecondsSince1970)  

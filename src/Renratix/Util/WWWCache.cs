@@ -29,13 +29,11 @@ namespace Renratix.Util
 			if (!string.IsNullOrEmpty(url) && File.Exists(cachePath))
 			{
 				// A cached file is read through a file URL.
-				var data = new WWW("file:///" + cachePath);
-				return data;
+				return new WWW("file:///" + cachePath);
 			}
 			else
 			{
-				var data = new WWW(url);
-				return data;
+				return new WWW(url);
 			}
 		}
 		

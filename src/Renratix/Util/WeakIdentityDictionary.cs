@@ -224,20 +224,20 @@ namespace Renratix.Util
 				get{
 					if(key == null) return null;
 					this.clean();
-					int hash = this.indexForHash(key);
-					var entry = this.findForKey(hash, key);
+					int index = this.indexForHash(key);
+					var entry = this.findForKey(index, key);
 					return (entry == null) ? null : entry.value;
 				}
 				set{
 					if(key == null) throw new ArgumentNullException();
 					this.clean();
-					int hash = this.indexForHash(key);
-					var entry = this.findForKey(hash, key);
+					int index = this.indexForHash(key);
+					var entry = this.findForKey(index, key);
 					if(entry != null){
 						entry.value = value;
 					}else{
 						// The constructor links itself into the bucket and increments size.
-						new WeakEntry(key, value, hash, this); // this WeakEntry set this.buckets[hash].
+						new WeakEntry(key, value, index, this); // this WeakEntry set this.buckets[index].
 					}
 					if(this.size > this.maxThreshold) this.grow();
 				}
@@ -259,8 +259,8 @@ namespace Renratix.Util
 					status = false;
 				}else{
 					this.clean();
-					int hash = this.indexForHash(key);
-					status = (this.findForKey(hash, key) != null);
+					int index = this.indexForHash(key);
+					status = (this.findForKey(index, key) != null);
 				}
 				return status;
 			}
@@ -276,10 +276,10 @@ namespace Renratix.Util
 			{
 				if(key == null) return false;
 				this.clean();
-				int hash = this.indexForHash(key);
+				int index = this.indexForHash(key);
 				TValue ret = null;
-				if(this.buckets[hash] != null){
-					var entry = this.findForKey(hash, key);
+				if(this.buckets[index] != null){
+					var entry = this.findForKey(index, key);
 					if(entry != null){
 						// Returns false when the stored value was null, even though the entry was
 						// removed.
