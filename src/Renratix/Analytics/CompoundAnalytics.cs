@@ -11,20 +11,20 @@ namespace Renratix.Analytics
     /// </summary>
     public class CompoundAnalytics : IAnalytics
     {
-        private List<IAnalytics> analytices;
+        private List<IAnalytics> backends;
         private System.Object lockObject = new System.Object();
 
         public CompoundAnalytics(AdjustToken[] adjustEventTokens)
         {
             lock (lockObject)
             {
-                analytices = new List<IAnalytics>();
-                analytices.Add(new UnityAnalyticsAdapter());
-                analytices.Add(new GoogleAnalytics());
-                analytices.Add(new FacebookAnalytics());
+                backends = new List<IAnalytics>();
+                backends.Add(new UnityAnalyticsAdapter());
+                backends.Add(new GoogleAnalytics());
+                backends.Add(new FacebookAnalytics());
 
                 // The list is filled just above, so this check can never throw as written.
-                if (analytices.Count == 0)
+                if (backends.Count == 0)
                 {
                     throw new ArgumentException("When using CompoundAnalytics, at least one type of anlaytics MUST have information to initialize it (and you really should give two or consider using a different Analytics class)");
                 }
@@ -35,7 +35,7 @@ namespace Renratix.Analytics
         {
             lock (lockObject)
             {
-                foreach (IAnalytics analytics in analytices)
+                foreach (IAnalytics analytics in backends)
                 {
                     analytics.LogEvent(parameters);
                 }
@@ -46,7 +46,7 @@ namespace Renratix.Analytics
         {
             lock (lockObject)
             {
-                foreach (IAnalytics analytics in analytices)
+                foreach (IAnalytics analytics in backends)
                 {
                     analytics.LogTransaction(purchase, product);
                 }
@@ -61,7 +61,7 @@ namespace Renratix.Analytics
         {
             lock (lockObject)
             {
-                return analytices[0].GetState();
+                return backends[0].GetState();
             }
         }
     }

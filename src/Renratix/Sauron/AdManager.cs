@@ -77,7 +77,7 @@ namespace Renratix.Sauron {
 		}
 
 		internal static void Initialize() {
-			AdManager manager = new AdManager();
+			new AdManager();
 		}
 
 		void ForceLoadAdapter(string type) {
@@ -97,12 +97,12 @@ namespace Renratix.Sauron {
 		/// loaded per call.
 		/// </summary>
 		bool ForceLoadAdapter(string type, Dictionary<string, object> adPointInfo, Dictionary<string, object> emptyDict) {
-			var konfigs = adPointInfo.Get("configs", emptyDict);
-			foreach(var key in konfigs.Keys) {
-				var kfg = konfigs.Get(key, emptyDict);
-				var left = kfg.Get("type", string.Empty);
-				if(left.Equals(type)) {
-					GetAdapter(null, type, kfg);
+			var configs = adPointInfo.Get("configs", emptyDict);
+			foreach(var key in configs.Keys) {
+				var adapterConfig = configs.Get(key, emptyDict);
+				var configType = adapterConfig.Get("type", string.Empty);
+				if(configType.Equals(type)) {
+					GetAdapter(null, type, adapterConfig);
 					return true;
 				}
 			}

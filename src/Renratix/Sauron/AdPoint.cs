@@ -77,15 +77,15 @@ namespace Renratix.Sauron {
 
         private void FinishLoading()
         {
-            Dictionary<string, object> lostAndFoundDict = Sauron.Instance.GetConfig();
-            if (lostAndFoundDict == null)
+            Dictionary<string, object> sauronConfig = Sauron.Instance.GetConfig();
+            if (sauronConfig == null)
             {
                 return;
             }
 
             finishedLoading = true;
 
-            Dictionary<string, object> adPointsConfig = lostAndFoundDict.Get("adPoints", (Dictionary<string, object>)null);
+            Dictionary<string, object> adPointsConfig = sauronConfig.Get("adPoints", (Dictionary<string, object>)null);
             if (adPointsConfig != null)
             {
                 Dictionary<string, object> adPointConfig = adPointsConfig.Get(adPointName, (Dictionary<string, object>)null);

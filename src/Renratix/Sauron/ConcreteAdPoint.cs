@@ -31,7 +31,7 @@ namespace Renratix.Sauron
 		public GameObject AdLayerBase;
 
 		/// <summary>
-		/// BBC-420: A flag that specifies the ad point should only try to load a new ad once per play session.
+		/// A flag that specifies the ad point should only try to load a new ad once per play session.
 		/// </summary>
 		public bool OnlyLoadOnce;
 

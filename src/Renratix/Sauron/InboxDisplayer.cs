@@ -266,7 +266,7 @@ namespace Renratix.Sauron
 			}
 			
 
-			GameObject prefabObject = Instantiate(resourcePrefab) as GameObject;
+			GameObject prefabObject = Instantiate(resourcePrefab);
 			
 			ShowMessage(message, prefabObject, messageIndex);
         }
@@ -321,7 +321,7 @@ namespace Renratix.Sauron
 			float requiredBottomOffset = Mathf.Abs(displayRoot.transform.localPosition.y) + displaySize.Size.y;
 			if (currentHeight < requiredBottomOffset)
 			{
-				float pageHeight = ((Component)MainScroller).GetComponent<SizeBehavior>().Size.y;
+				float pageHeight = MainScroller.GetComponent<SizeBehavior>().Size.y;
 				// Page count is extra height beyond one visible page, rounded up; e.g. content 950
 				// with page 400 gives 550 pages.
 				float newPageCount = Mathf.Max(0, requiredBottomOffset - pageHeight);

@@ -37,7 +37,7 @@ namespace Renratix.Sauron {
 			needsToUnregisterFromSessionController = !ArePushesEnabled();
 				
 			AndroidJavaClass gcmBridgeClass = new AndroidJavaClass("com.valdarel.unityjavabridge.GcmBridge");
-			AndroidJavaObject gcmBridge = (AndroidJavaObject) gcmBridgeClass.CallStatic<AndroidJavaObject>("getInstance");
+			AndroidJavaObject gcmBridge = gcmBridgeClass.CallStatic<AndroidJavaObject>("getInstance");
 			gcmBridge.Call("register", needsToRegisterFromSessionController, googleRegistrationID);
 			// Polls for the token on the main thread because registration finishes asynchronously
 			// on the Java side.
@@ -48,7 +48,7 @@ namespace Renratix.Sauron {
 			float delay = 0.1f;
 			
 			AndroidJavaClass gcmBridgeClass = new AndroidJavaClass("com.valdarel.unityjavabridge.GcmBridge");
-			AndroidJavaObject gcmBridge = (AndroidJavaObject) gcmBridgeClass.CallStatic<AndroidJavaObject>("getInstance");
+			AndroidJavaObject gcmBridge = gcmBridgeClass.CallStatic<AndroidJavaObject>("getInstance");
 
 			while (true) {
 				// Retried waits double from 0.2s: 0.2, 0.4, 0.8 ... until capped at 60s, then poll
@@ -69,8 +69,8 @@ namespace Renratix.Sauron {
 		}
 		
 		private bool NeedsAndroidRegistration() {
-			string lastReportedToken = PlayerPrefs.GetString(LastReportedTokenForAppVersion, string.Empty);
-			if (!Application.version.Equals(lastReportedToken)) {
+			string lastReportedAppVersion = PlayerPrefs.GetString(LastReportedTokenForAppVersion, string.Empty);
+			if (!Application.version.Equals(lastReportedAppVersion)) {
 				return true;
 			}
 			
@@ -103,7 +103,7 @@ namespace Renratix.Sauron {
 
 		public bool HasRemoteNotifications() {
 			AndroidJavaClass gcmBridgeClass = new AndroidJavaClass("com.valdarel.unityjavabridge.GcmBridge");
-			AndroidJavaObject gcmBridge = (AndroidJavaObject) gcmBridgeClass.CallStatic<AndroidJavaObject>("getInstance");
+			AndroidJavaObject gcmBridge = gcmBridgeClass.CallStatic<AndroidJavaObject>("getInstance");
 			return gcmBridge.Call<bool>("hasRemoteNotifications");
 		}
 		
@@ -113,16 +113,15 @@ namespace Renratix.Sauron {
 			}
 			
 			AndroidJavaClass gcmBridgeClass = new AndroidJavaClass("com.valdarel.unityjavabridge.GcmBridge");
-			AndroidJavaObject gcmBridge = (AndroidJavaObject) gcmBridgeClass.CallStatic<AndroidJavaObject>("getInstance");
-			string action = gcmBridge.Call<string>("consumeRemoteNotificationsAndGetAction");
-			return action;
+			AndroidJavaObject gcmBridge = gcmBridgeClass.CallStatic<AndroidJavaObject>("getInstance");
+			return gcmBridge.Call<string>("consumeRemoteNotificationsAndGetAction");
 		}
 		
 		public void Unregister () {
 			// Android expects this to be called on the main thread, just like all other push calls
 			ThreadingUtil.Instance.RunOnUnityMainThread(() => {
 				AndroidJavaClass gcmBridgeClass = new AndroidJavaClass("com.valdarel.unityjavabridge.GcmBridge");
-				AndroidJavaObject gcmBridge = (AndroidJavaObject) gcmBridgeClass.CallStatic<AndroidJavaObject>("getInstance");
+				AndroidJavaObject gcmBridge = gcmBridgeClass.CallStatic<AndroidJavaObject>("getInstance");
 				gcmBridge.Call("unregister");
 			});
 			

@@ -303,9 +303,9 @@ namespace Renratix.Sauron {
 				outputStream.WriteByte((byte) 0);
 				outputStream.WriteByte((byte) 0);
 			} else {
-				short appID = Instance.appInstanceManager.AppVariation.AppVariationID;
+				short appVariationID = Instance.appInstanceManager.AppVariation.AppVariationID;
 				BigEndianBitConverter bitConverter = new BigEndianBitConverter();
-				outputStream.Write(bitConverter.GetBytes(appID), 0, 2);
+				outputStream.Write(bitConverter.GetBytes(appVariationID), 0, 2);
 			}
 		}
 		#endregion // Serialization

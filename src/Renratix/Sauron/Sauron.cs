@@ -99,8 +99,7 @@ namespace Renratix.Sauron
                     }
                     else if (!System.String.IsNullOrEmpty(request.Error))
                     {
-                        string toLog = "Request Error downloading App Config: " + request.Error;
-                        AddError(result, toLog);
+                        AddError(result, "Request Error downloading App Config: " + request.Error);
                     }
                     else
                     {
@@ -313,8 +312,7 @@ namespace Renratix.Sauron
         internal void UnitTestFakeServerSendWithTimestamp(ExtendedDataInputStream fakeServerResponse,
                                                           long fakeResponseTime, long fakeLength)
         {
-            Dictionary<string, object> result1 = new Dictionary<string, object>();
-            this.ParseResponse(fakeServerResponse, result1, fakeResponseTime, true, fakeLength);
+            this.ParseResponse(fakeServerResponse, new Dictionary<string, object>(), fakeResponseTime, true, fakeLength);
         }
     }
 
@@ -642,17 +640,17 @@ namespace Renratix.Sauron
                 var contentList = new List<TContent>(objs.Length);
                 foreach (var value in objs)
                 {
-                    string result;
-                    var loot = GenerateContent(value.Obj, out result);
+                    string error;
+                    var content = GenerateContent(value.Obj, out error);
                     // Items with a parse error, or that come back null, are dropped. The rest of
                     // the list is still kept.
-                    if (!string.IsNullOrEmpty(result))
+                    if (!string.IsNullOrEmpty(error))
                     {
-                        Debug.LogError("Error parsing conditional content: " + result);
+                        Debug.LogError("Error parsing conditional content: " + error);
                     }
-                    else if (loot != null)
+                    else if (content != null)
                     {
-                        contentList.Add(loot);
+                        contentList.Add(content);
                     }
                 }
                 // Only sorts when TContent compares with itself. Otherwise List.Sort would throw.
@@ -736,11 +734,9 @@ namespace Renratix.Sauron
                 yield break;
             }
 
-            var tmpContent = GenerateContentList(result.GetArray(contentTag));
-
             // Merging must happen before saving, so the file holds the merged list with the bundle
             // tokens it carried over.
-            MergeContent(tmpContent);
+            MergeContent(GenerateContentList(result.GetArray(contentTag)));
             SaveContentList();
 
             ContentLoadComplete(result, true, shouldRetry);
@@ -759,26 +755,26 @@ namespace Renratix.Sauron
 
             foreach (var conditional in ContentList)
             {
-                var rci = RemoteBundleManager.Instance.GetTokenForContent(conditional.RCI);
-                if (rci != null)
+                var token = RemoteBundleManager.Instance.GetTokenForContent(conditional.RCI);
+                if (token != null)
                 {
-                    tokensForRemoval.Add(rci);
+                    tokensForRemoval.Add(token);
                 }
             }
 
             foreach (var conditional in newContent)
             {
-                var rci = RemoteBundleManager.Instance.GetTokenForContent(conditional.RCI);
-                if (rci != null)
+                var token = RemoteBundleManager.Instance.GetTokenForContent(conditional.RCI);
+                if (token != null)
                 {
                     // A token that new content still uses is kept, even if its ID changed.
-                    tokensForRemoval.Remove(rci);
+                    tokensForRemoval.Remove(token);
                 }
             }
 
-            foreach (var specialRCI in tokensForRemoval)
+            foreach (var token in tokensForRemoval)
             {
-                RemoteBundleManager.Instance.Delete(specialRCI);
+                RemoteBundleManager.Instance.Delete(token);
             }
 
             // Only care about content present in both lists, this removes newly added content from the merge dictionary.

@@ -377,7 +377,7 @@ public class TeamPlaySession {
                 stream.WriteUTF (LocalPlayer.PlayerKey);
                 stream.WriteLong (tournament.TournamentID);
                 // A null clan is sent as clan id 0.
-                stream.WriteUnsignedLong (clan == null ? 0 : (ulong)clan.ClanID);
+                stream.WriteUnsignedLong (clan == null ? 0 : clan.ClanID);
                 // This is the only call that converts the schedule time to UTC before sending it.
                 stream.WriteLong ((long)(Renratix.Util.TimeUtil.ToSecondsSince1970 (tournament.TournamentSchedule.LastUpdate.ToUniversalTime ()) * 1000d));
             },
