@@ -104,9 +104,9 @@ public static class AnalyticsEvents
 
     // Google always gets the fixed event name "Uncategorized", and the real event name goes in the
     // action. It gets its own parameters object, since a queued event is kept by reference.
-    unityFacebook = new EventParameters(AnalyticsTarget.Google, "Uncategorized");
-    unityFacebook.Parameters = parameters;
-    unityFacebook.Action = eventName;
+    var google = new EventParameters(AnalyticsTarget.Google, "Uncategorized");
+    google.Parameters = parameters;
+    google.Action = eventName;
 
     if (parameters != null) {
       foreach (var param in parameters)
@@ -116,15 +116,15 @@ public static class AnalyticsEvents
         // the label is "gamesPlayed" and the amount is the games played.
         if (param.Value is int)
         {
-          unityFacebook.Label = param.Key;
-          unityFacebook.Amount = (int)param.Value;
-          AnalyticsManager.AnalyticsInstance.LogEvent(unityFacebook);
+          google.Label = param.Key;
+          google.Amount = (int)param.Value;
+          AnalyticsManager.AnalyticsInstance.LogEvent(google);
           return;
         }
       }
     }
 
     // With no parameters, or none of type int, the Google event goes out with no label or amount.
-    AnalyticsManager.AnalyticsInstance.LogEvent(unityFacebook);
+    AnalyticsManager.AnalyticsInstance.LogEvent(google);
   }
 }

@@ -61,9 +61,9 @@ public class Card : IComparable<Card>	// Comparable required for sorting card in
 				throw new IndexOutOfRangeException(value + " isn't a valid card index (which must be in [0, 51])");
 			}
 			
-			Suit = (CardSuit)(int)(value / ((int)CardFace.King));
+			Suit = (CardSuit)(value / (int)CardFace.King);
 			// Face adds 1 back because Ace is 1, not 0: index 13 gives Diamond, Ace.
-			Face = (CardFace)((int)value % (int)CardFace.King + 1);
+			Face = (CardFace)(value % (int)CardFace.King + 1);
 		}
 	}
 	

@@ -161,9 +161,9 @@ public class CardController : Renratix.Ui.Control {
 				ret = card;
 			}
 			else if (card != null) {
-				int retPriority = card.OrderInLayer;
-				int cardPriority = ret.OrderInLayer;
-				if (retPriority > cardPriority) {
+				int cardPriority = card.OrderInLayer;
+				int retPriority = ret.OrderInLayer;
+				if (cardPriority > retPriority) {
 					ret = card;
 				}
 			}

@@ -175,7 +175,7 @@ public class CardList : List<Card>
 		
 		for(int index = 0; index < count; index++)
 		{
-			sum += (int)this[index].Value;
+			sum += this[index].Value;
 		}
 		
 		return sum;

@@ -64,10 +64,10 @@ public class CheatCodes : MonoBehaviour {
             Vector2 pos = t.RawPosition;
             // The hot corner is a square of 5% of screen height, e.g. 96 pixels on a 1920 pixel
             // screen.
-            float cheatButtonCenter = Screen.height * 0.05f;
+            float hotCornerSize = Screen.height * 0.05f;
 
             // Touch y counts upward, so high y is the top of the screen.
-            if (pos.x >= 0 && pos.y <= Screen.height && pos.x <= cheatButtonCenter && pos.y >= Screen.height - cheatButtonCenter) {
+            if (pos.x >= 0 && pos.y <= Screen.height && pos.x <= hotCornerSize && pos.y >= Screen.height - hotCornerSize) {
                 CheatDialog.ShowCheatDialog();
                 args.Handled = true;
             }
@@ -92,8 +92,7 @@ public class CheatCodes : MonoBehaviour {
             string variable = command.Substring(0, splitIndex).Trim();
             string value = command.Substring(splitIndex + 1).Trim();
 
-            var b = PerformSet(variable, value);
-            return b;
+            return PerformSet(variable, value);
         }
 
         return false;

@@ -143,7 +143,7 @@ public class CountPhaseController : MonoBehaviour {
 			// The break point lets the queued actions ahead of it finish before auto-count starts.
 			// Auto-count always runs through the basic dialog, even in expert mode.
 			gameController.AddBreakPoint();
-			gameController.AddAction(() => ((GameObject)BasicTransform.gameObject).GetComponent<CountDialog>().AutoCount());
+			gameController.AddAction(() => BasicTransform.gameObject.GetComponent<CountDialog>().AutoCount());
 		} else if (isHuman) {
 			// If the player is human, do not enable interaction until the count is completed
 			CardController.interactionEnabled = false;
@@ -184,8 +184,7 @@ public class CountPhaseController : MonoBehaviour {
 
 	void PlayerCounts(Notification note) {
 		// only do this count on the human player
-		bool tempIsHuman = note.UserInfo["player"] == (object)gameController.Human;
-		if (tempIsHuman) {
+		if (note.UserInfo["player"] == (object)gameController.Human) {
 			// if the human player entered anything other than what was right, he gets nothing
 			int maxPoints = (int) note.UserInfo["MaximumPoints"];
 			int pointScored = (int) note.UserInfo["PointsScored"];
@@ -195,18 +194,18 @@ public class CountPhaseController : MonoBehaviour {
 			int adjustment = (maxPoints - pointScored);
 
 			if (adjustment != 0) {
-				CountDialog tempCalc = GetActiveCountDialog().GetComponent<CountDialog>();
-				Transform target = tempCalc.submitButton.transform;
+				CountDialog activeDialog = GetActiveCountDialog().GetComponent<CountDialog>();
+				Transform target = activeDialog.submitButton.transform;
 				GameObject miscount = Instantiate(miscountPrefab, new Vector3(target.position.x, target.position.y + 1, target.position.z), Quaternion.identity) as GameObject;
 				miscount.transform.parent = transform;
 
-				MiscountController temp = miscount.GetComponent<MiscountController>();
+				MiscountController miscountController = miscount.GetComponent<MiscountController>();
 
 				if (adjustment > 0) {
-					temp.Initialize(false, adjustment);
+					miscountController.Initialize(false, adjustment);
 				}
 				else if (adjustment < 0) {
-					temp.Initialize(true, -adjustment);
+					miscountController.Initialize(true, -adjustment);
 				}
 
 				// Pause to show the new count

@@ -87,14 +87,14 @@ public class CribbageCounter {
 
 		int numFifteens = GetNumberOfFifteens();
 
-		int runLen = GetTotalRunsScore();
+		int runsScore = GetTotalRunsScore();
 
 		CardList flush = GetFlush();
 		bool hasNobs = GetNobs() != null;
 
 		// A pair scores 2, three of a kind 6 (three pairs) and four of a kind 12 (six pairs); each
 		// fifteen scores 2.
-		totalScore = numPairs * 2 + numTriples * 6 + numQuadruples * 12 + numFifteens * 2 + runLen;
+		totalScore = numPairs * 2 + numTriples * 6 + numQuadruples * 12 + numFifteens * 2 + runsScore;
 		if (flush != null) {
 			totalScore += flush.Count;
 		}

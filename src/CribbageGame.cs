@@ -562,7 +562,7 @@ public class CribbageGame
 
 			// The fixed deal is used only when both strings yield exactly six cards; otherwise a
 			// normal random deal follows.
-			if (userDeal.Count == 6 && computerDeal.Count == 6)
+			if (userDeal.Count == CardsPerPlayer && computerDeal.Count == CardsPerPlayer)
 			{
 				game.players[0].Hand.Clear();
 				game.players[1].Hand.Clear();
@@ -701,7 +701,7 @@ public class CribbageGame
 
 		public bool DiscardToCrib(Player player, List<Card> cardsToDiscard)
 		{
-			if (cardsToDiscard.Count != 2)
+			if (cardsToDiscard.Count != CardsPerPlayer)
 			{
 				Debug.Log("Players must discard " + CardsPerPlayer + " cards, got " + cardsToDiscard.Count + " from " + player);
 				return false;

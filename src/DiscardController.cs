@@ -83,17 +83,17 @@ public class DiscardController : MonoBehaviour
 	public void ReleaseCard()
 	{
 		waitUntilCardReleasedAction.Signaled = false;
-		IAction action2 = new RunnableAction(()=>{animator.SetBool("Open", true);}, 0f);
+		IAction action = new RunnableAction(()=>{animator.SetBool("Open", true);}, 0f);
 		if(Settings.SlowGameSpeed){
-			action2 = action2.Then(waitUntilCardReleasedAction);
+			action = action.Then(waitUntilCardReleasedAction);
 		}
 		
 		// The card is sent back only after the tray has reopened, and is then no longer held.
-		action2 = action2.ThenRun(()=>{
+		action = action.ThenRun(()=>{
 			HeldCard.GetComponent<CardView>().Location = ReturnLocation;
 			heldCard = null;
 		});
-		GameController.AddAction(action2, false);
+		GameController.AddAction(action, false);
 	}
 	
 	public IAction RemoveCardAndGoAway()

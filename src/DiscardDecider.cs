@@ -63,9 +63,9 @@ public class DiscardDecider {
 			CardList matchSet = hands[i];
 			// The kept hand is scored without a starter, so flushes and nobs rely only on those
 			// four cards.
-			CribbageCounter cribCounter = new CribbageCounter(matchSet, null, false);
-			cribCounter.Intelligence = intelligence;
-			float candidateScore = cribCounter.GetTotalScore();
+			CribbageCounter handCounter = new CribbageCounter(matchSet, null, false);
+			handCounter.Intelligence = intelligence;
+			float candidateScore = handCounter.GetTotalScore();
 
 			CardList matchDiscard = discards[hands.Count - i - 1];
 			// The table value is added for the dealer and subtracted for the pone, as valueForHand
@@ -95,9 +95,7 @@ public class DiscardDecider {
 			discardedToCrib = discards[hands.Count - maxIndex - 1];
 		}
 
-		CardList retVal = new CardList(discardedToCrib);
-
-		return retVal;
+		return new CardList(discardedToCrib);
 	}
 
 	static float valueForHand(CardList hand, bool isDealer, Intelligence intelligence) {

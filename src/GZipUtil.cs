@@ -16,9 +16,9 @@ public static class GZipUtil {
     {
         try
         {
-            using(var intput = new MemoryStream(data))
+            using(var input = new MemoryStream(data))
             {
-                using(var unzip = new GZipInputStream(intput))
+                using(var unzip = new GZipInputStream(input))
                 {
                     using(var memStream = new MemoryStream())
                     {

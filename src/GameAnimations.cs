@@ -82,8 +82,8 @@ public class GameAnimations : MonoBehaviour
             // Pair, run and kind scores fly from the last played card; other play-phase scores fly
             // from the count position.
             if (IsScoreForCard (type)) {
-                CardList ring = GameController.Game.GetAllPlayedCards ();
-                Card c = ring [ring.Count - 1];
+                CardList playedCards = GameController.Game.GetAllPlayedCards ();
+                Card c = playedCards [playedCards.Count - 1];
                 src = CardController.GetCardView (c).transform;
             } else {
                 src = CountPosition;

@@ -96,10 +96,10 @@ public class HumanPlayerHandLocation : PlayerHandLocation, DragCardInputHandler.
             return;
         }
 
-        var controller = GameController.GetComponent<GameActionRunner>();
+        var actionRunner = GameController.GetComponent<GameActionRunner>();
         // Touches are not intercepted while the card animates back; the action queued after
         // re-enables interception once that animation finishes.
-        controller.AnimationSkipper.InterceptsTouches = false;
+        actionRunner.AnimationSkipper.InterceptsTouches = false;
 
         CardLocation.BeginAnimationGroup();
         card.Location = null;
@@ -108,7 +108,7 @@ public class HumanPlayerHandLocation : PlayerHandLocation, DragCardInputHandler.
 
         GameController.AddAction(
             new RunnableAction(
-                () => controller.AnimationSkipper.InterceptsTouches = true
+                () => actionRunner.AnimationSkipper.InterceptsTouches = true
             )
         );
     }

@@ -64,7 +64,7 @@ public class LightController : MonoBehaviour {
 
     void UpdateTable() {
         if (!ShaderController.MaterialsUsingFallbackShader) {
-            tableMaterial.SetFloat("_Shininess", (float)TableShininess);
+            tableMaterial.SetFloat("_Shininess", TableShininess);
             tableMaterial.SetColor("_SpecColor", TableSpecularColor);
         }
     }

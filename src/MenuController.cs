@@ -71,14 +71,12 @@ public class MenuController : MonoBehaviour
 	/// Horizontal steps are one screen width; vertical steps use a fixed 16 units. Moving from
 	/// (0,0) to (0,1) shifts the content by -16 in y.
 	/// </summary>
-	public DurationAction MoveTo (int toX, int toY, float duration = 0.5f) {
+	public DurationAction MoveTo (int toX, int toY, float duration = ANIMATION_DURATION) {
 		int dX = toX - ScreenX;
 		int dY = toY - ScreenY;
 		SizeBehavior size = GetComponent<SizeBehavior>();
 
-		DurationAction action = new MoveAction(contentRoot, duration, new Vector2(size.Size.x * -dX, 16 * -dY), true);
-
-		return action;
+		return new MoveAction(contentRoot, duration, new Vector2(size.Size.x * -dX, 16 * -dY), true);
 	}
 
 	private void AnimateToMenu (MenuController newMenu, bool goingBack) {

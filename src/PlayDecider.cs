@@ -387,12 +387,12 @@ public class PlayDecider
                             // Becomes true when another held card could take the new total to
                             // exactly 31. sumValueByCurrent >= 31 is guarded so the index 31 - sum
                             // never drops below 1.
-                            bool sumCouldResultInL1 =
+                            bool canReach31Next =
                                 ((intelligence == Intelligence.Dimwit) || (sumValueByCurrent >= 31)) ?
                                     false :
                                     (handInfo.valueCount[31 - sumValueByCurrent] > 0);
-                            float pointsToAdd = sumCouldResultInL1 ? 5 : 3;
-                            int reason = sumCouldResultInL1 ? 16 : 15;
+                            float pointsToAdd = canReach31Next ? 5 : 3;
+                            int reason = canReach31Next ? 16 : 15;
                             choiceTracker.AddWeightForFace(i, pointsToAdd, false, reason);
                             // Value 10 is shared by the ten and all face cards, and
                             // AddWeightForFace matches on face, so each is weighted separately.
@@ -879,7 +879,7 @@ public class PlayDecider
         for (int j = play.Length - 3; j >= 0; j--)
         {
             // 14 slots, so that faces 1 to 13 can index directly.
-            int[] cardNumberCount = new int[14];
+            int[] cardNumberCount = new int[NumberOfFaces + 1];
             for (int i = play.Length - 1; i >= j; i--)
             {
                 cardNumberCount[play[i]]++;
@@ -1054,7 +1054,7 @@ public class PlayDecider
             faces[Count] = (int)c.Face;
             values[Count] = c.Value;
             faceCount[(int)(c.Face)]++;
-            valueCount[(int)c.Value]++;
+            valueCount[c.Value]++;
             Count++;
         }
 

@@ -190,8 +190,8 @@ public class PlayPhaseController : MonoBehaviour
         CribbageGame game = (CribbageGame)note.Sender;
         Card card = (Card)note.UserInfo["card"];
 
-        // The played card's move is wrapped in its own animation group; the true argument passed
-        // to EndAnimationGroup is kept exactly as it is.
+        // The played card's move is wrapped in its own animation group; EndAnimationGroup(true)
+        // runs the move together with the last queued action.
         CardLocation.BeginAnimationGroup();
         CardView cardView = CardController.GetCardView(card);
         cardView.Location = InPlay;
@@ -234,7 +234,7 @@ public class PlayPhaseController : MonoBehaviour
         // Reset the play count widget for a new play
         PlayCountText.Text = "0";
 
-        // Dim cards for any cards in the cardsPlayedForEachPlayerKey
+        // Dim cards for any cards in the cardsPlayedForEachPlayer
         foreach (CardView cardView in CardController.CardViews)
         {
             Card card = cardView.Card;
@@ -257,8 +257,8 @@ public class PlayPhaseController : MonoBehaviour
     /// Relies on the array holding at least two lists, one per player; index 0 and index 1 are
     /// always read.
     /// </summary>
-    private bool HasCardBeenPlayed(Card card, CardList[] cardsPlayedForEachPlayerKey)
+    private bool HasCardBeenPlayed(Card card, CardList[] cardsPlayedForEachPlayer)
     {
-        return cardsPlayedForEachPlayerKey[0].Contains(card) || cardsPlayedForEachPlayerKey[1].Contains(card);
+        return cardsPlayedForEachPlayer[0].Contains(card) || cardsPlayedForEachPlayer[1].Contains(card);
     }
 }
