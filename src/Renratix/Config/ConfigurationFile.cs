@@ -44,8 +44,7 @@ namespace Renratix.Config
 		
 		protected virtual InventoryItemDatabase LoadInventory(Dictionary<string, object> root)
 		{
-			var inventory = new InventoryItemDatabase(root.Get<List<object>, string, object>("inventory", null), this);
-			return inventory;
+			return new InventoryItemDatabase(root.Get<List<object>, string, object>("inventory", null), this);
 		}
 
 		protected virtual ExpirableItemDatabase LoadExpirables(Dictionary<string, object> root)

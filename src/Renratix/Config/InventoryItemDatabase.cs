@@ -34,7 +34,7 @@ namespace Renratix.Config {
 			if (castResult == null) {
 				// Ordered by SortOrder because dictionary order is not guaranteed.
 				castResult = this.items.Values.OfType<T>().OrderBy((T i) => i.SortOrder).ToArray();
-				typeToItemList[typeof(T)] = (InventoryItem[])castResult;
+				typeToItemList[typeof(T)] = castResult;
 			}
 			return castResult;
 		}

@@ -177,22 +177,22 @@ namespace Renratix.Config {
 			}
 		}
 
-		protected T GetResource<T>(string resourceScene) where T : UnityEngine.Object {
+		protected T GetResource<T>(string resourceName) where T : UnityEngine.Object {
 			if (resources == null) {
 				return null;
 			}
-			ResourceInfo resource = resources.Get(resourceScene, null);
+			ResourceInfo resource = resources.Get(resourceName, null);
 			if (resource == null) {
 				return null;
 			}
 			return resource.LoadedResource as T;
 		}
 
-		protected void UnloadResource(string resourceScene) {
+		protected void UnloadResource(string resourceName) {
 			if (resources == null) {
 				return;
 			}
-			ResourceInfo resource = resources.Get(resourceScene, null);
+			ResourceInfo resource = resources.Get(resourceName, null);
 			if (resource != null) {
 				resource.Loading = false;
 				var loadedObject = resource.LoadedResource;

@@ -41,12 +41,12 @@ namespace Renratix.Config {
 						continue;
 					}
 					string key = item.ID;
-					T objectId;
+					T existingItem;
 					// On a duplicate ID the later entry replaces the earlier one; both were still
 					// given indices.
-					if (items.TryGetValue(key, out objectId)) {
+					if (items.TryGetValue(key, out existingItem)) {
 						UnityEngine.Debug.LogError("ID " + key + " is being reused. "
-							+ objectId.Name + " is being replaced by " + item.Name);
+							+ existingItem.Name + " is being replaced by " + item.Name);
 					}
 					this.items[key] = item;
 					// Index counts successfully made items only, so sort orders stay contiguous.

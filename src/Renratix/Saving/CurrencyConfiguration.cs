@@ -100,8 +100,7 @@ namespace Renratix.Saving
 					var kvpDict = kvp.Value as Dictionary<string,object>;
 					if (kvpDict != null)
 					{
-						int minChange;
-						minChange = kvpDict.Get("minChange", 0);
+						int minChange = kvpDict.Get("minChange", 0);
 						EventCoalescingLimit[kvp.Key] = minChange;
 					}
 				}

@@ -20,8 +20,7 @@ namespace Renratix.Saving
 		
 		public CurrencyManager(ISaveGameBase saveGame) {
 			foreach (CurrencyType type in Enum.GetValues(typeof(CurrencyType))) {
-				Currency currency = new Currency(type, saveGame);
-				Currencies[type] = currency;
+				Currencies[type] = new Currency(type, saveGame);
 			}
 		}
 

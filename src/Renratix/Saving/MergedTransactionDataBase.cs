@@ -68,28 +68,28 @@ namespace Renratix.Saving {
         // Public accessors
         //********
 
-        public virtual void Merge(MergedTransactionDataBase currencyData) {
+        public virtual void Merge(MergedTransactionDataBase other) {
             // Transactions are merged as a union by identifier; the other save's copy of an id
             // already held here is ignored.
             var transactionIds = new HashSet<string>(Transactions.Select(tx => tx.Identifier));
-            foreach (var tx in currencyData.Transactions) {
+            foreach (var tx in other.Transactions) {
                 if (!transactionIds.Contains(tx.Identifier)) {
                     transactionIds.Add(tx.Identifier);
                     Transactions.Add(tx);
                 }
             }
 
-            foreach (var tjKey in currencyData.TapjoyBalances.Keys) {
+            foreach (var tjKey in other.TapjoyBalances.Keys) {
                 if (TapjoyBalances.ContainsKey(tjKey)) {
                     var ourTjData = TapjoyBalances[tjKey];
-                    var theirTjData = currencyData.TapjoyBalances[tjKey];
+                    var theirTjData = other.TapjoyBalances[tjKey];
                     // Per-device offer-wall figures only grow, so the larger of each value is
                     // kept.
                     ourTjData.Earned = Mathf.Max(ourTjData.Earned, theirTjData.Earned);
                     ourTjData.ZeroValue = Mathf.Max(ourTjData.ZeroValue, theirTjData.ZeroValue);
                 }
                 else {
-                    TapjoyBalances[tjKey] = currencyData.TapjoyBalances[tjKey];
+                    TapjoyBalances[tjKey] = other.TapjoyBalances[tjKey];
                 }
             }
             // Cached sums are dropped after a merge; expiry dates cached before the merge are

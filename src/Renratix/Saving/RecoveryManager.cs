@@ -94,24 +94,24 @@ namespace Renratix.Saving {
                         }
                         // An error code of None shows no alert; the recovery data is already
                         // loaded.
-                        var error1 = AbstractSaveManager.AbstractInstance.LoadRecoveryData(dataAsString, false);
-                        if(error1.Code == ErrorCode.IncompatibleData) {
+                        var loadError = AbstractSaveManager.AbstractInstance.LoadRecoveryData(dataAsString, false);
+                        if(loadError.Code == ErrorCode.IncompatibleData) {
                             SavedMessageDisplayer.DisplayAlert(
                                 "You must upgrade to the latest version of the application before you can load this data",
                                 "Upgrade Required.",
                                 () => Sauron.Sauron.Instance.GetAppInstanceManager().AppVariation.Store.OpenStore(null),
                                 true
                             );
-                        } else if(error1.Code == ErrorCode.InvalidUser) {
+                        } else if(loadError.Code == ErrorCode.InvalidUser) {
                             SavedMessageDisplayer.DisplayAlert(
-                                "This data is associated with the account for " + error1.UserInfo.Get("requiredUser", "<invalid account>") + ". You must sign into this account before you can load this recovery data. " + SavedMessage,
+                                "This data is associated with the account for " + loadError.UserInfo.Get("requiredUser", "<invalid account>") + ". You must sign into this account before you can load this recovery data. " + SavedMessage,
                                 "Sign in to restore",
                                 null,
                                 true
                             );
-                        } else if(error1.Code != ErrorCode.NoError) {
+                        } else if(loadError.Code != ErrorCode.NoError) {
                             SavedMessageDisplayer.DisplayAlert(
-                                "The data returned by the server is corrupt. (" + (int)error1.Code + ") Please try again or contact support for more assistance.",
+                                "The data returned by the server is corrupt. (" + (int)loadError.Code + ") Please try again or contact support for more assistance.",
                                 "Decoding Error",
                                 null,
                                 true

@@ -186,7 +186,6 @@ namespace Renratix.Saving
 				IDictionary<string, object> objects = value as IDictionary<string, object>;
 				if (objects != null)
 				{
-					IDictionary<string, object> dictionary = objects as IDictionary<string, object>;
 					// Keys are added as strings, so this path suits string-keyed dictionaries;
 					// other key types arrive as Key/Value lists.
 					if (ReflectionUtils.IsTypeDictionary(type))
@@ -198,7 +197,7 @@ namespace Renratix.Saving
 						Type genericType = typeof(Dictionary<,>).MakeGenericType(new Type[] { keyType, valueType });
 						IDictionary dict = (IDictionary)ReflectionInclusionStrategy.Instance.ConstructorCache[genericType]();
 
-						foreach (KeyValuePair<string, object> kvp in dictionary)
+						foreach (KeyValuePair<string, object> kvp in objects)
 						{
 							object val = DeserializeObject(kvp.Value, valueType);
 							dict.Add(kvp.Key, val);
@@ -226,16 +225,16 @@ namespace Renratix.Saving
 							returnValue = ReflectionInclusionStrategy.Instance.ConstructorCache[type]();
 						}
 
-						ReflectionDeserializer val = new ReflectionDeserializer(dictionary);
+						ReflectionDeserializer objectDeserializer = new ReflectionDeserializer(objects);
 						// The virtual Deserialize is called so ReflectionSerializable subclasses
 						// can override it.
 						if (returnValue is ReflectionSerializable)
 						{
-							((ReflectionSerializable)returnValue).Deserialize(val);
+							((ReflectionSerializable)returnValue).Deserialize(objectDeserializer);
 						}
 						else
 						{
-							ReflectionSerialization.Deserialize(returnValue, val);
+							ReflectionSerialization.Deserialize(returnValue, objectDeserializer);
 						}
 					}
 				}

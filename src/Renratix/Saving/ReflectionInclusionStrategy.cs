@@ -80,16 +80,16 @@ namespace Renratix.Saving
 			return (!fieldInfo.IsStatic && !fieldInfo.IsInitOnly && (serialize || (defaultInclude == InclusionStrategyLevel.All || (defaultInclude == InclusionStrategyLevel.Public && fieldInfo.IsPublic))));
 		}
 
-		private static bool IncludeProperty(InclusionStrategyLevel defaultInclude, PropertyInfo propertyInfo, MethodInfo getMthd)
+		private static bool IncludeProperty(InclusionStrategyLevel defaultInclude, PropertyInfo propertyInfo, MethodInfo getter)
 		{
 			// A getter and a setter are both required for serialization.
-			if (getMthd == null || !propertyInfo.CanRead || !propertyInfo.CanWrite)
+			if (getter == null || !propertyInfo.CanRead || !propertyInfo.CanWrite)
 			{
 				return false;
 			}
 
 			// They MUST be compiler-generated (auto-properties), otherwise, don't bother.
-			bool anonymous = getMthd.GetCustomAttributes(typeof(CompilerGeneratedAttribute), false).Length > 0;
+			bool anonymous = getter.GetCustomAttributes(typeof(CompilerGeneratedAttribute), false).Length > 0;
 			// Properties with a hand-written getter are skipped even when tagged Serialize.
 			if (!anonymous)
 			{
@@ -104,7 +104,7 @@ namespace Renratix.Saving
 
 			// The Public level looks only at the getter, so a public getter with a private setter
 			// still counts.
-			return (!getMthd.IsStatic && (serialize || defaultInclude == InclusionStrategyLevel.All || (defaultInclude == InclusionStrategyLevel.Public && getMthd.IsPublic)));
+			return (!getter.IsStatic && (serialize || defaultInclude == InclusionStrategyLevel.All || (defaultInclude == InclusionStrategyLevel.Public && getter.IsPublic)));
 		}
 
 		IDictionary<string, SerializedMember> MemberValueFactory(Type type)
@@ -124,7 +124,7 @@ namespace Renratix.Saving
 				incFieldsDefaultLevel = customAttribute.IncludeFields;
 			}
 
-			IDictionary<string, SerializedMember> memberDefI = new Dictionary<string, SerializedMember>();
+			IDictionary<string, SerializedMember> members = new Dictionary<string, SerializedMember>();
 
 			// Properties
 			foreach (PropertyInfo property in ReflectionUtils.GetProperties(type))
@@ -133,7 +133,7 @@ namespace Renratix.Saving
 				if (IncludeProperty(incPropsDefaultLevel, property, getter))
 				{
 					// There is no accessible mechanism to alter the mapping between property name and field name, so this doesn't actually do anything at all.
-					memberDefI[MapClrMemberNameToPlistFieldName(property.Name)] = new SerializedMember(property);
+					members[MapClrMemberNameToPlistFieldName(property.Name)] = new SerializedMember(property);
 				}
 			}
 
@@ -142,15 +142,14 @@ namespace Renratix.Saving
 			{
 				// Fields are added after properties, so a field sharing a property's name replaces
 				// it.
-				bool include = IncludeField(incFieldsDefaultLevel, field);
-				if (include)
+				if (IncludeField(incFieldsDefaultLevel, field))
 				{
 					// There is no accessible mechanism to alter the mapping between property name and field name, so this doesn't actually do anything at all.
-					memberDefI[MapClrMemberNameToPlistFieldName(field.Name)] = new SerializedMember(field);
+					members[MapClrMemberNameToPlistFieldName(field.Name)] = new SerializedMember(field);
 				}
 			}
 
-			return memberDefI;
+			return members;
 		}
 	}
 }

@@ -72,8 +72,7 @@ namespace Renratix.Saving
 
 			SetSerializer<SecureValue>((obj) =>
 			{
-				int res = (int)((SecureValue)obj);
-				return res;
+				return (int)((SecureValue)obj);
 			});
 		}
 
@@ -128,7 +127,7 @@ namespace Renratix.Saving
 				object result = deserializer.Deserialize(member.Key, member.Value.Type);
 				if (!member.Value.Optional && result == null)
 				{
-					throw new SerializationException("No serialized value for " + member.Key + " in " + ((MemberInfo)constructedInstance.GetType()).Name);
+					throw new SerializationException("No serialized value for " + member.Key + " in " + constructedInstance.GetType().Name);
 				}
 				if (result != null)
 				{

@@ -97,13 +97,11 @@ namespace Renratix.Saving
 			{
 				// Dictionaries are enumerable too, so this test must come before the IEnumerable
 				// one.
-				var converted = ConvertDictionary((IDictionary)value);
-				return converted;
+				return ConvertDictionary((IDictionary)value);
 			}
 			else if (value is IEnumerable)
 			{
-				var converted = ConvertList((IEnumerable)value);
-				return converted;
+				return ConvertList((IEnumerable)value);
 			}
 			else if (value is DateTimeOffset)
 			{

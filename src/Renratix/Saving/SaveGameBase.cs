@@ -141,7 +141,7 @@ namespace Renratix.Saving {
 
         public virtual void CollectDifferences(SaveGameBase<TMainData, TGameData, TMergedTransactionData, TPromoCodeRedeemer> originalGame, List<Difference> differences, CollectDifferencesContext context) {
             context.SaveGame = this;
-            ((ReflectionSerializable)GameData).CollectDifferences(originalGame.GameData, differences, "Game", context);
+            GameData.CollectDifferences(originalGame.GameData, differences, "Game", context);
             Difference.AddNewIfDifferent(differences, "Identity", "ID", originalGame.Identity.ID, Identity.ID);
             Difference.AddNewIfDifferent(differences, "Identity", "IdentityName", originalGame.Identity.IdentityName, Identity.IdentityName);
             Difference.AddNewIfDifferent(differences, "Identity", "Provider", originalGame.Identity.Provider, Identity.Provider);

@@ -125,11 +125,11 @@ namespace Renratix.Ui {
                     case 3:
                         // Quadratic Bernstein form; for points {0, 1, 0} at t = 0.5 the output is
                         // 0.25 + 0.5*1*... = 0.5.
-                        float beztTemp = 1 - t;
-                        float inverseSq = beztTemp * beztTemp;
+                        float inverse = 1 - t;
+                        float inverseSq = inverse * inverse;
                         outputValues[i] =
                                 inverseSq*ControlPoints[i][0] +
-                                2f*beztTemp*t*ControlPoints[i][1] +
+                                2f*inverse*t*ControlPoints[i][1] +
                                 t*t*ControlPoints[i][2];
                         break;
                     default:

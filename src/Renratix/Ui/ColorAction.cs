@@ -143,8 +143,7 @@ namespace Renratix.Ui {
             if (values.Length > 3) {
                 a = values[3];
             } else {
-                var curColor = getColor();
-                a = curColor.a;
+                a = getColor().a;
             }
             setColor(new Color(values[0], values[1], values[2], a));
         }

@@ -85,10 +85,10 @@ namespace Renratix.Ui {
                     case 2:
                         return (controlPoints[1] - controlPoints[0]) * t + controlPoints[0];
                     case 3:
-                        float beztTemp = 1 - t;
-                        float inverseSq = beztTemp * beztTemp;
+                        float inverse = 1 - t;
+                        float inverseSq = inverse * inverse;
                         return inverseSq*controlPoints[0] +
-                                2f*beztTemp*t*controlPoints[1] +
+                                2f*inverse*t*controlPoints[1] +
                                 t*t*controlPoints[2];
 
                     default:

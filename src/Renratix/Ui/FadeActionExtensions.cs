@@ -86,7 +86,7 @@ namespace Renratix.Ui {
             DurationAction fadeTo = obj.FadeTo(duration, 0);
             // Runs before the fade, capturing each current opacity into restore actions that are
             // appended to the composite before it runs.
-            var fadeAction = new RunnableAction(() => {
+            var captureOpacity = new RunnableAction(() => {
                 foreach (Component fadable in fadables) {
                     restoreOpacity &= new FadeAction(fadable);
                 }
@@ -97,7 +97,7 @@ namespace Renratix.Ui {
 
             // Order matters: capture, fade to 0, deactivate, then restore opacity on the now
             // inactive object so a later show is at full opacity.
-            return new SequenceAction(fadeAction, fadeTo, disableAction, restoreOpacity);
+            return new SequenceAction(captureOpacity, fadeTo, disableAction, restoreOpacity);
         }
     }
 

@@ -408,21 +408,21 @@ namespace Renratix.Ui {
         if (Mathf.RoundToInt( (desiredSize.y - bottomBorder - topBorder) * unitsToPixels) % vertCenterTileInner != 0) {
           ++vertRows;
         }
-        var vertCenterTileWidthInner = Mathf.RoundToInt(imageWidth - (leftBorder + rightBorder) * unitsToPixels);
+        var horzCenterTileInner = Mathf.RoundToInt(imageWidth - (leftBorder + rightBorder) * unitsToPixels);
         // Unlike the vertical count this subtracts one more, since each row always emits its first
         // centre tile between the border vertices.
         var horzCenterTileCount = Mathf.Max(
           (Mathf.RoundToInt( (desiredSize.x - leftBorder - rightBorder) * unitsToPixels) + 
-          vertCenterTileWidthInner - 1) /
-            vertCenterTileWidthInner -
-          (Mathf.RoundToInt( (desiredSize.x - leftBorder - rightBorder) * unitsToPixels) == vertCenterTileWidthInner ? 1 : 0) - 1,
+          horzCenterTileInner - 1) /
+            horzCenterTileInner -
+          (Mathf.RoundToInt( (desiredSize.x - leftBorder - rightBorder) * unitsToPixels) == horzCenterTileInner ? 1 : 0) - 1,
           0);
         var horzColumns = 
           2 + 
           (leftBorder == 0 ? 0 : 1) +
           (rightBorder == 0 ? 0 : 1) +
           horzCenterTileCount * 2;
-        if (Mathf.RoundToInt( (desiredSize.x - leftBorder - rightBorder) * unitsToPixels) % vertCenterTileWidthInner != 0) {
+        if (Mathf.RoundToInt( (desiredSize.x - leftBorder - rightBorder) * unitsToPixels) % horzCenterTileInner != 0) {
           ++horzColumns;
         }
         var shortRowWidth = 
@@ -442,7 +442,7 @@ namespace Renratix.Ui {
 
         computeVertexRow(0, texCoordY0, 
             0, horzColumns, 0, shortRowWidth, 
-            horzCenterTileCount, vertCenterTileWidthInner,
+            horzCenterTileCount, horzCenterTileInner,
             bottomBorder == 0 && drawEdges == true);
             
         // shortRow counts the short rows already written, because computeVertexRow and
@@ -453,7 +453,7 @@ namespace Renratix.Ui {
         if (bottomBorder != 0) {
           computeVertexRow(bottomBorder, texCoordY1, 
               rowIndex, horzColumns, shortRow, shortRowWidth, 
-              horzCenterTileCount, vertCenterTileWidthInner, 
+              horzCenterTileCount, horzCenterTileInner, 
               false);
           ++rowIndex;
         }
@@ -463,14 +463,14 @@ namespace Renratix.Ui {
           // can jump back and restart the tile.
           computeVertexRow(bottomBorder + vertCenterTileInner * i * pixelsToUnits, texCoordY2, 
               rowIndex + i * 2, horzColumns, shortRow, shortRowWidth, 
-              horzCenterTileCount, vertCenterTileWidthInner,
+              horzCenterTileCount, horzCenterTileInner,
               drawEdges);
           if (drawEdges == true ) {
             ++shortRow;
           }
           computeVertexRow(bottomBorder + vertCenterTileInner * i * pixelsToUnits, texCoordY1, 
               rowIndex + i * 2 + 1, horzColumns, shortRow, shortRowWidth, 
-              horzCenterTileCount, vertCenterTileWidthInner,
+              horzCenterTileCount, horzCenterTileInner,
               drawEdges);
           if (drawEdges == true ) {
             ++shortRow;
@@ -489,7 +489,7 @@ namespace Renratix.Ui {
                 imageY + bottomBorder * unitsToPixels) / texHeight, 
                   rowIndex, horzColumns, 
               shortRow, shortRowWidth, 
-              horzCenterTileCount, vertCenterTileWidthInner,
+              horzCenterTileCount, horzCenterTileInner,
               drawEdges);
           ++rowIndex;
           if (drawEdges == true) {
@@ -499,7 +499,7 @@ namespace Renratix.Ui {
         if (topBorder != 0) {
           computeVertexRow(desiredSize.y - topBorder, texCoordY2, 
               rowIndex, horzColumns, shortRow, shortRowWidth, 
-              horzCenterTileCount, vertCenterTileWidthInner,
+              horzCenterTileCount, horzCenterTileInner,
               false);
           ++rowIndex;
         }
@@ -507,7 +507,7 @@ namespace Renratix.Ui {
         computeVertexRow(desiredSize.y, texCoordY3,
             rowIndex, horzColumns, 
             shortRow, shortRowWidth, 
-            horzCenterTileCount, vertCenterTileWidthInner,
+            horzCenterTileCount, horzCenterTileInner,
             topBorder == 0 && drawEdges == true);
 
         // Indices are next.

@@ -812,22 +812,22 @@ namespace Renratix.Ui
 			var now = Time.time - this.dragStart;
 
 			// Walk back up to 300 ms for use to compare with for our velocity estimation
-			int historyIndex;
+			int baselineIndex;
 			// Walks backward until it finds a sample at least 0.3 s older than now, or reaches the
 			// oldest sample.
-			for (historyIndex = mostRecentHistoryIndex; historyIndex != oldestHistoryIndex; historyIndex = (historyIndex > 0 ? historyIndex - 1 : this.xHistory.Length - 1))
+			for (baselineIndex = mostRecentHistoryIndex; baselineIndex != oldestHistoryIndex; baselineIndex = (baselineIndex > 0 ? baselineIndex - 1 : this.xHistory.Length - 1))
 			{
-				if (now - this.timeHistory[historyIndex] >= 0.3f)
+				if (now - this.timeHistory[baselineIndex] >= 0.3f)
 				{
 					break;
 				}
 			}
 
-			var deltaTime = now - this.timeHistory[historyIndex];
+			var deltaTime = now - this.timeHistory[baselineIndex];
 			// Older minus newer gives the same sign as the page motion, because page position
 			// moves opposite to touch position.
-			var deltaX = this.xHistory[historyIndex] - this.xHistory[mostRecentHistoryIndex];
-			var deltaY = this.yHistory[historyIndex] - this.yHistory[mostRecentHistoryIndex];
+			var deltaX = this.xHistory[baselineIndex] - this.xHistory[mostRecentHistoryIndex];
+			var deltaY = this.yHistory[baselineIndex] - this.yHistory[mostRecentHistoryIndex];
 			// A zero time span (release in the first frame) would divide by zero, so velocity is
 			// zeroed instead.
 			if (deltaTime == 0)
@@ -874,7 +874,7 @@ namespace Renratix.Ui
 		bool SnapToPage(
 			float dt, ref bool onSnapBack, int targetPage, float currentPage, float scrollVelocity, float pageSize, out float newScroll)
 		{
-			float scrollPosition;
+			float scrollDelta;
 
 			if (onSnapBack)
 			{
@@ -886,39 +886,39 @@ namespace Renratix.Ui
 				{
 					// Closes 99% of the remaining gap per second whatever the frame rate. At dt
 					// 0.5 it covers 90%.
-					scrollPosition = currentScrollDistance * (float)(1 - Math.Pow( 0.01, dt ) );
+					scrollDelta = currentScrollDistance * (float)(1 - Math.Pow( 0.01, dt ) );
 				}
 				else
 				{
-					scrollPosition = currentScrollDistance;
+					scrollDelta = currentScrollDistance;
 					scrollVelocity = 0;
 				}
 			}
 			else
 			{
-				scrollPosition = scrollVelocity / pageSize * dt;
+				scrollDelta = scrollVelocity / pageSize * dt;
 				// Caps travel at MAX_PAGE_SPEED pages per second.
-				if (scrollPosition > (MAX_PAGE_SPEED * dt))
+				if (scrollDelta > (MAX_PAGE_SPEED * dt))
 				{
-					scrollPosition = MAX_PAGE_SPEED * dt;
+					scrollDelta = MAX_PAGE_SPEED * dt;
 				}
-				else if (scrollPosition < (MAX_PAGE_SPEED * -dt))
+				else if (scrollDelta < (MAX_PAGE_SPEED * -dt))
 				{
-					scrollPosition = MAX_PAGE_SPEED * -dt;
+					scrollDelta = MAX_PAGE_SPEED * -dt;
 				}
 			}
 
-			bool result = scrollPosition != 0;
+			bool result = scrollDelta != 0;
 
-			newScroll = currentPage + scrollPosition;
+			newScroll = currentPage + scrollDelta;
 			if (!onSnapBack)
 			{
-				var dist = scrollPosition * dt * 0.05f;
+				var dist = scrollDelta * dt * 0.05f;
 
 				// Once the move passes the target in its direction of travel, it switches to the
 				// exponential ease for the rest of the way.
-				if ((newScroll < targetPage + dist && scrollPosition < 0) ||
-					(newScroll > targetPage + dist && scrollPosition > 0))
+				if ((newScroll < targetPage + dist && scrollDelta < 0) ||
+					(newScroll > targetPage + dist && scrollDelta > 0))
 				{
 					onSnapBack = true;
 					scrollVelocity = 0;

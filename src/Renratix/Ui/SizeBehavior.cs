@@ -234,12 +234,12 @@ namespace Renratix.Ui
 			bool rotationRequiresReversedHeightAndWidth = getRotationTypeRequiresReversalOfHeightAndWidth(rotationType);
 			
 			//Temporaries representing the other side, if the objects are reversed.
-			AutosizeMask FlexibleHWidth = (AutosizeMask)(rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleHeight : AutosizeMask.FlexibleWidth);
-			AutosizeMask FlexibleHHeight = (AutosizeMask)(rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleWidth : AutosizeMask.FlexibleHeight);
-			AutosizeMask FlexibleHLeftMargin = (AutosizeMask)(rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleTopMargin : AutosizeMask.FlexibleLeftMargin);
-			AutosizeMask FlexibleHRightMargin = (AutosizeMask)(rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleBottomMargin : AutosizeMask.FlexibleRightMargin);
-			AutosizeMask FlexibleHBottomMargin = (AutosizeMask)(rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleRightMargin : AutosizeMask.FlexibleBottomMargin);
-			AutosizeMask FlexibleHTopMargin = (AutosizeMask)(rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleLeftMargin : AutosizeMask.FlexibleTopMargin);
+			AutosizeMask FlexibleHWidth = rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleHeight : AutosizeMask.FlexibleWidth;
+			AutosizeMask FlexibleHHeight = rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleWidth : AutosizeMask.FlexibleHeight;
+			AutosizeMask FlexibleHLeftMargin = rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleTopMargin : AutosizeMask.FlexibleLeftMargin;
+			AutosizeMask FlexibleHRightMargin = rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleBottomMargin : AutosizeMask.FlexibleRightMargin;
+			AutosizeMask FlexibleHBottomMargin = rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleRightMargin : AutosizeMask.FlexibleBottomMargin;
+			AutosizeMask FlexibleHTopMargin = rotationRequiresReversedHeightAndWidth ? AutosizeMask.FlexibleLeftMargin : AutosizeMask.FlexibleTopMargin;
 			
 			//reverse in certain circumstances
 			float childLocalPositionX = rotationRequiresReversedHeightAndWidth ? childTransform.localPosition.y : childTransform.localPosition.x;

@@ -40,8 +40,7 @@ public class TextBoxNumberAction : BezierAction {
   protected override void PrepareForFirstUpdate() {
     if (reset) {
       try {
-        var currentText = text.Text;
-        ControlPoints[0][0] = int.Parse(currentText, NumberFormat);
+        ControlPoints[0][0] = int.Parse(text.Text, NumberFormat);
       } catch (FormatException ex) {
         Debug.Log(ex.Message);
       }
@@ -52,8 +51,7 @@ public class TextBoxNumberAction : BezierAction {
     // Upward counts use ceiling and downward counts use floor, so the shown number never lags
     // behind the target at the end.
     var v = (ceil ? Math.Ceiling(values[0]) : Math.Floor(values[0]));
-    var convertedText = ((int)v).ToString(StringFormat, NumberFormat);
-    text.Text = convertedText;
+    text.Text = ((int)v).ToString(StringFormat, NumberFormat);
   }
 
   // --- PRIVATE SECTION ---

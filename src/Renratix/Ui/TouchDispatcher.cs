@@ -176,7 +176,7 @@ namespace Renratix.Ui
 			UpdateCameraInformation();
 
 			//Allocate temp objects.
-			ConcreteTouch.CoordinateScaler da_scale = delegate(Vector2 original, bool relative) { return new Vector2(original.x * screenScaleAmount + (relative ? 0 : screenXOffset), original.y * screenScaleAmount + (relative ? 0 : screenYOffset)); };
+			ConcreteTouch.CoordinateScaler scaler = delegate(Vector2 original, bool relative) { return new Vector2(original.x * screenScaleAmount + (relative ? 0 : screenXOffset), original.y * screenScaleAmount + (relative ? 0 : screenYOffset)); };
 			Touch[] touches = Input.touches;
 			// Aliases activeTouches, so writes through either name reach the same array until a
 			// resize, after which both are pointed at the new array.
@@ -206,11 +206,11 @@ namespace Renratix.Ui
 				if(touchesToHandle[index] != null)
 				{
 					//Update the status of this particular touch index.
-					touchesToHandle[index].Update(t, da_scale);
+					touchesToHandle[index].Update(t, scaler);
 				}
 				else if (t.phase == TouchPhase.Began)
 				{
-					touchesToHandle[index] = new ConcreteTouch(t, da_scale);
+					touchesToHandle[index] = new ConcreteTouch(t, scaler);
 				}
 
 			}
