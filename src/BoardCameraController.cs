@@ -232,9 +232,6 @@ public class BoardCameraController : MonoBehaviour {
         
         this.idealTarget = this.idealTarget + new Vector3(moveX, 0, 0) + altitudeDirection * moveZ;
         
-        // This recomputation keeps MinDistance, so both the shift above and the position use the minimum.
-        maxNeededDistance = Mathf.Max (Mathf.Max (xNeededDistance, yNeededDistance), this.MinDistance);
-        
         this.idealPosition = new Vector3(this.idealTarget.x, this.idealTarget.y + maxNeededDistance * Mathf.Sin (angle) + extraHeight[cameraZoomIndex], this.idealTarget.z - maxNeededDistance * Mathf.Cos (angle));
         
 		// After a game load the camera jumps straight to the framing instead of gliding there.

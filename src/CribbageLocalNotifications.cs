@@ -28,8 +28,6 @@ public class CribbageLocalNotifications : MonoBehaviour
         Aragog.Instance.OnPause += ScheduleLocalNotifications;
         Aragog.Instance.OnShutdown += ScheduleLocalNotifications;
         Aragog.Instance.OnResume += CancelLocalNotifications;
-        // Cancelling first keeps repeated initialization from stacking duplicate reminders.
-        CancelLocalNotifications();
         ScheduleLocalNotifications();
     }
 
@@ -43,6 +41,7 @@ public class CribbageLocalNotifications : MonoBehaviour
 
     private static void ScheduleLocalNotifications()
     {
+        //clear out any scheduled, since we have an updated assessment of outstanding actions
         CancelLocalNotifications();
         LocalNotification note = new LocalNotification();
 
@@ -50,9 +49,6 @@ public class CribbageLocalNotifications : MonoBehaviour
         // whether a save exists.
         if (Stats.Instance.GamesPlayed == 0)
         {
-            //clear out any scheduled, since we have an updated assessment of outstanding actions
-            CancelLocalNotifications();
-
             //new player
             if (PersistentData.HasSaveGame())
             {
