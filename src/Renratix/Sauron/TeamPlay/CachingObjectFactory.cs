@@ -171,6 +171,16 @@ namespace Renratix.Sauron.TeamPlay
             {
                 if (entry != newest)
                 {
+                    // An entry already in the list is unlinked from its place first.
+                    if (!insertingNewEntry)
+                    {
+                        if (entry.Previous == null)
+                            oldest = entry.Next;
+                        else
+                            entry.Previous.Next = entry.Next;
+                        entry.Next.Previous = entry.Previous;
+                        entry.Next = null;
+                    }
                     // Move this node to the front of the queue.
                     if (newest != null)
                         newest.Next = entry;
