@@ -259,9 +259,9 @@ namespace Renratix.Sauron.Util
 			// Yielding once first gives the calling thread time to reach Monitor.Wait before the
 			// pulse can be sent.
 			yield return null;
+			yield return MakeRequest();
 			lock(o)
 			{
-				yield return MakeRequest();
 				System.Threading.Monitor.PulseAll(o);
 			}
 		}
