@@ -19,15 +19,16 @@ namespace Renratix.Util.DesignConsole
 			AddButton(
 				"Add Item",
 				(parameters) => {
+					// The entered text is converted to the dictionary's key type.
+					var generics = data.GetType().GetGenericArguments();
+					object newKey = generics.Length == 2 ? System.ComponentModel.TypeDescriptor.GetConverter(generics[0]).ConvertFromInvariantString(newItemKey.Text) : newItemKey.Text;
 					// A duplicate key is not added; the entered text is cleared instead.
-					if (data.Contains(newItemKey.Text))
+					if (data.Contains(newKey))
 					{
 						newItemKey.Text = string.Empty;
 						return;
 					}
-					// The key is always stored as a string, whatever key type the dictionary
-					// holds.
-					data[newItemKey.Text] = CreateEmptyInstance(valueType);
+					data[newKey] = CreateEmptyInstance(valueType);
 					parameters.Displayer.PopScreen();
 					parameters.Displayer.PushScreen(new DesignConsoleDictionaryEditorScreen(name, data, valueType));
 				});
