@@ -301,7 +301,7 @@ public class CardLocation : MonoBehaviour
         {
             AnimationTime = location.DefaultAnimationTime;
             OldLocation.Clear();
-            foreach (var view in location.cards)
+            foreach (var view in location.Cards)
             {
                 OldLocation[view] = location;
             }
