@@ -596,7 +596,10 @@ namespace Ui
                     textMesh.font = font;
                 }
                 var textRenderer = textMesh.GetComponent<Renderer>();
-                textRenderer.material = font.material;
+                if (font != null)
+                {
+                    textRenderer.material = font.material;
+                }
                 textMesh.fontSize = (int)(fontSize * 4 * scaleFactor);
                 textMesh.characterSize = 0.1f / scaleFactor;
                 textMesh.fontStyle = fontStyle;
